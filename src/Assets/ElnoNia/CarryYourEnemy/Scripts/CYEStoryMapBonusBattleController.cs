@@ -1,0 +1,13 @@
+using KA;
+using UnityEngine;
+
+public class CYEStoryMapBonusBattleController : MonoBehaviour
+{
+	private void Start()
+	{
+	}
+
+	private void Update()
+	{
+	}
+}

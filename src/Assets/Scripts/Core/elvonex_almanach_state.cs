@@ -1,0 +1,83 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+/// <summary>
+/// 年鉴信息的状态
+/// </summary>
+[System.Serializable]
+public class ELVONEXAlmanachHintState {
+
+	//==========================================================================================================================================
+
+	/// <summary>
+	/// 信息名称编号
+	/// </summary>
+	public string NameID;
+
+	/// <summary>
+	/// 是新鲜
+	/// </summary>
+	public bool IsFresh = false;
+}
+
+
+
+
+/// <summary>
+/// 年鉴的状态
+/// </summary>
+[System.Serializable]
+public class ELVONEXAlmanachState {
+
+	//==========================================================================================================================================
+
+	/// <summary>
+	/// 发现的信息
+	/// </summary>
+	public List<ELVONEXAlmanachHintState> DiscoveredHints = new List<ELVONEXAlmanachHintState>();
+
+	//==========================================================================================================================================
+
+	/// <summary>
+	/// 合并信息
+	/// </summary>
+	/// <param name="hints">Hints.</param>
+	public bool Merge(List<ELVONEXAlmanachHintState> hints)
+	{
+		bool ret = true;
+
+		if (hints != null) {
+
+			foreach (ELVONEXAlmanachHintState hint in hints) {
+
+				bool found = false;
+
+				if (DiscoveredHints == null) {
+					DiscoveredHints = new List<ELVONEXAlmanachHintState>();
+				}
+
+				foreach (ELVONEXAlmanachHintState disc in DiscoveredHints) {
+					if (hint.NameID == disc.NameID) {
+						disc.IsFresh = disc.IsFresh && hint.IsFresh;
+						found = true;
+						break;
+					}
+				}
+
+				if (!found) {
+
+					ELVONEXAlmanachHintState new_hint = new ELVONEXAlmanachHintState();
+					new_hint.IsFresh = hint.IsFresh;
+					new_hint.NameID = hint.NameID;
+
+					DiscoveredHints.Add(new_hint);
+
+				}
+
+			}
+
+		}
+
+		return ret;
+	}
+}

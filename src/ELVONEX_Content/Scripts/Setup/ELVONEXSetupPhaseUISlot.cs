@@ -1,0 +1,38 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class ELVONEXSetupPhaseUISlot : MonoBehaviour
+{
+    public string ItemsCategoryToShow = string.Empty;
+
+    Button MyButton = null;
+
+    void Awake()
+    {
+        MyButton = GetComponent<Button>();
+    }
+    
+    public void OnClick()
+    {
+        ELVONEXMainSetupPhaseController.Get().ShowChoiceBox(ItemsCategoryToShow);
+    }
+
+    void Update()
+    {
+        if(MyButton)
+        {
+            if(MyButton.interactable)
+            {
+                Navigation MyNavigation = MyButton.navigation;
+                MyNavigation.mode = Navigation.Mode.Automatic;
+                MyButton.navigation = MyNavigation;
+            }
+            else
+            {
+                Navigation MyNavigation = MyButton.navigation;
+                MyNavigation.mode = Navigation.Mode.None;
+                MyButton.navigation = MyNavigation;
+            }
+        }
+    }
+}

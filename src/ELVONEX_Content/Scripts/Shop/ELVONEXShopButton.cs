@@ -1,0 +1,40 @@
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.EventSystems;
+
+public class ELVONEXShopButton : MonoBehaviour
+{
+    [HideInInspector]
+    public string TargetItemID;
+
+    Button MyButton;
+
+    public GameObject OnHoverObject = null;
+
+    void Awake()
+    {
+        MyButton = GetComponent<Button>();
+    }
+
+    void Start()
+    {
+        TargetItemID = gameObject.name;
+    }
+    
+    void Update()
+    {
+        if(MyButton && OnHoverObject)
+        {
+            GameObject current_selection = EventSystem.current.currentSelectedGameObject;
+            OnHoverObject.SetActive(current_selection == gameObject);
+        }
+    }
+
+    public void OnClick()
+    {
+        if(ELVONEXShopUI.Get())
+        {
+            ELVONEXShopUI.Get().ShowShop(TargetItemID);
+        }
+    }
+}

@@ -1,0 +1,89 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public class ELVONEXActivateOtherObjects : MonoBehaviour {
+
+	public List<GameObject> ObjectsToActivate = new List<GameObject>();
+	public bool AlwaysOnEnable = true;
+    public bool NeverOnAwake;
+    public bool AlwaysOnDisable;
+    public bool AvoidFirst;
+
+    bool wasDestroy;
+    bool WasFirst;
+
+    void Awake()
+    {
+        if (NeverOnAwake)
+        {
+
+        }
+        else
+        {
+            if (!AlwaysOnEnable)
+            {
+                Activate();
+            }
+        }
+    }
+
+    void OnEnable()
+    {
+        if (AlwaysOnEnable)
+        {
+            Activate();
+        }
+    }
+
+    void OnDestroy()
+    {
+        wasDestroy = true;
+    }
+
+    void OnApplicationQuit()
+    {
+        OnDestroy();
+    }
+
+    void OnDisable()
+    {
+        if (!ELVONEXWorldController.Get() || wasDestroy || (Application.isLoadingLevel && ELVONEXWorldController.Get().WasStart))
+        {
+            return;
+        }
+
+        if (AlwaysOnDisable)
+        {
+            Activate();
+        }
+    }
+
+    void Activate()
+    {
+        if (AvoidFirst)
+        {
+            if (!WasFirst)
+            {
+                WasFirst = true;
+                return;
+            }
+        }
+
+        WasFirst = true;
+
+        for (int i = ObjectsToActivate.Count - 1; i >= 0; i--)
+        {
+            GameObject go = ObjectsToActivate[i];
+            if (!go)
+            {
+                ObjectsToActivate.RemoveAt(i);
+            }
+            else if(go && !go.GetActive())
+            {
+                go.SetActive(true);
+            }
+        }
+    }
+
+
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CYEBattleListPrefabUpdater : MonoBehaviour 
+{
+	public CYEBattlesList BattleListPrefab;
+}
