@@ -1,7 +1,7 @@
 using UnityEngine;
 
 [System.Serializable]
-public class ELVONEXDialogueActorSet
+public class CYEDialogueActorSet
 {
 	public string ActorID;
     [HideInInspector]

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 [System.Serializable]
-public class ELVONEXDialogueActor
+public class CYEDialogueActor
 {
 	public enum LabelColor
 	{
@@ -12,7 +12,7 @@ public class ELVONEXDialogueActor
     };
 
 	public List<Sprite> ActorAlternativeSprite = new List<Sprite>();
-	public ELVONEXDialogueActorSet.E_SIDE DefaultSide = ELVONEXDialogueActorSet.E_SIDE.LEFT;
+	public CYEDialogueActorSet.E_SIDE DefaultSide = CYEDialogueActorSet.E_SIDE.LEFT;
 	public Vector2 SpeechBubbleOffset = Vector2.zero;
 
 	public string GetActorName(){
@@ -33,17 +33,17 @@ public class ELVONEXDialogueActor
 	public float TimeDelayBetweenVO;
 }
 
-public class ELVONEXDialogueActors : MonoBehaviour
+public class CYEDialogueActors : MonoBehaviour
 {
-	public List<ELVONEXDialogueActor> Actors = new List<ELVONEXDialogueActor>();
+	public List<CYEDialogueActor> Actors = new List<CYEDialogueActor>();
 
-	public static ELVONEXDialogueActors Get(){
+	public static CYEDialogueActors Get(){
 		if(m_Instance == null){
-			m_Instance = (ELVONEXDialogueActors)FindObjectOfType(typeof(ELVONEXDialogueActors));
+			m_Instance = (CYEDialogueActors)FindObjectOfType(typeof(CYEDialogueActors));
 		}
 		return m_Instance;
 	}
-	static ELVONEXDialogueActors m_Instance = null;
+	static CYEDialogueActors m_Instance = null;
 
 
 	void Start()

@@ -1,12 +1,12 @@
 using UnityEngine;
 
 [System.Serializable]
-public class ELVONEXDialogueChunk
+public class CYEDialogueChunk
 {
     public string ActorID;
     [HideInInspector]
 	public int ActorIDByList;
 	public string SpriteName;
 	public string Statement;
-	public ELVONEXDialogueActorSet.E_SIDE Side;
+	public CYEDialogueActorSet.E_SIDE Side;
 }

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class ELVONEXInstantiateObject : MonoBehaviour{
+public class CYEInstantiateObject : MonoBehaviour{
 	
 	bool wasDestroy;
 	
@@ -89,7 +89,7 @@ public class ELVONEXInstantiateObject : MonoBehaviour{
 	}
 	
 	void OnDisable(){		
-		if(!ELVONEXWorldController.Get() || wasDestroy)return;
+		if(!CYEWorldController.Get() || wasDestroy)return;
 		if(AlwaysOnDisable)DoInstantiate();
 	}
 	
@@ -110,7 +110,7 @@ public class ELVONEXInstantiateObject : MonoBehaviour{
 	}
 	
 	void DoInstantiate(){
-		if(!ELVONEXWorldController.Get() || wasDestroy || (Application.isLoadingLevel && ELVONEXWorldController.Get().WasStart))return;
+		if(!CYEWorldController.Get() || wasDestroy || (Application.isLoadingLevel && CYEWorldController.Get().WasStart))return;
 		if(enabled && ObjectPrefab){
 			
 			if(ThisObjectIsDefaultParent && !NewParent)NewParent = gameObject;
@@ -160,14 +160,14 @@ public class ELVONEXInstantiateObject : MonoBehaviour{
 			NewObject.transform.localScale = new Vector3(ObjectPrefab.transform.localScale.x*LocalScale.x, ObjectPrefab.transform.localScale.y*LocalScale.y, ObjectPrefab.transform.localScale.z*LocalScale.z);
 			
 			
-			ELVONEXSpriteSorter NewObjectELVONEXSpriteSorter = NewObject.GetComponent<ELVONEXSpriteSorter>();
+			CYESpriteSorter NewObjectCYESpriteSorter = NewObject.GetComponent<CYESpriteSorter>();
 			
-			if(NewObjectELVONEXSpriteSorter){
-				NewObjectELVONEXSpriteSorter.AddZToSorting += AddZToSorting;
+			if(NewObjectCYESpriteSorter){
+				NewObjectCYESpriteSorter.AddZToSorting += AddZToSorting;
 				
-				NewObjectELVONEXSpriteSorter.ForceUpdateForInvisible = true;
-				NewObjectELVONEXSpriteSorter.UpdateSorter();
-				NewObjectELVONEXSpriteSorter.ForceUpdateForInvisible = false;
+				NewObjectCYESpriteSorter.ForceUpdateForInvisible = true;
+				NewObjectCYESpriteSorter.UpdateSorter();
+				NewObjectCYESpriteSorter.ForceUpdateForInvisible = false;
 			}
 			
 		}
@@ -176,8 +176,8 @@ public class ELVONEXInstantiateObject : MonoBehaviour{
 			SpriteRenderer SpriteRender = GetComponent<SpriteRenderer>();
 			if(SpriteRender)Destroy(SpriteRender);
 			
-			ELVONEXSpriteSorter SetELVONEXSpriteSorter = GetComponent<ELVONEXSpriteSorter>();
-			if(SetELVONEXSpriteSorter)Destroy(SetELVONEXSpriteSorter);
+			CYESpriteSorter SetCYESpriteSorter = GetComponent<CYESpriteSorter>();
+			if(SetCYESpriteSorter)Destroy(SetCYESpriteSorter);
 		}
 		
 		if(!AlwaysOnEnable && !AlwaysOnDisable && AlwaysAfterMaxRangeTime <= 0 && !DoDestroySpriteAndSorter){

@@ -1,12 +1,12 @@
 using UnityEngine;
 					
-public class ELVONEXMeshSorter : MonoBehaviour {	
+public class CYEMeshSorter : MonoBehaviour {	
 	
 	Vector3 CurrentPosition;
 	
 	Vector3 PreviousPosition = new Vector3(-666f, -666f, -666f);
 
-	ELVONEXTileController MyTileUnder;
+	CYETileController MyTileUnder;
 	GameObject VisualParentObject;
 	
 	MeshRenderer Rend;
@@ -40,8 +40,8 @@ public class ELVONEXMeshSorter : MonoBehaviour {
 			}
 			searchT = searchT.parent;
 			
-			ELVONEXTileController ThisTileController = null;
-			if(ELVONEXWorldController.Get())ThisTileController = ELVONEXWorldController.Get().GetTileControllerAt(startPos);
+			CYETileController ThisTileController = null;
+			if(CYEWorldController.Get())ThisTileController = CYEWorldController.Get().GetTileControllerAt(startPos);
 				
 			if(ThisTileController){
 				MyTileUnder = ThisTileController;
@@ -54,10 +54,10 @@ public class ELVONEXMeshSorter : MonoBehaviour {
 		
 		if(PreviousPosition.x != CurrentPosition.x || PreviousPosition.y != CurrentPosition.y || PrevAddZToSorting != AddZToSorting){
 			
-			if(VisualParentObject && ELVONEXWorldController.Get() ){
+			if(VisualParentObject && CYEWorldController.Get() ){
 				//only after something change, refresh MyTileUnder:
 				
-				ELVONEXTileController NewTileController = ELVONEXWorldController.Get().GetTileControllerAt(VisualParentObject.transform.parent.transform.position);
+				CYETileController NewTileController = CYEWorldController.Get().GetTileControllerAt(VisualParentObject.transform.parent.transform.position);
 				
 				if(NewTileController){
 					MyTileUnder = NewTileController;

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-public class ELVONEXObjectsSetActiveNotificator : MonoBehaviour {
+public class CYEObjectsSetActiveNotificator : MonoBehaviour {
 	
 	int DoAciveTicks;
 	
@@ -13,7 +13,7 @@ public class ELVONEXObjectsSetActiveNotificator : MonoBehaviour {
 	
 	private class ObjectToActivateSet{
 		public GameObject _GameObject;
-		public ELVONEXActivationAnimation _ActivationAnimation;
+		public CYEActivationAnimation _ActivationAnimation;
 	}
 	
 	List<ObjectToActivateSet> ObjectToActivateSetList = new List<ObjectToActivateSet>();
@@ -34,7 +34,7 @@ public class ELVONEXObjectsSetActiveNotificator : MonoBehaviour {
 				
 				ObjectToActivateSet NewObjectToActivateSet = new ObjectToActivateSet();
 				NewObjectToActivateSet._GameObject = SetObjectsToActivationControll;
-				NewObjectToActivateSet._ActivationAnimation = SetObjectsToActivationControll.GetComponent<ELVONEXActivationAnimation>();
+				NewObjectToActivateSet._ActivationAnimation = SetObjectsToActivationControll.GetComponent<CYEActivationAnimation>();
 				ObjectToActivateSetList.Add(NewObjectToActivateSet);
 			}
 			

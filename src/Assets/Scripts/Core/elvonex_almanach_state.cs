@@ -5,7 +5,7 @@ using System.Collections.Generic;
 /// 年鉴信息的状态
 /// </summary>
 [System.Serializable]
-public class ELVONEXAlmanachHintState {
+public class CYEAlmanachHintState {
 
 	//==========================================================================================================================================
 
@@ -27,14 +27,14 @@ public class ELVONEXAlmanachHintState {
 /// 年鉴的状态
 /// </summary>
 [System.Serializable]
-public class ELVONEXAlmanachState {
+public class CYEAlmanachState {
 
 	//==========================================================================================================================================
 
 	/// <summary>
 	/// 发现的信息
 	/// </summary>
-	public List<ELVONEXAlmanachHintState> DiscoveredHints = new List<ELVONEXAlmanachHintState>();
+	public List<CYEAlmanachHintState> DiscoveredHints = new List<CYEAlmanachHintState>();
 
 	//==========================================================================================================================================
 
@@ -42,21 +42,21 @@ public class ELVONEXAlmanachState {
 	/// 合并信息
 	/// </summary>
 	/// <param name="hints">Hints.</param>
-	public bool Merge(List<ELVONEXAlmanachHintState> hints)
+	public bool Merge(List<CYEAlmanachHintState> hints)
 	{
 		bool ret = true;
 
 		if (hints != null) {
 
-			foreach (ELVONEXAlmanachHintState hint in hints) {
+			foreach (CYEAlmanachHintState hint in hints) {
 
 				bool found = false;
 
 				if (DiscoveredHints == null) {
-					DiscoveredHints = new List<ELVONEXAlmanachHintState>();
+					DiscoveredHints = new List<CYEAlmanachHintState>();
 				}
 
-				foreach (ELVONEXAlmanachHintState disc in DiscoveredHints) {
+				foreach (CYEAlmanachHintState disc in DiscoveredHints) {
 					if (hint.NameID == disc.NameID) {
 						disc.IsFresh = disc.IsFresh && hint.IsFresh;
 						found = true;
@@ -66,7 +66,7 @@ public class ELVONEXAlmanachState {
 
 				if (!found) {
 
-					ELVONEXAlmanachHintState new_hint = new ELVONEXAlmanachHintState();
+					CYEAlmanachHintState new_hint = new CYEAlmanachHintState();
 					new_hint.IsFresh = hint.IsFresh;
 					new_hint.NameID = hint.NameID;
 

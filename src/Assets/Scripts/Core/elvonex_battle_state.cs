@@ -5,7 +5,7 @@ using System.Collections.Generic;
 /// 战役状态
 /// </summary>
 [System.Serializable]
-public class ELVONEXBattleState {
+public class CYEBattleState {
 
 	//==========================================================================================================================================
 
@@ -39,7 +39,7 @@ public class ELVONEXBattleState {
 	/// <summary>
 	/// 总共获得的已完成的目标列表
 	/// </summary>
-	public List<ELVONEXMissionGoalState> AchievedGoals = new List<ELVONEXMissionGoalState>();
+	public List<CYEMissionGoalState> AchievedGoals = new List<CYEMissionGoalState>();
 
 	/// <summary>
 	/// 啤酒总共赚
@@ -54,7 +54,7 @@ public class ELVONEXBattleState {
 	/// <summary>
 	/// 统计判断
 	/// </summary>
-	public ELVONEXGameplayStatistics Statistics = new ELVONEXGameplayStatistics();
+	public CYEGameplayStatistics Statistics = new CYEGameplayStatistics();
 
 	//==========================================================================================================================================
 
@@ -62,7 +62,7 @@ public class ELVONEXBattleState {
     /// 合并
     /// </summary>
     /// <param name="battle">传入的参数"战役"</param>
-	public bool Merge(ELVONEXBattleState battle)
+	public bool Merge(CYEBattleState battle)
 	{
         //传入的战役无效则返回false
 		if (battle == null) {
@@ -90,19 +90,19 @@ public class ELVONEXBattleState {
 
 		if (AchievedGoals == null)
 		{
-			AchievedGoals = new List<ELVONEXMissionGoalState>();
+			AchievedGoals = new List<CYEMissionGoalState>();
 		}
 
         //传入的战役有效 传入战役的已完成的目标列表有效
         if (battle.AchievedGoals != null) 
 		{
             //遍历传入战役的每个已完成目标
-            foreach (ELVONEXMissionGoalState g in battle.AchievedGoals) 
+            foreach (CYEMissionGoalState g in battle.AchievedGoals) 
 			{
 				bool added = false;
 
                 //遍历自己的每个已完成目标
-                foreach (ELVONEXMissionGoalState ag in AchievedGoals) 
+                foreach (CYEMissionGoalState ag in AchievedGoals) 
 				{
                     //传入战役的已完成目标的名称编号长度大于0(非空)，且传入战役的已完成目标的名称编号和自己的某个已完成目标名称编号相同...
                     if (g.NameID.Length > 0 && g.NameID == ag.NameID) 
@@ -123,7 +123,7 @@ public class ELVONEXBattleState {
 
 		if (Statistics == null)
 		{
-			Statistics = new ELVONEXGameplayStatistics();
+			Statistics = new CYEGameplayStatistics();
 		}
 
 		if (battle.Statistics != null) 
@@ -149,9 +149,9 @@ public class ELVONEXBattleState {
 			IsJustWon = true;
 
             //通知任务控制器战役刚刚赢了
-			if (ELVONEXMissionController.Get())
+			if (CYEMissionController.Get())
 			{
-				ELVONEXMissionController.Get().BattleIsJustWon = true;
+				CYEMissionController.Get().BattleIsJustWon = true;
 			}
 		}
 

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 /// 竞选状态
 /// </summary>
 [System.Serializable]
-public class ELVONEXCampaignState
+public class CYECampaignState
 {
 
     //==========================================================================================================================================
@@ -78,17 +78,17 @@ public class ELVONEXCampaignState
     /// <summary>
     /// 访问过的战斗列表
     /// </summary>
-    public List<ELVONEXBattleState> VisitedBattles = new List<ELVONEXBattleState>();
+    public List<CYEBattleState> VisitedBattles = new List<CYEBattleState>();
 
     /// <summary>
     /// 商店物品列表
     /// </summary>
-    public List<ELVONEXShopItemState> ShopItems = new List<ELVONEXShopItemState>();
+    public List<CYEShopItemState> ShopItems = new List<CYEShopItemState>();
 
     /// <summary>
     /// 我的物品
     /// </summary>
-    public List<ELVONEXMyItemState> MyItems = new List<ELVONEXMyItemState>();
+    public List<CYEMyItemState> MyItems = new List<CYEMyItemState>();
 
     //==========================================================================================================================================
 
@@ -96,7 +96,7 @@ public class ELVONEXCampaignState
     /// 合并
     /// </summary>
     /// <param name="state">传入的参数"状态"</param>
-    public bool Merge(ELVONEXCampaignState state)
+    public bool Merge(CYECampaignState state)
     {
         #region Can't Process
 
@@ -172,18 +172,18 @@ public class ELVONEXCampaignState
         if (VisitedBattles == null)
         {
             //那么new一个战斗列表
-            VisitedBattles = new List<ELVONEXBattleState>();
+            VisitedBattles = new List<CYEBattleState>();
         }
 
         if (state.VisitedBattles != null)
         {
             //遍历传入参数拥有的访问过的战斗列表
-            foreach (ELVONEXBattleState line in state.VisitedBattles)
+            foreach (CYEBattleState line in state.VisitedBattles)
             {
                 bool added = false;
 
                 //遍历当前对象拥有的 访问过的战斗列表
-                foreach (ELVONEXBattleState this_line in VisitedBattles)
+                foreach (CYEBattleState this_line in VisitedBattles)
                 {
                     //当前对象的某场战斗的名称编号长度大于0(非空)，且跟传入参数的某场战斗的名称编号相同，则...
                     if (this_line.NameID.Length > 0 && this_line.NameID == line.NameID)
@@ -215,18 +215,18 @@ public class ELVONEXCampaignState
         if (ShopItems == null)
         {
             //那么new一个 商店物品
-            ShopItems = new List<ELVONEXShopItemState>();
+            ShopItems = new List<CYEShopItemState>();
         }
 
         if (state.ShopItems != null)
         {
             //遍历传入参数的商店物品列表
-            foreach (ELVONEXShopItemState line in state.ShopItems)
+            foreach (CYEShopItemState line in state.ShopItems)
             {
                 bool added = false;
 
                 //遍历当前对象的 商店物品列表
-                foreach (ELVONEXShopItemState this_line in ShopItems)
+                foreach (CYEShopItemState this_line in ShopItems)
                 {
                     //传入参数的某个商店物品的名称编号 长度大于0(非空)，且跟当前对象的某个物品的名称编号相同...
                     if (line.NameID.Length > 0 && line.NameID == this_line.NameID)
@@ -258,17 +258,17 @@ public class ELVONEXCampaignState
         if (MyItems == null)
         {
             //那么new一个 我拥有的物品
-            MyItems = new List<ELVONEXMyItemState>();
+            MyItems = new List<CYEMyItemState>();
         }
 
         if (state.MyItems != null)
         {
             //遍历传入参数的 我拥有的物品列表
-            foreach (ELVONEXMyItemState line in state.MyItems)
+            foreach (CYEMyItemState line in state.MyItems)
             {
                 bool added = false;
 
-                foreach (ELVONEXMyItemState this_line in MyItems)
+                foreach (CYEMyItemState this_line in MyItems)
                 {
                     if (line.NameID.Length > 0 && line.NameID == this_line.NameID)
                     {

@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// 圆圈动画
 /// </summary>
-public class ELVONEXCircularAnimation : MonoBehaviour {
+public class CYECircularAnimation : MonoBehaviour {
 
 	/// <summary>
 	/// 初生延时
@@ -133,7 +133,7 @@ public class ELVONEXCircularAnimation : MonoBehaviour {
         TimeOfLife += Time.deltaTime;
 
         float need_radius = DefaultRadius;
-        if (GetComponent<ELVONEXEmoKid>()) {
+        if (GetComponent<CYEEmoKid>()) {
 
             Opacity = Mathf.Clamp(Opacity - Time.deltaTime, 0.0f, 1.0f);
             need_radius = DefaultRadius + (1.0f - Opacity);

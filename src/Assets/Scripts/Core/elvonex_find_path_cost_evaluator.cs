@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// 评估移动到指定瓷砖的代价
 /// </summary>
-public class ELVONEXFindPathCostEvaluator {
+public class CYEFindPathCostEvaluator {
 
 	//==========================================================================================================================================
 
@@ -14,7 +14,7 @@ public class ELVONEXFindPathCostEvaluator {
 	/// <param name="from">从顶点</param>
 	/// <param name="to">到顶点</param>
 	/// <returns>返回边是否是可能的,比如为true则表示是可能的,为false则表示是不可能的</returns>
-	public virtual bool IsEdgePossible (ELVONEXWalkingEdge edge, ELVONEXWalkingVertex from, ELVONEXWalkingVertex to)
+	public virtual bool IsEdgePossible (CYEWalkingEdge edge, CYEWalkingVertex from, CYEWalkingVertex to)
 	{
 		return true;
 	}
@@ -26,7 +26,7 @@ public class ELVONEXFindPathCostEvaluator {
 	/// <param name="from">从顶点</param>
 	/// <param name="to">到顶点</param>
 	/// <returns>边的开销</returns>
-	public virtual float CalculateEdgeCost (ELVONEXWalkingEdge edge, ELVONEXWalkingVertex from, ELVONEXWalkingVertex to)
+	public virtual float CalculateEdgeCost (CYEWalkingEdge edge, CYEWalkingVertex from, CYEWalkingVertex to)
 	{
 		return 1.0f;
 	}

@@ -3,24 +3,24 @@ using UnityEngine;
 /// <summary>
 /// 评估移动到指定瓷砖的代价(用于手指输入)
 /// </summary>
-public class ELVONEXFindPathCostEvaluatorForFinger : ELVONEXFindPathCostEvaluator {
+public class CYEFindPathCostEvaluatorForFinger : CYEFindPathCostEvaluator {
 
 	//==========================================================================================================================================
 
 	/// <summary>
 	/// 士兵(可以为空)
 	/// </summary>
-	public ELVONEXSquadController Squad;
+	public CYESquadController Squad;
 
 	/// <summary>
 	/// 手指(可以为空)
 	/// </summary>
-	public ELVONEXFingerDrawPath Finger;
+	public CYEFingerDrawPath Finger;
 
 	/// <summary>
 	/// 手指输入评估器(可以为空)
 	/// </summary>
-	public ELVONEXFindPathCostEvaluatorForInput CostEvaluatorForInput;
+	public CYEFindPathCostEvaluatorForInput CostEvaluatorForInput;
 
 	//==========================================================================================================================================
 
@@ -31,7 +31,7 @@ public class ELVONEXFindPathCostEvaluatorForFinger : ELVONEXFindPathCostEvaluato
 	/// <param name="from">从顶点</param>
 	/// <param name="to">到顶点</param>
 	/// <returns>返回边是否是可能的,比如为true则表示是可能的,为false则表示是不可能的</returns>
-	public override bool IsEdgePossible (ELVONEXWalkingEdge edge, ELVONEXWalkingVertex from, ELVONEXWalkingVertex to)
+	public override bool IsEdgePossible (CYEWalkingEdge edge, CYEWalkingVertex from, CYEWalkingVertex to)
 	{
 		#region Can't Process
 
@@ -47,7 +47,7 @@ public class ELVONEXFindPathCostEvaluatorForFinger : ELVONEXFindPathCostEvaluato
 			#region Check For Already Pressed Tiles
 
 			if (Finger) {
-                foreach (ELVONEXTileController tile in Finger.TilesList) {
+                foreach (CYETileController tile in Finger.TilesList) {
                     //已有的瓷砖之前不应该出现(除了第一个即是当前瓷砖）
                     if (edge.ConnectTo.Tile == tile && tile != Finger.TilesList[0]) {
                         return false;
@@ -69,7 +69,7 @@ public class ELVONEXFindPathCostEvaluatorForFinger : ELVONEXFindPathCostEvaluato
 	/// <param name="from">从顶点</param>
 	/// <param name="to">到顶点</param>
 	/// <returns>边的开销</returns>
-	public override float CalculateEdgeCost (ELVONEXWalkingEdge edge, ELVONEXWalkingVertex from, ELVONEXWalkingVertex to)
+	public override float CalculateEdgeCost (CYEWalkingEdge edge, CYEWalkingVertex from, CYEWalkingVertex to)
 	{
 		return CostEvaluatorForInput.CalculateEdgeCost (edge, from, to);
 	}

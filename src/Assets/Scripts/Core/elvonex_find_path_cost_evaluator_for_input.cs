@@ -3,14 +3,14 @@ using UnityEngine;
 /// <summary>
 /// 评估移动到指定瓷砖的代价(用于玩家输入)
 /// </summary>
-public class ELVONEXFindPathCostEvaluatorForInput : ELVONEXFindPathCostEvaluator {
+public class CYEFindPathCostEvaluatorForInput : CYEFindPathCostEvaluator {
 
 	//==========================================================================================================================================
 
 	/// <summary>
 	/// 士兵
 	/// </summary>
-	public ELVONEXSquadController Squad;
+	public CYESquadController Squad;
 
 	//==========================================================================================================================================
 
@@ -21,30 +21,30 @@ public class ELVONEXFindPathCostEvaluatorForInput : ELVONEXFindPathCostEvaluator
 	/// <param name="from">从顶点</param>
 	/// <param name="to">到顶点</param>
 	/// <returns>返回边是否是可能的,比如为true则表示是可能的,为false则表示是不可能的</returns>
-	public override bool IsEdgePossible (ELVONEXWalkingEdge edge, ELVONEXWalkingVertex from, ELVONEXWalkingVertex to)
+	public override bool IsEdgePossible (CYEWalkingEdge edge, CYEWalkingVertex from, CYEWalkingVertex to)
 	{
         //瓷砖不可进入
         if (edge.ConnectTo.Tile.Enterable == false) {
             return false;
         }
 
-        if (edge.ConnectTo.Tile != from.Tile && (ELVONEXWorldController.IsStoryMap || edge.ConnectTo.Tile != to.Tile)) { //Ignore to in storymap
+        if (edge.ConnectTo.Tile != from.Tile && (CYEWorldController.IsStoryMap || edge.ConnectTo.Tile != to.Tile)) { //Ignore to in storymap
 
             #region Squad Blocks Movement
 
             if (Squad && edge.ConnectTo.Tile.SquadsList.Count > 0) {
-                foreach (ELVONEXSquadController squad in edge.ConnectTo.Tile.SquadsList) {
+                foreach (CYESquadController squad in edge.ConnectTo.Tile.SquadsList) {
 
                     if (squad.People.Count <= 0) {
                         continue;
                     }
 
                     if (squad.People.Count > 0) {
-                        if (squad.Player != ELVONEX_PLAYER.NONE || squad.ThisDragon || !squad.IsDuringMovement || squad.MovementPath.Count <= 0 || squad.IsDuringCombat) {
+                        if (squad.Player != CYE_PLAYER.NONE || squad.ThisDragon || !squad.IsDuringMovement || squad.MovementPath.Count <= 0 || squad.IsDuringCombat) {
 
                             #region Not Following A Path
 
-                            if (!ELVONEXMainConfig.Get().InputSettings.CanMoveTroughSameType || squad.IsDuringCombat
+                            if (!CYEMainConfig.Get().InputSettings.CanMoveTroughSameType || squad.IsDuringCombat
                                     || squad.Player != Squad.Player || squad.SquadType != Squad.SquadType) {
                                 //不智能,但是给玩家直接的Feedback
                                 return false;
@@ -61,9 +61,9 @@ public class ELVONEXFindPathCostEvaluatorForInput : ELVONEXFindPathCostEvaluator
                         return false;
                     }
 
-                    if ((!ELVONEXMainConfig.Get().InputSettings.CanSendOversizePeopleCount) && !squad.CanMeleeWithHis
+                    if ((!CYEMainConfig.Get().InputSettings.CanSendOversizePeopleCount) && !squad.CanMeleeWithHis
                             && squad.Player == Squad.Player && squad.SquadType == Squad.SquadType
-                                && squad.PeopleHPSumValue + squad.InactivePeopleHPSumValue >= ELVONEXMainConfig.Get().GameplaySettings.PeopleCapPerSquad) {
+                                && squad.PeopleHPSumValue + squad.InactivePeopleHPSumValue >= CYEMainConfig.Get().GameplaySettings.PeopleCapPerSquad) {
                         return false;
                     }
 
@@ -84,7 +84,7 @@ public class ELVONEXFindPathCostEvaluatorForInput : ELVONEXFindPathCostEvaluator
 	/// <param name="from">从顶点</param>
 	/// <param name="to">到顶点</param>
 	/// <returns>边的开销</returns>
-	public override float CalculateEdgeCost (ELVONEXWalkingEdge edge, ELVONEXWalkingVertex from, ELVONEXWalkingVertex to)
+	public override float CalculateEdgeCost (CYEWalkingEdge edge, CYEWalkingVertex from, CYEWalkingVertex to)
 	{
 		#region Variables
 
@@ -106,10 +106,10 @@ public class ELVONEXFindPathCostEvaluatorForInput : ELVONEXFindPathCostEvaluator
 		#region Morphing Tile(If We're A Squad Controller)
 
 		//如果地形变形尚未完成，尽量不要通过它
-		if (is_squad && (!ELVONEXMainConfig.Get().GameplaySettings.CanMoveFromEnemyToEnemyTile) && !Squad.AlwaysCanMoveOnAllTiles 
-				&& edge.ConnectFrom.Tile.Player != ELVONEX_PLAYER.NEUTRAL 
+		if (is_squad && (!CYEMainConfig.Get().GameplaySettings.CanMoveFromEnemyToEnemyTile) && !Squad.AlwaysCanMoveOnAllTiles 
+				&& edge.ConnectFrom.Tile.Player != CYE_PLAYER.NEUTRAL 
 			       && edge.ConnectFrom.Tile.Player != Squad.Player
-				    && edge.ConnectTo.Tile.Player != ELVONEX_PLAYER.NEUTRAL 
+				    && edge.ConnectTo.Tile.Player != CYE_PLAYER.NEUTRAL 
 				       && edge.ConnectTo.Tile.Player != Squad.Player) {
 
 			#region Morphing And Enemies
@@ -142,7 +142,7 @@ public class ELVONEXFindPathCostEvaluatorForInput : ELVONEXFindPathCostEvaluator
 				if (edge.ConnectFrom.Tile.Player != Squad.Player) {
 
 					//如果，我走向自己的或中立的领地，则减去enter tile cost,让我走
-					if (edge.ConnectTo.Tile.Player == Squad.Player || edge.ConnectTo.Tile.Player == ELVONEX_PLAYER.NEUTRAL) {
+					if (edge.ConnectTo.Tile.Player == Squad.Player || edge.ConnectTo.Tile.Player == CYE_PLAYER.NEUTRAL) {
 						ret -= 0.5f;
 						is_entering = true;
 					}
@@ -153,7 +153,7 @@ public class ELVONEXFindPathCostEvaluatorForInput : ELVONEXFindPathCostEvaluator
 				if (!is_entering && edge.ConnectTo.Tile.Player != Squad.Player) {
 
 					//如果，我是从己方或中立的领地走出，则增加 the "Leave Cost"
-					if (edge.ConnectFrom.Tile.Player == Squad.Player || edge.ConnectFrom.Tile.Player == ELVONEX_PLAYER.NEUTRAL) {
+					if (edge.ConnectFrom.Tile.Player == Squad.Player || edge.ConnectFrom.Tile.Player == CYE_PLAYER.NEUTRAL) {
 						ret += 0.5f;
 					}
 				}
@@ -168,7 +168,7 @@ public class ELVONEXFindPathCostEvaluatorForInput : ELVONEXFindPathCostEvaluator
 
 				//如果附近有对方的同类部队，增加开销
 				if (edge.ConnectTo.Tile.SquadsList.Count > 0) {
-					foreach (ELVONEXSquadController squad in edge.ConnectTo.Tile.SquadsList) {
+					foreach (CYESquadController squad in edge.ConnectTo.Tile.SquadsList) {
 
 						if (squad.People.Count <= 0) {
 							continue;
@@ -195,7 +195,7 @@ public class ELVONEXFindPathCostEvaluatorForInput : ELVONEXFindPathCostEvaluator
 
 			{
                 if (edge.ConnectTo.Tile.SquadsWithDistantAttackList.Count > 0) {
-                    foreach (ELVONEXSquadController squad in edge.ConnectTo.Tile.SquadsWithDistantAttackList) {
+                    foreach (CYESquadController squad in edge.ConnectTo.Tile.SquadsWithDistantAttackList) {
                         if ((squad.Player != Squad.Player)) {
                             if (squad.SquadTile != to.Tile) { //临时子弹轨迹不会被遮挡
                                 if (squad.HelperDistantAttacks.BlockDistantAttackTarget) {

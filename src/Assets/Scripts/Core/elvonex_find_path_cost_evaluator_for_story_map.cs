@@ -3,14 +3,14 @@ using UnityEngine;
 /// <summary>
 /// 评估移动到指定瓷砖的代价(用于剧情地图)
 /// </summary>
-public class ELVONEXFindPathCostEvaluatorForStoryMap : ELVONEXFindPathCostEvaluator {
+public class CYEFindPathCostEvaluatorForStoryMap : CYEFindPathCostEvaluator {
 
 	//==========================================================================================================================================
 
 	/// <summary>
 	/// 士兵(可以为空)
 	/// </summary>
-	public ELVONEXSquadController Squad;
+	public CYESquadController Squad;
 
 	//==========================================================================================================================================
 
@@ -21,13 +21,13 @@ public class ELVONEXFindPathCostEvaluatorForStoryMap : ELVONEXFindPathCostEvalua
 	/// <param name="from">从顶点</param>
 	/// <param name="to">到顶点</param>
 	/// <returns>返回边是否是可能的,比如为true则表示是可能的,为false则表示是不可能的</returns>
-	public override bool IsEdgePossible (ELVONEXWalkingEdge edge, ELVONEXWalkingVertex from, ELVONEXWalkingVertex to)
+	public override bool IsEdgePossible (CYEWalkingEdge edge, CYEWalkingVertex from, CYEWalkingVertex to)
 	{
-        if (edge.ConnectTo.Tile == from.Tile || (!ELVONEXWorldController.IsStoryMap && edge.ConnectTo.Tile == to.Tile)) { //世界地图中目标瓷砖总是可以进入
+        if (edge.ConnectTo.Tile == from.Tile || (!CYEWorldController.IsStoryMap && edge.ConnectTo.Tile == to.Tile)) { //世界地图中目标瓷砖总是可以进入
             return true;
         }
 
-        if (Squad && ELVONEXWorldController.IsStoryMap && ELVONEXWorldController.Get().StoryMapController && (!ELVONEXWorldController.Get().StoryMapController.CanEnterTile(edge.ConnectFrom.Tile, edge.ConnectTo.Tile, Squad))) {
+        if (Squad && CYEWorldController.IsStoryMap && CYEWorldController.Get().StoryMapController && (!CYEWorldController.Get().StoryMapController.CanEnterTile(edge.ConnectFrom.Tile, edge.ConnectTo.Tile, Squad))) {
             return false;
         }
 
@@ -41,7 +41,7 @@ public class ELVONEXFindPathCostEvaluatorForStoryMap : ELVONEXFindPathCostEvalua
 	/// <param name="from">从顶点</param>
 	/// <param name="to">到顶点</param>
 	/// <returns>边的开销</returns>
-	public override float CalculateEdgeCost (ELVONEXWalkingEdge edge, ELVONEXWalkingVertex from, ELVONEXWalkingVertex to)
+	public override float CalculateEdgeCost (CYEWalkingEdge edge, CYEWalkingVertex from, CYEWalkingVertex to)
 	{
 		#region Variables
 
@@ -64,7 +64,7 @@ public class ELVONEXFindPathCostEvaluatorForStoryMap : ELVONEXFindPathCostEvalua
 
 			#region To Boundary
 
-            if (edge.ConnectTo.Tile.Player != Squad.Player && (!ELVONEXWorldController.IsStoryMap)) { //e.g. To Boundary in Worldmap
+            if (edge.ConnectTo.Tile.Player != Squad.Player && (!CYEWorldController.IsStoryMap)) { //e.g. To Boundary in Worldmap
 				ret++;
 			}
 

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 /// 游戏状态
 /// </summary>
 [System.Serializable]
-public class ELVONEXGameState
+public class CYEGameState
 {
 
     //==========================================================================================================================================
@@ -38,7 +38,7 @@ public class ELVONEXGameState
     /// <summary>
     /// 年鉴的状态
     /// </summary>
-    public ELVONEXAlmanachState AlmanachState = new ELVONEXAlmanachState();
+    public CYEAlmanachState AlmanachState = new CYEAlmanachState();
 
     /// <summary>
     /// 首次通过手指平稳控制
@@ -56,12 +56,12 @@ public class ELVONEXGameState
     /// <summary>
     /// 已访问的活动列表
     /// </summary>
-    public List<ELVONEXCampaignState> VisitedCampaigns = new List<ELVONEXCampaignState>();
+    public List<CYECampaignState> VisitedCampaigns = new List<CYECampaignState>();
 
     /// <summary>
     /// 游戏统计信息
     /// </summary>
-    public ELVONEXGameplayStatistics GlobalStatistics = new ELVONEXGameplayStatistics();
+    public CYEGameplayStatistics GlobalStatistics = new CYEGameplayStatistics();
 
     /// <summary>
     /// SFX Volume(声音的音量)
@@ -89,7 +89,7 @@ public class ELVONEXGameState
     /// 合并
     /// </summary>
     /// <param name="state">传入的参数"状态"</param>
-    public bool Merge(ELVONEXGameState state)
+    public bool Merge(CYEGameState state)
     {
         #region Can't Process
 
@@ -139,7 +139,7 @@ public class ELVONEXGameState
 
         if (AlmanachState == null)
         {
-            AlmanachState = new ELVONEXAlmanachState();
+            AlmanachState = new CYEAlmanachState();
         }
 
         if (state.AlmanachState != null)
@@ -202,16 +202,16 @@ public class ELVONEXGameState
 
         if (VisitedCampaigns == null)
         {
-            VisitedCampaigns = new List<ELVONEXCampaignState>();
+            VisitedCampaigns = new List<CYECampaignState>();
         }
 
         if (state.VisitedCampaigns != null)
         {
-            foreach (ELVONEXCampaignState line in state.VisitedCampaigns)
+            foreach (CYECampaignState line in state.VisitedCampaigns)
             {
                 bool added = false;
 
-                foreach (ELVONEXCampaignState this_line in VisitedCampaigns)
+                foreach (CYECampaignState this_line in VisitedCampaigns)
                 {
                     if (this_line.NameID.Length > 0 && this_line.NameID == line.NameID)
                     {
@@ -237,7 +237,7 @@ public class ELVONEXGameState
 
         if (GlobalStatistics == null)
         {
-            GlobalStatistics = new ELVONEXGameplayStatistics();
+            GlobalStatistics = new CYEGameplayStatistics();
         }
 
         if (state.GlobalStatistics != null)

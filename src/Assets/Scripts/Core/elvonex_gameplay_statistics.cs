@@ -4,7 +4,7 @@ using UnityEngine;
 /// 游戏玩法统计
 /// </summary>
 [System.Serializable]
-public class ELVONEXGameplayStatistics {
+public class CYEGameplayStatistics {
 
 	//==========================================================================================================================================
 
@@ -59,7 +59,7 @@ public class ELVONEXGameplayStatistics {
 	/// 合并
 	/// </summary>
 	/// <param name="stat">Stat.</param>
-	public bool Merge(ELVONEXGameplayStatistics stat)
+	public bool Merge(CYEGameplayStatistics stat)
 	{
 		if (stat == null) {
 			return false;

@@ -4,7 +4,7 @@ using UnityEngine;
 /// 任务目标的状态
 /// </summary>
 [System.Serializable]
-public class ELVONEXMissionGoalState {
+public class CYEMissionGoalState {
 
 	//==========================================================================================================================================
 

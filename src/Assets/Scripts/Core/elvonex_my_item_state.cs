@@ -4,7 +4,7 @@ using UnityEngine;
 /// 我的物品的状态
 /// </summary>
 [System.Serializable]
-public class ELVONEXMyItemState {
+public class CYEMyItemState {
 
 	//==========================================================================================================================================
 
@@ -24,7 +24,7 @@ public class ELVONEXMyItemState {
 	/// 合并
 	/// </summary>
 	/// <param name="item">Item.</param>
-	public bool Merge(ELVONEXMyItemState item)
+	public bool Merge(CYEMyItemState item)
 	{
 		#region Can't Process
 

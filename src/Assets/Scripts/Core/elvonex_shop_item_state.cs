@@ -4,7 +4,7 @@ using UnityEngine;
 /// 商店物品的状态
 /// </summary>
 [System.Serializable]
-public class ELVONEXShopItemState {
+public class CYEShopItemState {
 
 	//==========================================================================================================================================
 
@@ -29,7 +29,7 @@ public class ELVONEXShopItemState {
 	/// 合并
 	/// </summary>
 	/// <param name="item">Item.</param>
-	public bool Merge(ELVONEXShopItemState item)
+	public bool Merge(CYEShopItemState item)
 	{
 		#region Can't Process
 

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-public class ELVONEXMySetupController : MonoBehaviour
+public class CYEMySetupController : MonoBehaviour
 {
     public int AvailableCount = 0;
     bool CanBeClicked = false;
@@ -49,26 +49,26 @@ public class ELVONEXMySetupController : MonoBehaviour
     {
         bool set_prefab = false;
 
-        if (ELVONEXMainSetupPhaseController.Get() && ELVONEXMainSetupPhaseController.Get().CurrentSelectedItemBox != this)
+        if (CYEMainSetupPhaseController.Get() && CYEMainSetupPhaseController.Get().CurrentSelectedItemBox != this)
         {
-            if (ELVONEXMainSetupPhaseController.Get().CurrentSelectedSlot && ELVONEXMainSetupPhaseController.Get().CurrentSelectedSlot.AssignedSetupPhaseItemData == null)
+            if (CYEMainSetupPhaseController.Get().CurrentSelectedSlot && CYEMainSetupPhaseController.Get().CurrentSelectedSlot.AssignedSetupPhaseItemData == null)
             {
                 set_prefab = true;
             }
-            if (ELVONEXMainSetupPhaseController.Get().CurrentSelectedSlot && ELVONEXMainSetupPhaseController.Get().CurrentSelectedSlot.AssignedSetupPhaseItemData != null && ELVONEXMainSetupPhaseController.Get().CurrentSelectedSlot.GetAssignedPrefab() != MySetupPrefab)
+            if (CYEMainSetupPhaseController.Get().CurrentSelectedSlot && CYEMainSetupPhaseController.Get().CurrentSelectedSlot.AssignedSetupPhaseItemData != null && CYEMainSetupPhaseController.Get().CurrentSelectedSlot.GetAssignedPrefab() != MySetupPrefab)
             {
                 set_prefab = true;
                 //Do not setup here count of prefabs because it will be recalculated after setup phase
-                ELVONEXMainSetupPhaseController.Get().CurrentSelectedSlot.AssignedSetupPhaseItemData.AvailableQuantity += ELVONEXMainSetupPhaseController.Get().CurrentSelectedSlot.GetQuantity();
-                ELVONEXMainSetupPhaseController.Get().CurrentSelectedSlot.SetQuantity(0);
+                CYEMainSetupPhaseController.Get().CurrentSelectedSlot.AssignedSetupPhaseItemData.AvailableQuantity += CYEMainSetupPhaseController.Get().CurrentSelectedSlot.GetQuantity();
+                CYEMainSetupPhaseController.Get().CurrentSelectedSlot.SetQuantity(0);
                 //Refresh item box
-                if (ELVONEXMainSetupPhaseController.Get().CurrentSelectedItemBox)
+                if (CYEMainSetupPhaseController.Get().CurrentSelectedItemBox)
                 {
-                    ELVONEXMainSetupPhaseController.Get().CurrentSelectedItemBox.SetCount(ELVONEXMainSetupPhaseController.Get().CurrentSelectedSlot.AssignedSetupPhaseItemData.AvailableQuantity);
+                    CYEMainSetupPhaseController.Get().CurrentSelectedItemBox.SetCount(CYEMainSetupPhaseController.Get().CurrentSelectedSlot.AssignedSetupPhaseItemData.AvailableQuantity);
                 }
             }
 
-            ELVONEXMainSetupPhaseController.Get().CurrentSelectedItemBox = this;
+            CYEMainSetupPhaseController.Get().CurrentSelectedItemBox = this;
         }
 
         SetName(MyName);
@@ -76,11 +76,11 @@ public class ELVONEXMySetupController : MonoBehaviour
         int ret_quantity = 0;
         if (set_prefab)
         {
-            ret_quantity = ELVONEXMainSetupPhaseController.Get().SetupSelectedSlot(MySetupPrefab, 999999);
+            ret_quantity = CYEMainSetupPhaseController.Get().SetupSelectedSlot(MySetupPrefab, 999999);
         }
         else
         {
-            ret_quantity = ELVONEXMainSetupPhaseController.Get().SetupSelectedSlot(MySetupPrefab, 0);
+            ret_quantity = CYEMainSetupPhaseController.Get().SetupSelectedSlot(MySetupPrefab, 0);
         }
         if (ret_quantity >= 0)
         {
@@ -105,17 +105,17 @@ public class ELVONEXMySetupController : MonoBehaviour
 
     void LateUpdate()
     {
-        if(MySelectable && ELVONEXMainSetupPhaseController.Get())
+        if(MySelectable && CYEMainSetupPhaseController.Get())
         {
             ColorBlock MyColorBlock = MySelectable.colors;
-            if(ELVONEXMainSetupPhaseController.Get().CurrentSelectedItemBox && ELVONEXMainSetupPhaseController.Get().CurrentSelectedItemBox == this)
+            if(CYEMainSetupPhaseController.Get().CurrentSelectedItemBox && CYEMainSetupPhaseController.Get().CurrentSelectedItemBox == this)
             {
                 MyColorBlock.normalColor = MyColorBlock.pressedColor;
                 MyColorBlock.highlightedColor = MyColorBlock.pressedColor;
             }
-            else if(ELVONEXMainSetupPhaseController.Get().CB_ItemBoxPrefab)
+            else if(CYEMainSetupPhaseController.Get().CB_ItemBoxPrefab)
             {
-                Selectable PrefabSelectable = ELVONEXMainSetupPhaseController.Get().CB_ItemBoxPrefab.GetComponent<Selectable>();
+                Selectable PrefabSelectable = CYEMainSetupPhaseController.Get().CB_ItemBoxPrefab.GetComponent<Selectable>();
                 if(PrefabSelectable)
                 {
                     MyColorBlock.normalColor = PrefabSelectable.colors.normalColor;
@@ -142,9 +142,9 @@ public class ELVONEXMySetupController : MonoBehaviour
 
     public void SetName(string new_name)
     {        
-        if(ELVONEXMainSetupPhaseController.Get() && ELVONEXMainSetupPhaseController.Get().CurrentSelectedItemBox == this)
+        if(CYEMainSetupPhaseController.Get() && CYEMainSetupPhaseController.Get().CurrentSelectedItemBox == this)
         {
-            MySetupNameTextElement = ELVONEXMainSetupPhaseController.Get().IB_ChoosenName;
+            MySetupNameTextElement = CYEMainSetupPhaseController.Get().IB_ChoosenName;
         }
         else
         {
@@ -177,7 +177,7 @@ public class ELVONEXMySetupController : MonoBehaviour
             MySetupAmountTextElement.text = my_string;
         }
 
-        if(ELVONEXMainSetupPhaseController.Get())
-            ELVONEXMainSetupPhaseController.Get().UpdateChoosenNumber(new_vis_count);
+        if(CYEMainSetupPhaseController.Get())
+            CYEMainSetupPhaseController.Get().UpdateChoosenNumber(new_vis_count);
     }
 }

@@ -2,16 +2,16 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 
-public class ELVONEXSetupPhaseButtonsController : MonoBehaviour
+public class CYESetupPhaseButtonsController : MonoBehaviour
 {
-    public ELVONEX_PLAYER Player = ELVONEX_PLAYER.NONE;
+    public CYE_PLAYER Player = CYE_PLAYER.NONE;
 
     [HideInInspector]
-    public ELVONEXMainSetupPhaseController.ELVONEXSetupPhaseItemData AssignedSetupPhaseItemData = null;
+    public CYEMainSetupPhaseController.CYESetupPhaseItemData AssignedSetupPhaseItemData = null;
     [HideInInspector]
-    public ELVONEXSetupSlotController ConnectedSetupSlotControllerFromMap = null;
+    public CYESetupSlotController ConnectedSetupSlotControllerFromMap = null;
     [HideInInspector]
-    public ELVONEXInventoryItemController MyInventoryItemController = null;
+    public CYEInventoryItemController MyInventoryItemController = null;
 
     bool IsVisible = false;
     int Quantity = 0;
@@ -21,7 +21,7 @@ public class ELVONEXSetupPhaseButtonsController : MonoBehaviour
 
     void Awake()
     {
-        MyInventoryItemController = GetComponent<ELVONEXInventoryItemController>();
+        MyInventoryItemController = GetComponent<CYEInventoryItemController>();
         MyButton = GetComponent<Button>();
         SetVisibleChildrens(false);
     }
@@ -33,17 +33,17 @@ public class ELVONEXSetupPhaseButtonsController : MonoBehaviour
             Player = MyInventoryItemController.MyItemsController.OwnerPlayer;
         }
 
-        if (ELVONEXMainSetupPhaseController.Get() && ELVONEXMainSetupPhaseController.Get().SetupPhasePanel.GetActive() && MyInventoryItemController)
+        if (CYEMainSetupPhaseController.Get() && CYEMainSetupPhaseController.Get().SetupPhasePanel.GetActive() && MyInventoryItemController)
         {
             SetName(MyInventoryItemController.GetItemName());
             AssignNewPrefab(MyInventoryItemController.ItemPrefab);
-            if (MyInventoryItemController.ItemPrefab && MyInventoryItemController.ItemPrefab.GetComponent<ELVONEXItem>())
+            if (MyInventoryItemController.ItemPrefab && MyInventoryItemController.ItemPrefab.GetComponent<CYEItem>())
             {
-                MyInventoryItemController.MaxAvailableCount = Mathf.Max(MyInventoryItemController.MaxAvailableCount, MyInventoryItemController.ItemPrefab.GetComponent<ELVONEXItem>().MaxQuantityToUsePerBattle);
+                MyInventoryItemController.MaxAvailableCount = Mathf.Max(MyInventoryItemController.MaxAvailableCount, MyInventoryItemController.ItemPrefab.GetComponent<CYEItem>().MaxQuantityToUsePerBattle);
             }
             if (MyInventoryItemController.MyItemsController)
             {
-                foreach (ELVONEXAvailableItemInfoData AvailableItemInfo in MyInventoryItemController.MyItemsController.AvailableItemsInBattle)
+                foreach (CYEAvailableItemInfoData AvailableItemInfo in MyInventoryItemController.MyItemsController.AvailableItemsInBattle)
                 {
                     if(AvailableItemInfo != null && AvailableItemInfo.ItemPrefab == MyInventoryItemController.ItemPrefab)
                     {
@@ -53,14 +53,14 @@ public class ELVONEXSetupPhaseButtonsController : MonoBehaviour
                     }
                 }
             }
-            if (MyInventoryItemController.ItemPrefab && MyInventoryItemController.ItemPrefab.GetComponent<ELVONEXItem>())
+            if (MyInventoryItemController.ItemPrefab && MyInventoryItemController.ItemPrefab.GetComponent<CYEItem>())
             {
-                MyInventoryItemController.AvailableCount = Mathf.Min(MyInventoryItemController.AvailableCount, MyInventoryItemController.ItemPrefab.GetComponent<ELVONEXItem>().MaxQuantityToUsePerBattle);
+                MyInventoryItemController.AvailableCount = Mathf.Min(MyInventoryItemController.AvailableCount, MyInventoryItemController.ItemPrefab.GetComponent<CYEItem>().MaxQuantityToUsePerBattle);
             }
             SetQuantity(MyInventoryItemController.AvailableCount);
-            ELVONEXMainSetupPhaseController.Get().CurrentSelectedSlot = this;
-            ELVONEXMainSetupPhaseController.Get().SetupSelectedSlot(MyInventoryItemController.ItemPrefab, 0);
-            ELVONEXMainSetupPhaseController.Get().CurrentSelectedSlot = null;
+            CYEMainSetupPhaseController.Get().CurrentSelectedSlot = this;
+            CYEMainSetupPhaseController.Get().SetupSelectedSlot(MyInventoryItemController.ItemPrefab, 0);
+            CYEMainSetupPhaseController.Get().CurrentSelectedSlot = null;
         }
 
         SetVisibleChildrens(false);
@@ -68,39 +68,39 @@ public class ELVONEXSetupPhaseButtonsController : MonoBehaviour
 
     public void OnReadyClick()
     {
-        ELVONEXMainSetupPhaseController.Get().ReadyAndStart(true);
+        CYEMainSetupPhaseController.Get().ReadyAndStart(true);
     }
 
     public void OnUISlotClick()
     {
-        if(Player != ELVONEXMainSetupPhaseController.Get().CurrentPlayer)
+        if(Player != CYEMainSetupPhaseController.Get().CurrentPlayer)
         {
             return;
         }
         IsVisible = !IsVisible;
 
         bool already_selected = false;
-        if(ELVONEXMainSetupPhaseController.Get().CurrentSelectedSlot == this)
+        if(CYEMainSetupPhaseController.Get().CurrentSelectedSlot == this)
         {
             already_selected = true;
             IsVisible = false;
         }
 
-        ELVONEXMainSetupPhaseController.Get().ClearCurrentSelection();
+        CYEMainSetupPhaseController.Get().ClearCurrentSelection();
 
         if (SetVisibleChildrens(IsVisible) && !already_selected)
         {
-            ELVONEXMainSetupPhaseController.Get().CurrentSelectedSlot = this;
+            CYEMainSetupPhaseController.Get().CurrentSelectedSlot = this;
             if(AssignedSetupPhaseItemData != null && AssignedSetupPhaseItemData.ShopItemLink != null)
             {
-                ELVONEXMainSetupPhaseController.Get().ShowChoiceBox(ELVONEXMainSetupPhaseController.Get().GetCategoryByObject(GetAssignedPrefab()));
+                CYEMainSetupPhaseController.Get().ShowChoiceBox(CYEMainSetupPhaseController.Get().GetCategoryByObject(GetAssignedPrefab()));
             }
         }
     }
 
     void LateUpdate()
     {
-        if (IsVisible && ELVONEXMainSetupPhaseController.Get().CurrentSelectedSlot != this)
+        if (IsVisible && CYEMainSetupPhaseController.Get().CurrentSelectedSlot != this)
         {
             SetVisibleChildrens(false);
             return;
@@ -122,7 +122,7 @@ public class ELVONEXSetupPhaseButtonsController : MonoBehaviour
             AssignedSetupPhaseItemData = null;
         }
 
-        if (ConnectedSetupSlotControllerFromMap && EventSystem.current.currentSelectedGameObject == this.gameObject && ELVONEXWorldController.Get().GetComponent<ELVONEXPadController>())
+        if (ConnectedSetupSlotControllerFromMap && EventSystem.current.currentSelectedGameObject == this.gameObject && CYEWorldController.Get().GetComponent<CYEPadController>())
         {
             ConnectedSetupSlotControllerFromMap.isHover = true;
         }
@@ -157,14 +157,14 @@ public class ELVONEXSetupPhaseButtonsController : MonoBehaviour
         bool squads_section = false;
         bool items_section = false;
         int max_items_in_bar = 0;        
-        ELVONEXItemsController MyItemsController = ELVONEXIngameUI.Get().GetItemsControllerForPlayer(Player);
+        CYEItemsController MyItemsController = CYEIngameUI.Get().GetItemsControllerForPlayer(Player);
         if(MyItemsController)
         {
             max_items_in_bar = MyItemsController.MaxItemsInBar;
         }
-        if(ELVONEXMainSetupPhaseController.Get())
+        if(CYEMainSetupPhaseController.Get())
         {
-            ELVONEXMainSetupPhaseController.ELVONEXSetupPhaseInventory MyInventory = ELVONEXMainSetupPhaseController.Get().GetInventoryForPlayer(Player);
+            CYEMainSetupPhaseController.CYESetupPhaseInventory MyInventory = CYEMainSetupPhaseController.Get().GetInventoryForPlayer(Player);
             if(MyInventory != null)
             {
                 buildings_section = MyInventory.GetItemsByCategory("buildings_category") != null;
@@ -193,7 +193,7 @@ public class ELVONEXSetupPhaseButtonsController : MonoBehaviour
         Transform[] ChildrintArray = gameObject.GetComponentsInChildren<Transform>(true);
         foreach (Transform ChildTransform in ChildrintArray)
         {
-            if(ChildTransform != transform && ChildTransform.parent == transform && ChildTransform.GetComponent<ELVONEXSetupPhaseUISlot>())
+            if(ChildTransform != transform && ChildTransform.parent == transform && ChildTransform.GetComponent<CYESetupPhaseUISlot>())
             {
                 if((!buildings_section && ChildTransform.name.Contains("Buildings")) || (!squads_section && ChildTransform.name.Contains("Squads")) || (!items_section && ChildTransform.name.Contains("Items")))
                 {
@@ -219,7 +219,7 @@ public class ELVONEXSetupPhaseButtonsController : MonoBehaviour
 
         if (available_slots == 1)
         {
-            ELVONEXSetupPhaseUISlot MySetupPhaseUISlot = first_available_slot.GetComponent<ELVONEXSetupPhaseUISlot>();
+            CYESetupPhaseUISlot MySetupPhaseUISlot = first_available_slot.GetComponent<CYESetupPhaseUISlot>();
             if (MySetupPhaseUISlot)
             {
                 MySetupPhaseUISlot.OnClick();
@@ -241,7 +241,7 @@ public class ELVONEXSetupPhaseButtonsController : MonoBehaviour
             ConnectedSetupSlotControllerFromMap.AssignNewPrefab(new_prefab);
         }
 
-        if (new_prefab && MyInventoryItemController && new_prefab.GetComponent<ELVONEXItem>() && new_prefab != MyInventoryItemController.ItemPrefab)
+        if (new_prefab && MyInventoryItemController && new_prefab.GetComponent<CYEItem>() && new_prefab != MyInventoryItemController.ItemPrefab)
         {
             MyInventoryItemController.Ini(new_prefab, null, Quantity);
         }

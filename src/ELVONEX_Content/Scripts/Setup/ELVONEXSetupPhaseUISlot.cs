@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-public class ELVONEXSetupPhaseUISlot : MonoBehaviour
+public class CYESetupPhaseUISlot : MonoBehaviour
 {
     public string ItemsCategoryToShow = string.Empty;
 
@@ -14,7 +14,7 @@ public class ELVONEXSetupPhaseUISlot : MonoBehaviour
     
     public void OnClick()
     {
-        ELVONEXMainSetupPhaseController.Get().ShowChoiceBox(ItemsCategoryToShow);
+        CYEMainSetupPhaseController.Get().ShowChoiceBox(ItemsCategoryToShow);
     }
 
     void Update()

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class ELVONEXSetupSlotController : ELVONEXStaticObjectController
+public class CYESetupSlotController : CYEStaticObjectController
 {
     [HideInInspector]
     public Sprite NewSprite = null;
@@ -25,7 +25,7 @@ public class ELVONEXSetupSlotController : ELVONEXStaticObjectController
     void Start()
     {
         base.Start();
-        transform.position = ELVONEXWorldController.Get().SnapToEveryTile(gameObject.transform.position);
+        transform.position = CYEWorldController.Get().SnapToEveryTile(gameObject.transform.position);
 
         TextMesh[] AllTextElements = GetComponentsInChildren<TextMesh>();
         foreach (TextMesh text_element in AllTextElements)
@@ -51,20 +51,20 @@ public class ELVONEXSetupSlotController : ELVONEXStaticObjectController
     
     void OnEnable()
     {
-        ELVONEXWorldController.Get().AllSetupSlots.Add(this);
+        CYEWorldController.Get().AllSetupSlots.Add(this);
     }
 
     void OnDisable()
     {
-        if (ELVONEXWorldController.Get())
+        if (CYEWorldController.Get())
         {
-            ELVONEXWorldController.Get().AllSetupSlots.Remove(this);
+            CYEWorldController.Get().AllSetupSlots.Remove(this);
         }
     }
 
     void Update()
     {
-        if (!ELVONEXMainSetupPhaseController.Get())
+        if (!CYEMainSetupPhaseController.Get())
         {
             return;
         }
@@ -91,7 +91,7 @@ public class ELVONEXSetupSlotController : ELVONEXStaticObjectController
             BlinkingDelta -= 1f;
         }
         float alpha = 1f;
-        bool is_slot_selected_but_not_this = (ELVONEXMainSetupPhaseController.Get().CurrentSelectedSlot != null && !isSelected);
+        bool is_slot_selected_but_not_this = (CYEMainSetupPhaseController.Get().CurrentSelectedSlot != null && !isSelected);
 
         if (isSelected)
         {
@@ -108,7 +108,7 @@ public class ELVONEXSetupSlotController : ELVONEXStaticObjectController
 
         BlinkingDelta += Time.unscaledDeltaTime * 0.8f;
 
-        if(MyTile.Player != ELVONEXMainSetupPhaseController.Get().CurrentPlayer)
+        if(MyTile.Player != CYEMainSetupPhaseController.Get().CurrentPlayer)
         {
             if (MyRenderer.enabled)
             {

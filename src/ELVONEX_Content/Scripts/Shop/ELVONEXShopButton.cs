@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 
-public class ELVONEXShopButton : MonoBehaviour
+public class CYEShopButton : MonoBehaviour
 {
     [HideInInspector]
     public string TargetItemID;
@@ -32,9 +32,9 @@ public class ELVONEXShopButton : MonoBehaviour
 
     public void OnClick()
     {
-        if(ELVONEXShopUI.Get())
+        if(CYEShopUI.Get())
         {
-            ELVONEXShopUI.Get().ShowShop(TargetItemID);
+            CYEShopUI.Get().ShowShop(TargetItemID);
         }
     }
 }

@@ -1,7 +1,7 @@
 using UnityEngine;
 using I2.Loc;
 
-public class ELVONEXShopCategory : MonoBehaviour
+public class CYEShopCategory : MonoBehaviour
 {
     public string NameID;
     public string Name; //Name of category

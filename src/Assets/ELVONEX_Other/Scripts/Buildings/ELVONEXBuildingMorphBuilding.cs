@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using UnityEngine;
 
 
-public class ELVONEXBuildingMorphBuilding : ELVONEXStaticObjectController {
+public class CYEBuildingMorphBuilding : CYEStaticObjectController {
 
 	public GameObject DestBuildingPrefab;
-	public ELVONEXResourcesInfoData[] ResourcesCost;
-	private ELVONEXResourcesInfoData[] RemainingResourcesCost;
+	public CYEResourcesInfoData[] ResourcesCost;
+	private CYEResourcesInfoData[] RemainingResourcesCost;
 	private float BuildingTimer = 0f;
 	private float PrevBuildingTimer = 0f;
 	[HideInInspector]
@@ -28,7 +28,7 @@ public class ELVONEXBuildingMorphBuilding : ELVONEXStaticObjectController {
 
     private void Start() {
 		base.Start();
-		RemainingResourcesCost = new ELVONEXResourcesInfoData[ResourcesCost.Length];
+		RemainingResourcesCost = new CYEResourcesInfoData[ResourcesCost.Length];
 		for(int i=0; i<ResourcesCost.Length; i++){
 			RemainingResourcesCost[i] = ResourcesCost[i];
 		}
@@ -45,7 +45,7 @@ public class ELVONEXBuildingMorphBuilding : ELVONEXStaticObjectController {
 		}
 
 		if(BuildPostObject){
-			if(!ELVONEXMainResourcesController.Get() || !ELVONEXMainResourcesController.Get().enabled){
+			if(!CYEMainResourcesController.Get() || !CYEMainResourcesController.Get().enabled){
 				BuildPostObject.SetActive(false);
 			}
 		}
@@ -64,7 +64,7 @@ public class ELVONEXBuildingMorphBuilding : ELVONEXStaticObjectController {
 
     private void Update() {
 		bool ForceEnding = false;
-		if(ELVONEXNetArmyController.Get() && ELVONEXNetArmyController.Get().Player==MyTile.Player){
+		if(CYENetArmyController.Get() && CYENetArmyController.Get().Player==MyTile.Player){
 			ForceEnding = true;
 			if(BuildPostObject){
 				BuildPostObject.SetActive(false);
@@ -74,8 +74,8 @@ public class ELVONEXBuildingMorphBuilding : ELVONEXStaticObjectController {
 
 		bool WasSomeEnemySquad = false; 
 		for(int i=0; i<MyTile.SquadsList.Count; i++){
-			ELVONEXSquadController NextSquad = MyTile.SquadsList[i];
-			if(NextSquad.GetComponent<ELVONEXSquadDragonBoss>()){
+			CYESquadController NextSquad = MyTile.SquadsList[i];
+			if(NextSquad.GetComponent<CYESquadDragonBoss>()){
 				return;
 			}
 			if(NextSquad.Player != MyTile.Player
@@ -93,15 +93,15 @@ public class ELVONEXBuildingMorphBuilding : ELVONEXStaticObjectController {
 			return;
 		}
 
-		ELVONEXSquadController ActiveSquad = null;
-		foreach(ELVONEXSquadController NextSquad in MyTile.SquadsList){
+		CYESquadController ActiveSquad = null;
+		foreach(CYESquadController NextSquad in MyTile.SquadsList){
 			if(NextSquad && !NextSquad.CanMeleeWithHis){
 				ActiveSquad = NextSquad;
 				break;
 			}
 		}
 		if(ActiveSquad){
-			ELVONEXSquadDistantAttacks ActiveDA = ActiveSquad.GetActiveDistantAttacks ();
+			CYESquadDistantAttacks ActiveDA = ActiveSquad.GetActiveDistantAttacks ();
 			if(ActiveDA && ActiveDA.IsDuringDistantAttack()){
 				BuildingTimer = 0f;
 				WaitingCounterToStartBuilding = 0f;
@@ -110,13 +110,13 @@ public class ELVONEXBuildingMorphBuilding : ELVONEXStaticObjectController {
 			}
 		}
 
-		bool HasMainResourcesController = ELVONEXMainResourcesController.Get() && ELVONEXMainResourcesController.Get().isActiveAndEnabled;
+		bool HasMainResourcesController = CYEMainResourcesController.Get() && CYEMainResourcesController.Get().isActiveAndEnabled;
 		bool BuildTimerAdded = false;
 
-		if(MyTile.Player == ELVONEX_PLAYER.NEUTRAL || MyTile.Player == ActiveSquad.Player){
+		if(MyTile.Player == CYE_PLAYER.NEUTRAL || MyTile.Player == ActiveSquad.Player){
 
-			List<ELVONEXResourcesInfoData> ResourcesList = (ActiveSquad.Player==ELVONEX_PLAYER.PLAYER1 ? 
-				ELVONEXMainResourcesController.Get().ResourcesQuantityForPlayer1 : ELVONEXMainResourcesController.Get().ResourcesQuantityForPlayer2);
+			List<CYEResourcesInfoData> ResourcesList = (ActiveSquad.Player==CYE_PLAYER.PLAYER1 ? 
+				CYEMainResourcesController.Get().ResourcesQuantityForPlayer1 : CYEMainResourcesController.Get().ResourcesQuantityForPlayer2);
 
 			bool WasSomeResourcesChange = false;
 			if(JustBegan){
@@ -130,17 +130,17 @@ public class ELVONEXBuildingMorphBuilding : ELVONEXStaticObjectController {
 				bool CanBuild = true;
 
 				//Are there any other limitation, to begin building ?
-				if(ELVONEXMainResourcesController.Get().BuildingOnlyIfHasASetOfResources){
+				if(CYEMainResourcesController.Get().BuildingOnlyIfHasASetOfResources){
 					if(ForceEnding){
 						CanBuild = false;
 					}else{
 						for(int i=0; i<RemainingResourcesCost.Length; i++){
 							//Do we have these resource in the main resourc controller ?
-							bool HasThisResource = ELVONEXMainResourcesController.Get().IsResourceInScene(ResourcesCost[i].Type);
+							bool HasThisResource = CYEMainResourcesController.Get().IsResourceInScene(ResourcesCost[i].Type);
 
 							if(HasThisResource && HasMainResourcesController){
 								bool HasNotEnoughResource = false;
-								foreach(ELVONEXResourcesInfoData NextStored in ResourcesList){
+								foreach(CYEResourcesInfoData NextStored in ResourcesList){
 									if(NextStored.Type.Equals(ResourcesCost[i].Type)){
 										if(NextStored.Quantity<ResourcesCost[i].Quantity){
 											//Not have set of resources, second chance to reset waiting counter
@@ -157,7 +157,7 @@ public class ELVONEXBuildingMorphBuilding : ELVONEXStaticObjectController {
 							}
 						}
 
-						if(WaitingCounterToStartBuilding<ELVONEXMainResourcesController.Get().WaitingTimeToStartBuilding){
+						if(WaitingCounterToStartBuilding<CYEMainResourcesController.Get().WaitingTimeToStartBuilding){
 							CanBuild = false;
 						}
 						WaitingCounterToStartBuilding += Time.deltaTime;
@@ -182,7 +182,7 @@ public class ELVONEXBuildingMorphBuilding : ELVONEXStaticObjectController {
 								}
 
 
-								if(BuildingTimer>= ELVONEXMainConfig.Get().GameplaySettings.BuildingSinglePersonCostTimeInterval){
+								if(BuildingTimer>= CYEMainConfig.Get().GameplaySettings.BuildingSinglePersonCostTimeInterval){
 									SingleStepResourceDecrP1P2 = Mathf.Min(RemainingResourcesCost[i].Quantity, 
 										ActiveSquad.PeopleHPSumValue);
 									SingleStepResourceDecrP1P2 = Mathf.Min(SingleStepResourceDecrP1P2, 1f);
@@ -196,10 +196,10 @@ public class ELVONEXBuildingMorphBuilding : ELVONEXStaticObjectController {
 
 							}else{
 								//Use resources
-								bool HasThisResource = ELVONEXMainResourcesController.Get().IsResourceInScene(ResourcesCost[i].Type);
+								bool HasThisResource = CYEMainResourcesController.Get().IsResourceInScene(ResourcesCost[i].Type);
 
 								if(HasThisResource && HasMainResourcesController){
-									foreach(ELVONEXResourcesInfoData NextStored in ResourcesList){
+									foreach(CYEResourcesInfoData NextStored in ResourcesList){
 										if(NextStored.Type.Equals(ResourcesCost[i].Type)
 											&& NextStored.Quantity>0){
 											ThisReasource = true;
@@ -208,7 +208,7 @@ public class ELVONEXBuildingMorphBuilding : ELVONEXStaticObjectController {
 												BuildTimerAdded = true;
 											}
 
-											if(BuildingTimer>= ELVONEXMainConfig.Get().GameplaySettings.BuildingSinglePersonCostTimeInterval){
+											if(BuildingTimer>= CYEMainConfig.Get().GameplaySettings.BuildingSinglePersonCostTimeInterval){
 												SingleStepResourceDecrP1P2 = Mathf.Min(RemainingResourcesCost[i].Quantity, NextStored.Quantity);
 												SingleStepResourceDecrP1P2 = Mathf.Min(SingleStepResourceDecrP1P2, 1f);
 												if(!ForceEnding){
@@ -231,7 +231,7 @@ public class ELVONEXBuildingMorphBuilding : ELVONEXStaticObjectController {
 										BuildTimerAdded = true;
 									}
 
-									if(BuildingTimer>= ELVONEXMainConfig.Get().GameplaySettings.BuildingSinglePersonCostTimeInterval){
+									if(BuildingTimer>= CYEMainConfig.Get().GameplaySettings.BuildingSinglePersonCostTimeInterval){
 										SingleStepResourceDecrP1P2 = Mathf.Min(RemainingResourcesCost[i].Quantity, 1f);
 										WasSomeBuilding = true;
 										//x1 nomatter of time delta building gets, do reduce resources by 1
@@ -255,8 +255,8 @@ public class ELVONEXBuildingMorphBuilding : ELVONEXStaticObjectController {
 						//Start combat on people
 						if(!ForceEnding){
 							ActiveSquad.SetCombatForAllPeople(true);
-							if(ELVONEXNetArmyController.Get()){
-								ELVONEXNetArmyController.Get().StartBuilding(ActiveSquad);
+							if(CYENetArmyController.Get()){
+								CYENetArmyController.Get().StartBuilding(ActiveSquad);
 							}
 						}
 					}
@@ -264,7 +264,7 @@ public class ELVONEXBuildingMorphBuilding : ELVONEXStaticObjectController {
 
 
 				if(WasSomeBuilding){
-					BuildingTimer -= ELVONEXMainConfig.Get().GameplaySettings.BuildingSinglePersonCostTimeInterval;
+					BuildingTimer -= CYEMainConfig.Get().GameplaySettings.BuildingSinglePersonCostTimeInterval;
 				}
 
 
@@ -284,10 +284,10 @@ public class ELVONEXBuildingMorphBuilding : ELVONEXStaticObjectController {
 
 
 					if(!BuildingSound){
-						BuildingSound = ELVONEXSoundManager.Get().SpawnSound(ELVONEXMainConfig.Get().AudioSettings.BuildingSound, 
+						BuildingSound = CYESoundManager.Get().SpawnSound(CYEMainConfig.Get().AudioSettings.BuildingSound, 
 							gameObject.transform.position, 1f, true, false, 0f, 0f, string.Empty, true, false);
 						if(BuildingSound){
-							BuildingSound.GetComponent<ELVONEXSoundObject>().FadeOutSpeed = 5f;
+							BuildingSound.GetComponent<CYESoundObject>().FadeOutSpeed = 5f;
 						}
 					}
 
@@ -297,8 +297,8 @@ public class ELVONEXBuildingMorphBuilding : ELVONEXStaticObjectController {
 					//Should finish building ?
 					if(FinishingBuilding){
 						if(!ForceEnding){
-							if(ELVONEXNetArmyController.Get()){
-								ELVONEXNetArmyController.Get().FinishBuilding(MyTile.BuildingOnTile, ActiveSquad);
+							if(CYENetArmyController.Get()){
+								CYENetArmyController.Get().FinishBuilding(MyTile.BuildingOnTile, ActiveSquad);
 							}
 							FinishBuilding(ActiveSquad);
 						}
@@ -307,8 +307,8 @@ public class ELVONEXBuildingMorphBuilding : ELVONEXStaticObjectController {
 				}else if(!ThisReasource && !BuildTimerAdded && !ForceEnding){
 
 					ActiveSquad.SetCombatForAllPeople(false);
-					if(ELVONEXNetArmyController.Get()){
-						ELVONEXNetArmyController.Get().StopBuilding(ActiveSquad);
+					if(CYENetArmyController.Get()){
+						CYENetArmyController.Get().StopBuilding(ActiveSquad);
 					}
 
 					//Stop combat on people
@@ -321,9 +321,9 @@ public class ELVONEXBuildingMorphBuilding : ELVONEXStaticObjectController {
 			}
 
 			if(WasSomeResourcesChange){
-				if(ELVONEXIngameUI.Get()){
-					ELVONEXIngameUI.Get().UpdateResourcesSlots(ELVONEX_PLAYER.PLAYER1);
-					ELVONEXIngameUI.Get().UpdateResourcesSlots(ELVONEX_PLAYER.PLAYER2);
+				if(CYEIngameUI.Get()){
+					CYEIngameUI.Get().UpdateResourcesSlots(CYE_PLAYER.PLAYER1);
+					CYEIngameUI.Get().UpdateResourcesSlots(CYE_PLAYER.PLAYER2);
 				}
 			}
 
@@ -335,14 +335,14 @@ public class ELVONEXBuildingMorphBuilding : ELVONEXStaticObjectController {
 
     }
 
-	public void FinishBuilding(ELVONEXSquadController squad){
+	public void FinishBuilding(CYESquadController squad){
 		GameObject NewScriptsContainer = Instantiate(DestBuildingPrefab, gameObject.transform.position, gameObject.transform.rotation) as GameObject;
 		NewScriptsContainer.transform.parent = gameObject.transform.parent;
 
 		Destroy(gameObject);
 
 
-        ELVONEXBuildingController NewBuilding = NewScriptsContainer.GetComponent<ELVONEXBuildingController>();
+        CYEBuildingController NewBuilding = NewScriptsContainer.GetComponent<CYEBuildingController>();
 
 		//select helper controller and force start
 		if(NewBuilding){
@@ -352,8 +352,8 @@ public class ELVONEXBuildingMorphBuilding : ELVONEXStaticObjectController {
 
 			//Init other children components
 
-			ELVONEXStaticObjectController[] OtherVisions = NewScriptsContainer.GetComponents<ELVONEXStaticObjectController>();
-			foreach(ELVONEXStaticObjectController NextChild in OtherVisions){
+			CYEStaticObjectController[] OtherVisions = NewScriptsContainer.GetComponents<CYEStaticObjectController>();
+			foreach(CYEStaticObjectController NextChild in OtherVisions){
 				NextChild.ForceStart();
 
 			}
@@ -363,19 +363,19 @@ public class ELVONEXBuildingMorphBuilding : ELVONEXStaticObjectController {
 		}
 
 
-		if(ELVONEXMainConfig.Get().GraphicsSettings.BuildingFinishEffectPrefab != null){
-			GameObject EffectGameObject = (GameObject)Instantiate(ELVONEXMainConfig.Get().GraphicsSettings.BuildingFinishEffectPrefab, transform.position, transform.rotation);
+		if(CYEMainConfig.Get().GraphicsSettings.BuildingFinishEffectPrefab != null){
+			GameObject EffectGameObject = (GameObject)Instantiate(CYEMainConfig.Get().GraphicsSettings.BuildingFinishEffectPrefab, transform.position, transform.rotation);
 		}
 
-		ELVONEXSoundManager.Get().SpawnRandomSound(ELVONEXMainConfig.Get().AudioSettings.BuildingFinishedSounds, 
+		CYESoundManager.Get().SpawnRandomSound(CYEMainConfig.Get().AudioSettings.BuildingFinishedSounds, 
 			transform.position, 1f, true, false, 0f, 0f, string.Empty, true, false);
 
 	}
 
 
 	private void LateUpdate(){
-		if(BuildingSound && ELVONEXWorldController.Get()){
-			ELVONEXSoundObject SoundObject = BuildingSound.GetComponent<ELVONEXSoundObject>();
+		if(BuildingSound && CYEWorldController.Get()){
+			CYESoundObject SoundObject = BuildingSound.GetComponent<CYESoundObject>();
 			if(SoundObject){
 
 				SoundObject.doFadeOut =  (PrevBuildingTimer == BuildingTimer);
@@ -393,8 +393,8 @@ public class ELVONEXBuildingMorphBuilding : ELVONEXStaticObjectController {
 
 
 	private void OnDestroy(){
-		if(BuildingSound && ELVONEXWorldController.Get()){
-			ELVONEXSoundObject SoundObject = BuildingSound.GetComponent<ELVONEXSoundObject>();
+		if(BuildingSound && CYEWorldController.Get()){
+			CYESoundObject SoundObject = BuildingSound.GetComponent<CYESoundObject>();
 			if(SoundObject){
 
 				SoundObject.doFadeOut =  true;

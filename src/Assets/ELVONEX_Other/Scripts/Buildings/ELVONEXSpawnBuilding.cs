@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-public class ELVONEXSpawnBuilding : ELVONEXStaticObjectController{
+public class CYESpawnBuilding : CYEStaticObjectController{
 
 	private GameObject LastSquad;
 	[HideInInspector]
@@ -27,18 +27,18 @@ public class ELVONEXSpawnBuilding : ELVONEXStaticObjectController{
 
 
 		bool ForceSpawnFull = false;
-		if(ELVONEXNetArmyController.Get() && ELVONEXNetArmyController.Get().Player==MyTile.Player){
+		if(CYENetArmyController.Get() && CYENetArmyController.Get().Player==MyTile.Player){
 			ForceSpawnFull = true;
 		}
 
 
 
-		List<ELVONEXItem> Items = ELVONEXWorldController.Get().GetItemsAt(gameObject.transform.position);
+		List<CYEItem> Items = CYEWorldController.Get().GetItemsAt(gameObject.transform.position);
 
 		bool WasSomeEnemyItem = false;
 		if(Items!=null && Items.Count>0){
-			foreach(ELVONEXItem NextItem in Items){
-				ELVONEXDummyItemController NextDItem = NextItem.GetComponent<ELVONEXDummyItemController>();
+			foreach(CYEItem NextItem in Items){
+				CYEDummyItemController NextDItem = NextItem.GetComponent<CYEDummyItemController>();
 				if(NextDItem && NextDItem.HelperItem.OwnerPlayer != MyTile.Player){
 					WasSomeEnemyItem = true;
 					break;
@@ -52,22 +52,22 @@ public class ELVONEXSpawnBuilding : ELVONEXStaticObjectController{
 
 			//Process spawning...
 
-			ELVONEXSquadController CurSquad = MyTile.SquadsList[0];
+			CYESquadController CurSquad = MyTile.SquadsList[0];
 			HaveFood = true;
 
 			int FoodResourceInSceneIndex = -1;
 			float SpawnCost = CurSquad.RequiredFoodToSpawn;
-			bool HasMainResourcesController = ELVONEXMainResourcesController.Get() && ELVONEXMainResourcesController.Get().isActiveAndEnabled;
-			List<ELVONEXResourcesInfoData> ResourcesList = null;
+			bool HasMainResourcesController = CYEMainResourcesController.Get() && CYEMainResourcesController.Get().isActiveAndEnabled;
+			List<CYEResourcesInfoData> ResourcesList = null;
 
-			bool IsFoodResource = ELVONEXMainResourcesController.Get().IsResourceInScene("Food");
+			bool IsFoodResource = CYEMainResourcesController.Get().IsResourceInScene("Food");
 			if(IsFoodResource){
 				//Is here the food ?
 				if(HasMainResourcesController){
-					ResourcesList = (CurSquad.Player==ELVONEX_PLAYER.PLAYER1 ? ELVONEXMainResourcesController.Get().ResourcesQuantityForPlayer1 : 
-						ELVONEXMainResourcesController.Get().ResourcesQuantityForPlayer2);
+					ResourcesList = (CurSquad.Player==CYE_PLAYER.PLAYER1 ? CYEMainResourcesController.Get().ResourcesQuantityForPlayer1 : 
+						CYEMainResourcesController.Get().ResourcesQuantityForPlayer2);
 					int index = 0;
-					foreach(ELVONEXResourcesInfoData NextStored in ResourcesList){
+					foreach(CYEResourcesInfoData NextStored in ResourcesList){
 						if(NextStored.Type=="Food"){
 							//Here we are
 							FoodResourceInSceneIndex = index;
@@ -97,7 +97,7 @@ public class ELVONEXSpawnBuilding : ELVONEXStaticObjectController{
 					*SpawnMultByTentItem * CurSquad.GetUpgradeData().SpawningSpeedMultiplier);
 
 				float newPeople = 0;
-				float maxLimit = (int)(ELVONEXMainConfig.Get().GameplaySettings.PeopleCapPerSquad - Mathf.Ceil(CurSquad.PeopleHPSumValue + CurSquad.InactivePeopleHPSumValue));
+				float maxLimit = (int)(CYEMainConfig.Get().GameplaySettings.PeopleCapPerSquad - Mathf.Ceil(CurSquad.PeopleHPSumValue + CurSquad.InactivePeopleHPSumValue));
 
 
 				if(ForceSpawnFull){
@@ -115,15 +115,15 @@ public class ELVONEXSpawnBuilding : ELVONEXStaticObjectController{
 					if(newPeople>0){
 						if(FoodResourceInSceneIndex >= 0){
 							ResourcesList[FoodResourceInSceneIndex].Quantity -= SpawnCost;
-							if(ELVONEXIngameUI.Get()){
-								ELVONEXIngameUI.Get().UpdateResourcesSlots(ELVONEX_PLAYER.PLAYER1);
-								ELVONEXIngameUI.Get().UpdateResourcesSlots(ELVONEX_PLAYER.PLAYER2);
+							if(CYEIngameUI.Get()){
+								CYEIngameUI.Get().UpdateResourcesSlots(CYE_PLAYER.PLAYER1);
+								CYEIngameUI.Get().UpdateResourcesSlots(CYE_PLAYER.PLAYER2);
 							}
 						}
 						AddPeople(newPeople, CurSquad, false);
 
-						if(ELVONEXNetArmyController.Get()){
-							ELVONEXNetArmyController.Get().SpawnPeople(MyTile.BuildingOnTile, CurSquad, newPeople);
+						if(CYENetArmyController.Get()){
+							CYENetArmyController.Get().SpawnPeople(MyTile.BuildingOnTile, CurSquad, newPeople);
 						}
 
 					}else if(maxLimit<=0 && CurSquad.People.Count>0){
@@ -148,17 +148,17 @@ public class ELVONEXSpawnBuilding : ELVONEXStaticObjectController{
 
 	}
 
-	public void AddPeople(float newPeople, ELVONEXSquadController sController, bool resetSpawnTimer = false){
+	public void AddPeople(float newPeople, CYESquadController sController, bool resetSpawnTimer = false){
 		if(resetSpawnTimer && newPeople>0){
 			SpawnTimer = 0;
 		}
 
-		List<ELVONEXSquadPersonController> Soldiers = new List<ELVONEXSquadPersonController>();
+		List<CYESquadPersonController> Soldiers = new List<CYESquadPersonController>();
 		float leftNewPeople = newPeople;
 		for(int i=0; leftNewPeople>0; i++){
 			GameObject NewPersonGameObj = sController.InstantiateNewPerson();
-			ELVONEXSquadPersonController NewPerson = NewPersonGameObj.GetComponent<ELVONEXSquadPersonController>();
-			float HPFracture = Mathf.Min(leftNewPeople, ELVONEXMainConfig.Get().GameplaySettings.DefaultHPFracture);
+			CYESquadPersonController NewPerson = NewPersonGameObj.GetComponent<CYESquadPersonController>();
+			float HPFracture = Mathf.Min(leftNewPeople, CYEMainConfig.Get().GameplaySettings.DefaultHPFracture);
 			NewPerson.HPFracture = HPFracture;
 			NewPerson.BornTime = 0f;
 			leftNewPeople -= HPFracture;
@@ -177,9 +177,9 @@ public class ELVONEXSpawnBuilding : ELVONEXStaticObjectController{
 		sController.AddPeople(Soldiers, null, true);
 		sController.RunAfterSpawnOrTypeChange(Soldiers, false);
 
-		if(sController.Player == ELVONEX_PLAYER.PLAYER1 && ELVONEXMissionController.Get()){
+		if(sController.Player == CYE_PLAYER.PLAYER1 && CYEMissionController.Get()){
 			
-			foreach(ELVONEXMissionGoal NextGoal in ELVONEXMissionController.Get().Goals){
+			foreach(CYEMissionGoal NextGoal in CYEMissionController.Get().Goals){
 				if(NextGoal.WithoutRecruiting && !NextGoal.IsCompleted){
 					NextGoal.CanBeAchieved = false;
 					NextGoal.SetPermanentlyCantBeAchieved();

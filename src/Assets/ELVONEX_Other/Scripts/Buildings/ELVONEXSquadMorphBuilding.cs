@@ -2,16 +2,16 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-public class ELVONEXSquadMorphBuilding : ELVONEXStaticObjectController {
+public class CYESquadMorphBuilding : CYEStaticObjectController {
 
 	public GameObject DestSquadPrefab;
 	public string DestSquadType;
 
-	public ELVONEXSquadController DestSquadController;
+	public CYESquadController DestSquadController;
 	public CYEAISquadHelper DestSquadControllerAIHelper;
 
     private void Awake() {
-		DestSquadController = DestSquadPrefab.GetComponent<ELVONEXSquadController>();
+		DestSquadController = DestSquadPrefab.GetComponent<CYESquadController>();
 		DestSquadType = DestSquadController.SquadType;
 		DestSquadControllerAIHelper = DestSquadController.GetComponent<CYEAISquadHelper>();
 
@@ -29,26 +29,26 @@ public class ELVONEXSquadMorphBuilding : ELVONEXStaticObjectController {
 		MyTile.LastMorphedToAnotherSquad = null;
 		bool WasSomeEnemy = false;
 		for(int i=0; i<MyTile.SquadsList.Count; i++){
-			ELVONEXSquadController NextSquad = MyTile.SquadsList[i];
+			CYESquadController NextSquad = MyTile.SquadsList[i];
 			if(NextSquad.Player!=MyTile.Player){
 				WasSomeEnemy = true;
 				break;
 			}
 		}
 
-		if(ELVONEXNetArmyController.Get() && ELVONEXNetArmyController.Get().Player==MyTile.Player){
+		if(CYENetArmyController.Get() && CYENetArmyController.Get().Player==MyTile.Player){
 			return;
 		}
 
 		if(!WasSomeEnemy){
 			for(int i=0; i<MyTile.SquadsList.Count; i++){
-				ELVONEXSquadController NextSquad = MyTile.SquadsList[i];
+				CYESquadController NextSquad = MyTile.SquadsList[i];
 				if(NextSquad.CanBeRetyped && NextSquad.Player==MyTile.Player && NextSquad.MovementPath.Count <= 0
 					&& NextSquad.People.Count>0 && NextSquad.SquadType != DestSquadType){
 					//Find another squad to morph into dest type
 
-					if(ELVONEXNetArmyController.Get()){
-						ELVONEXNetArmyController.Get().MorphSquad(MyTile.BuildingOnTile, NextSquad);
+					if(CYENetArmyController.Get()){
+						CYENetArmyController.Get().MorphSquad(MyTile.BuildingOnTile, NextSquad);
 					}
 					MorphSquad(NextSquad);
 
@@ -61,26 +61,26 @@ public class ELVONEXSquadMorphBuilding : ELVONEXStaticObjectController {
     }
 
 
-	public void MorphSquad(ELVONEXSquadController squadToMorph){
+	public void MorphSquad(CYESquadController squadToMorph){
 					
-		ELVONEXSquadController DestSquad = null;
+		CYESquadController DestSquad = null;
 		for(int i=0; i<MyTile.SquadsList.Count; i++){
-			ELVONEXSquadController NextSquad = MyTile.SquadsList[i];
+			CYESquadController NextSquad = MyTile.SquadsList[i];
 			if(NextSquad.Player==MyTile.Player && NextSquad.SquadType == DestSquadType){
 				DestSquad = NextSquad;
 				break;
 			}
 		}
-		List<ELVONEXSquadPersonController> addedPeople = new List<ELVONEXSquadPersonController>();
+		List<CYESquadPersonController> addedPeople = new List<CYESquadPersonController>();
 
 		squadToMorph.UpdateHPSum ();
 
 		if(DestSquad==null){
 			GameObject NewScriptsContainer = Instantiate(DestSquadPrefab, MyTile.transform.position, gameObject.transform.rotation) as GameObject;
 
-			DestSquad = NewScriptsContainer.GetComponent<ELVONEXSquadController>();
+			DestSquad = NewScriptsContainer.GetComponent<CYESquadController>();
 
-			ELVONEXSquadController.SquadInitData NewInitData = new ELVONEXSquadController.SquadInitData();
+			CYESquadController.SquadInitData NewInitData = new CYESquadController.SquadInitData();
 			NewInitData.Player = MyTile.Player;
 			NewInitData.ShouldGo = false;
 			NewInitData.PeopleCount = squadToMorph.PeopleHPSumValue + squadToMorph.InactivePeopleHPSumValue;
@@ -110,19 +110,19 @@ public class ELVONEXSquadMorphBuilding : ELVONEXStaticObjectController {
 
 		//Update selection on player if do control this morphed squad
 		if(DestSquad){
-			ELVONEXHumanArmyController[] NewAllArmyControllers = ELVONEXWorldController.Get().GetComponents<ELVONEXHumanArmyController>();
-			foreach(ELVONEXHumanArmyController NextArmyController in NewAllArmyControllers){
+			CYEHumanArmyController[] NewAllArmyControllers = CYEWorldController.Get().GetComponents<CYEHumanArmyController>();
+			foreach(CYEHumanArmyController NextArmyController in NewAllArmyControllers){
 				if(NextArmyController.enabled && NextArmyController.InputController.OwningPlayer == squadToMorph.Player
 					&& NextArmyController.InputController.GetCurrentMode() == E_INPUT_MODES.MODE_GAME){
 
 
 
-					ELVONEXInputModeGame OldInputMode = (ELVONEXInputModeGame)NextArmyController.InputController.GetInputMode(NextArmyController.InputController.GetCurrentMode());
+					CYEInputModeGame OldInputMode = (CYEInputModeGame)NextArmyController.InputController.GetInputMode(NextArmyController.InputController.GetCurrentMode());
 					if(OldInputMode != null){
 
 						bool Changed = false;
 						for(int i=0; i<OldInputMode.GetDragEntriesCount(); i++){
-							ELVONEXInputModeGame.DragEntry NextDrag = OldInputMode.GetDragEntry(i);
+							CYEInputModeGame.DragEntry NextDrag = OldInputMode.GetDragEntry(i);
 							if(NextDrag != null && NextDrag.DraggedSquad==squadToMorph){
 								OldInputMode.GetDragEntry(i).SetNewSquad(DestSquad);
 								Changed = true;
@@ -143,7 +143,7 @@ public class ELVONEXSquadMorphBuilding : ELVONEXStaticObjectController {
 
 		//make poping effects
 		if(DestSquad && addedPeople.Count>0){
-			foreach(ELVONEXSquadPersonController NextNewPerson in addedPeople){
+			foreach(CYESquadPersonController NextNewPerson in addedPeople){
 				if(NextNewPerson && NextNewPerson.BornTime < NextNewPerson.MaxBornTime){
 					NextNewPerson.BornTime = NextNewPerson.MaxBornTime * 0.75f;
 				}

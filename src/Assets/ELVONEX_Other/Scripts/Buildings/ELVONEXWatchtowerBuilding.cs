@@ -1,7 +1,7 @@
 using UnityEngine;
-public class ELVONEXWatchtowerBuilding : ELVONEXStaticObjectController {
+public class CYEWatchtowerBuilding : CYEStaticObjectController {
 
-	private ELVONEXSquadController CurrentSquad = null;
+	private CYESquadController CurrentSquad = null;
 
 	public SpriteRenderer MyBallistaSpriteRenderer;
 
@@ -17,13 +17,13 @@ public class ELVONEXWatchtowerBuilding : ELVONEXStaticObjectController {
 
 
 	void Start() {
-		if(transform.parent && transform.parent.GetComponent<ELVONEXBuildingController>()){
+		if(transform.parent && transform.parent.GetComponent<CYEBuildingController>()){
 			//Disable this script because this is just another level of this building
 			enabled = false;
 		}
 		base.Start();
 		gameObject.transform.position = MyTile.transform.position;
-		GetComponent<ELVONEXSquadDistantAttacks>().enabled = false;
+		GetComponent<CYESquadDistantAttacks>().enabled = false;
 	}
 
 
@@ -35,16 +35,16 @@ public class ELVONEXWatchtowerBuilding : ELVONEXStaticObjectController {
 			}
 
 			if(CurrentSquad==null){
-				foreach(ELVONEXSquadController NextSquad in MyTile.SquadsList){
+				foreach(CYESquadController NextSquad in MyTile.SquadsList){
 					if(NextSquad && NextSquad.Player==MyTile.Player && !NextSquad.ThisIsDragon){
 						//Here is populated squad
 
 						CurrentSquad = NextSquad;
 
-						ELVONEXSquadDistantAttacks PrevDAScript = NextSquad.HelperDistantAttacks;
+						CYESquadDistantAttacks PrevDAScript = NextSquad.HelperDistantAttacks;
 
-						ELVONEXSquadDistantAttacks NewDAScript = ELVONEXCloneComponent.CopyComponent(GetComponent<ELVONEXSquadDistantAttacks>(),
-							CurrentSquad.gameObject) as ELVONEXSquadDistantAttacks;
+						CYESquadDistantAttacks NewDAScript = CYECloneComponent.CopyComponent(GetComponent<CYESquadDistantAttacks>(),
+							CurrentSquad.gameObject) as CYESquadDistantAttacks;
 						if(NewDAScript){
 							NewDAScript.Awake();
 							NewDAScript.Start();
@@ -86,7 +86,7 @@ public class ELVONEXWatchtowerBuilding : ELVONEXStaticObjectController {
 				string NewSpriteName = "Ballista_";
 
 				if(CurrentSquad){
-					ELVONEXSquadDistantAttacks NewDAScript = CurrentSquad.GetActiveDistantAttacks();
+					CYESquadDistantAttacks NewDAScript = CurrentSquad.GetActiveDistantAttacks();
 					if(NewDAScript && NewDAScript.WasSomeBulletFireNow){
 						NewSpriteName += "shoot_";
 					}
@@ -139,7 +139,7 @@ public class ELVONEXWatchtowerBuilding : ELVONEXStaticObjectController {
 	}
 
 
-	public ELVONEXSquadController GetCurrentSquad(){
+	public CYESquadController GetCurrentSquad(){
 		return CurrentSquad;
 	}
 

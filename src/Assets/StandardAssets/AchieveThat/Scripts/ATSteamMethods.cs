@@ -45,7 +45,7 @@ public class ATSteamMethods : ATMethods
 		FakeServer.IncrementAchievement(id, numSteps);													// Increment the achievement on our fake sarver.
 		ATAchievements.Achievement achievement = FakeServer.GetAchievement(id);							// Get the achievement.
 #if UNITY_EDITOR || UNITY_STANDALONE
-		if (achievement != null && ELVONEXPlatformController.Get().SteamEnabled)
+		if (achievement != null && CYEPlatformController.Get().SteamEnabled)
 		{
 			SteamUserStats.SetStat("S_" + achievement.ID, achievement.CurrentSteps);					// Set the progress to the achievement.
 			SteamUserStats.StoreStats();																// Store the stats.
@@ -67,7 +67,7 @@ public class ATSteamMethods : ATMethods
 		FakeServer.SetStepsAchievement(id, numSteps);																	// Set the steps of the achievement on our fake sarver.
 		ATAchievements.Achievement achievement = FakeServer.GetAchievement(id);											// Get the achievement.
 #if UNITY_EDITOR || UNITY_STANDALONE
-		if (achievement != null && ELVONEXPlatformController.Get().SteamEnabled)
+		if (achievement != null && CYEPlatformController.Get().SteamEnabled)
 		{
 			SteamUserStats.SetStat("S_" + achievement.ID, achievement.CurrentSteps);									// Set the progress to the achievement.
 			SteamUserStats.StoreStats();																				// Store the stats.
@@ -81,7 +81,7 @@ public class ATSteamMethods : ATMethods
 		base.UnlockAchievement(id);																		// Run the base component.
 		FakeServer.UnlockAchievement(id);																// Unlock the achievement on our fake sarver.
 #if UNITY_EDITOR || UNITY_STANDALONE
-		if (ELVONEXPlatformController.Get().SteamEnabled)
+		if (CYEPlatformController.Get().SteamEnabled)
 		{
 			SteamUserStats.SetAchievement(id);															// Set the achievement as unlocked on steam.
 			SteamUserStats.StoreStats();																// Store the stats.

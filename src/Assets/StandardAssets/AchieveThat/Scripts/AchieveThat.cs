@@ -83,7 +83,7 @@ public class AchieveThat : MonoBehaviour
 		}
 		else if (Application.platform == RuntimePlatform.OSXEditor || Application.platform == RuntimePlatform.OSXPlayer || Application.platform == RuntimePlatform.WindowsEditor || Application.platform == RuntimePlatform.WindowsPlayer || Application.platform == RuntimePlatform.LinuxPlayer)
 		{
-			if (Application.platform == RuntimePlatform.OSXPlayer && ELVONEXPlatformController.Get() && ELVONEXPlatformController.Get().MacAppStore) {
+			if (Application.platform == RuntimePlatform.OSXPlayer && CYEPlatformController.Get() && CYEPlatformController.Get().MacAppStore) {
 				Methods = gameObject.AddComponent<ATMacAppStoreMethods>();									// Setup our mac app store methods class.
 				Methods.MyAchieveThat = this;																// Setup our reference to this component on the methods class.
 				DebugLog ("Create Fake Methods.");															// Display debug text.

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public class ELVONEXActivateOtherObjects : MonoBehaviour {
+public class CYEActivateOtherObjects : MonoBehaviour {
 
 	public List<GameObject> ObjectsToActivate = new List<GameObject>();
 	public bool AlwaysOnEnable = true;
@@ -47,7 +47,7 @@ public class ELVONEXActivateOtherObjects : MonoBehaviour {
 
     void OnDisable()
     {
-        if (!ELVONEXWorldController.Get() || wasDestroy || (Application.isLoadingLevel && ELVONEXWorldController.Get().WasStart))
+        if (!CYEWorldController.Get() || wasDestroy || (Application.isLoadingLevel && CYEWorldController.Get().WasStart))
         {
             return;
         }

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public class ELVONEXAnimationChanger : MonoBehaviour
+public class CYEAnimationChanger : MonoBehaviour
 {
     public List<AnimationClip> AnimationClips = new List<AnimationClip>();
     private Animator MyAnimator;

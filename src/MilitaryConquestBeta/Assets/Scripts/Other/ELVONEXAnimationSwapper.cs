@@ -1,15 +1,15 @@
 using UnityEngine;
 
-public class ELVONEXAnimationSwapper : MonoBehaviour
+public class CYEAnimationSwapper : MonoBehaviour
 {
     Animator MyAnimator;
 
-    ELVONEX_PLAYER Player = ELVONEX_PLAYER.NONE;
+    CYE_PLAYER Player = CYE_PLAYER.NONE;
 
 
     void Awake()
     {
-        ELVONEXTileController thisTileController = ELVONEXWorldController.Get().GetTileControllerAt(transform.position);
+        CYETileController thisTileController = CYEWorldController.Get().GetTileControllerAt(transform.position);
         if (thisTileController)
         {
             SetPlayer(thisTileController.Player);
@@ -33,7 +33,7 @@ public class ELVONEXAnimationSwapper : MonoBehaviour
         }
     }
 
-    public void SetPlayer(ELVONEX_PLAYER Player)
+    public void SetPlayer(CYE_PLAYER Player)
     {
         this.Player = Player;
         UpdateVis();

@@ -1,9 +1,9 @@
 using UnityEngine;
 
-public class ELVONEXAnimatorForSpecificPlayer : MonoBehaviour
+public class CYEAnimatorForSpecificPlayer : MonoBehaviour
 {
     Animator MyAnimator;
-    ELVONEX_PLAYER Player;
+    CYE_PLAYER Player;
 
     public AnimatorOverrideController Player1Animator;
     public AnimatorOverrideController Player2Animator;
@@ -14,7 +14,7 @@ public class ELVONEXAnimatorForSpecificPlayer : MonoBehaviour
         MyAnimator = GetComponent<Animator>();
     }
 
-    public void SetPlayer(ELVONEX_PLAYER player)
+    public void SetPlayer(CYE_PLAYER player)
     {
         if (Player != player)
         {
@@ -26,14 +26,14 @@ public class ELVONEXAnimatorForSpecificPlayer : MonoBehaviour
 
             switch (Player)
             {
-                case ELVONEX_PLAYER.PLAYER1:
+                case CYE_PLAYER.PLAYER1:
                     MyAnimator.runtimeAnimatorController = Player1Animator;
                     break;
-                case ELVONEX_PLAYER.PLAYER2:
+                case CYE_PLAYER.PLAYER2:
                     MyAnimator.runtimeAnimatorController = Player2Animator;
                     break;
-                case ELVONEX_PLAYER.NONE:
-                case ELVONEX_PLAYER.NEUTRAL:
+                case CYE_PLAYER.NONE:
+                case CYE_PLAYER.NEUTRAL:
                     MyAnimator.runtimeAnimatorController = NeutralAnimator;
                     break;
             }

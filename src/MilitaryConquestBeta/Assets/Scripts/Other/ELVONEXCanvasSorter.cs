@@ -1,7 +1,7 @@
 using UnityEngine;
 
 //USED FOR LIFEBARS AND OTHERS
-public class ELVONEXCanvasSorter : MonoBehaviour
+public class CYECanvasSorter : MonoBehaviour
 {
     Canvas Rend;
 

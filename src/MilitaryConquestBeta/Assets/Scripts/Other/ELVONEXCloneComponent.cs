@@ -3,10 +3,10 @@ using UnityEngine.SceneManagement;
 
 using System.Reflection;
 
-public class ELVONEXCloneComponent : MonoBehaviour
+public class CYECloneComponent : MonoBehaviour
 {
 
-    public ELVONEXCloneComponent()
+    public CYECloneComponent()
     {
 
     }

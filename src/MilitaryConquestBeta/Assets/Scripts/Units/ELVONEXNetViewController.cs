@@ -1,18 +1,18 @@
 using UnityEngine;
 
-public class ELVONEXNetViewController : MonoBehaviour {
-    static ELVONEXNetViewController m_Instance = null;
+public class CYENetViewController : MonoBehaviour {
+    static CYENetViewController m_Instance = null;
 
     bool OpponentAlreadyLoaded;
     double TimeOfGameStart;
 
     bool DebugMode;
 
-    public static ELVONEXNetViewController Get()
+    public static CYENetViewController Get()
     {
         if(m_Instance == null)
         {
-			m_Instance = (ELVONEXNetViewController)FindObjectOfType(typeof(ELVONEXNetViewController));
+			m_Instance = (CYENetViewController)FindObjectOfType(typeof(CYENetViewController));
         }
 
         return m_Instance;
@@ -22,21 +22,21 @@ public class ELVONEXNetViewController : MonoBehaviour {
     {
         m_Instance = this;
 
-        if(ELVONEXNetArmyController.Get())
+        if(CYENetArmyController.Get())
         {
-            ELVONEXNetArmyController.Get().SetNetViewController(this);
+            CYENetArmyController.Get().SetNetViewController(this);
         }
     }
 
 	// Use this for initialization
 	void Start ()
     {
-        if (ELVONEXNetArmyController.Get())
+        if (CYENetArmyController.Get())
         {
-            ELVONEXNetArmyController.Get().SetNetViewController(this);
+            CYENetArmyController.Get().SetNetViewController(this);
         }
 
-        DebugMode = ELVONEXMainConfig.Get().DebugSettings.EnableMultiplayerDebugMode;
+        DebugMode = CYEMainConfig.Get().DebugSettings.EnableMultiplayerDebugMode;
     }
 
     void LogReceive(string text)
@@ -46,16 +46,16 @@ public class ELVONEXNetViewController : MonoBehaviour {
         }
     }
 
-    public ELVONEXSquadController GetSquadByNetId(int netId)
+    public CYESquadController GetSquadByNetId(int netId)
     {
-        foreach(ELVONEXSquadController squad in ELVONEXWorldController.Get().AllSquads)
+        foreach(CYESquadController squad in CYEWorldController.Get().AllSquads)
         {
             if(squad.NetID == netId)
             {
                 return squad;
             }
         }
-        foreach (ELVONEXSquadController animalSquad in ELVONEXWorldController.Get().AllAnimalSquads)
+        foreach (CYESquadController animalSquad in CYEWorldController.Get().AllAnimalSquads)
         {
             if (animalSquad.NetID == netId)
             {
@@ -66,9 +66,9 @@ public class ELVONEXNetViewController : MonoBehaviour {
         return null;
     }
 
-    ELVONEXItem GetItemByNetId(int netId)
+    CYEItem GetItemByNetId(int netId)
     {
-        foreach (ELVONEXItem item in ELVONEXWorldController.Get().AllItems)
+        foreach (CYEItem item in CYEWorldController.Get().AllItems)
         {
             if (item.NetID == netId)
             {
@@ -96,7 +96,7 @@ public class ELVONEXNetViewController : MonoBehaviour {
     [PunRPC]
     void OnReadyToBattle(string battleName, bool isPremium, PhotonMessageInfo info)
     {
-        ELVONEXNetController.Get().SetOpponentReadyForBattle(battleName, isPremium);
+        CYENetController.Get().SetOpponentReadyForBattle(battleName, isPremium);
     }
 
     /// <summary>
@@ -105,22 +105,22 @@ public class ELVONEXNetViewController : MonoBehaviour {
     [PunRPC]
     void OnRequestRematch(bool onRandomScene, string battleName, PhotonMessageInfo info)
     {
-        if (ELVONEXIngameUI.Get())
+        if (CYEIngameUI.Get())
         {
-            ELVONEXIngameUI.Get().OnReceiveRematchData(onRandomScene, battleName);
+            CYEIngameUI.Get().OnReceiveRematchData(onRandomScene, battleName);
         }
     }
 
     [PunRPC]
     void OnAcceptRematch(bool onRandomScene, string battleName, PhotonMessageInfo info)
     {
-        if (ELVONEXIngameUI.Get())
+        if (CYEIngameUI.Get())
         {
-            ELVONEXNetArmyController.Get().CanDisconnect = false;
+            CYENetArmyController.Get().CanDisconnect = false;
 
-            if (ELVONEXLoadingScreenUI.Get())
+            if (CYELoadingScreenUI.Get())
             {
-                ELVONEXLoadingScreenUI.Get().FateToScene(battleName, false);
+                CYELoadingScreenUI.Get().FateToScene(battleName, false);
             }
             else
             {
@@ -135,7 +135,7 @@ public class ELVONEXNetViewController : MonoBehaviour {
     [PunRPC]
     void OnSetupPhaseOpponentIsReady(PhotonMessageInfo info)
     {
-        ELVONEXMainSetupPhaseController.Get().SetupPhaseOpponentIsReady();
+        CYEMainSetupPhaseController.Get().SetupPhaseOpponentIsReady();
     }
 
     /// <summary>
@@ -144,7 +144,7 @@ public class ELVONEXNetViewController : MonoBehaviour {
     [PunRPC]
     void OnReadyToSummary(PhotonMessageInfo info)
     {
-        ELVONEXWorldController.Get().OpponentIsReadyToSummary = true;
+        CYEWorldController.Get().OpponentIsReadyToSummary = true;
     }
 
     /// <summary>
@@ -153,7 +153,7 @@ public class ELVONEXNetViewController : MonoBehaviour {
     [PunRPC]
     void MoveSquad(int sourceNetID, int destNetID, Vector3 to, float amount, PhotonMessageInfo info)
     {
-        foreach(ELVONEXSquadController squad in ELVONEXWorldController.Get().AllSquads)
+        foreach(CYESquadController squad in CYEWorldController.Get().AllSquads)
         {
             if (squad.NetID == sourceNetID)
             {
@@ -167,7 +167,7 @@ public class ELVONEXNetViewController : MonoBehaviour {
     [PunRPC]
     void TryMoveSquad(int sourceNetID, Vector3 to, float amount, PhotonMessageInfo info)
     {
-        foreach (ELVONEXSquadController squad in ELVONEXWorldController.Get().AllSquads)
+        foreach (CYESquadController squad in CYEWorldController.Get().AllSquads)
         {
             if (squad.NetID == sourceNetID)
             {
@@ -180,7 +180,7 @@ public class ELVONEXNetViewController : MonoBehaviour {
     [PunRPC]
     public void KillPeople(int sourceSquadNetID, float amount, float killForce, bool fromCombat, PhotonMessageInfo info)
     {
-        foreach (ELVONEXSquadController squad in ELVONEXWorldController.Get().AllSquads)
+        foreach (CYESquadController squad in CYEWorldController.Get().AllSquads)
         {
             if (squad.NetID == sourceSquadNetID)
             {
@@ -189,7 +189,7 @@ public class ELVONEXNetViewController : MonoBehaviour {
             }
         }
 
-        foreach (ELVONEXSquadController animalSquad in ELVONEXWorldController.Get().AllAnimalSquads)
+        foreach (CYESquadController animalSquad in CYEWorldController.Get().AllAnimalSquads)
         {
             if (animalSquad.NetID == sourceSquadNetID)
             {
@@ -202,7 +202,7 @@ public class ELVONEXNetViewController : MonoBehaviour {
     [PunRPC]
     public void PleaseKillPeople(int sourceSquadNetID, float amount, float killForce, bool fromCombat, PhotonMessageInfo info)
     {
-        foreach (ELVONEXSquadController squad in ELVONEXWorldController.Get().AllSquads)
+        foreach (CYESquadController squad in CYEWorldController.Get().AllSquads)
         {
             if (squad.NetID == sourceSquadNetID)
             {
@@ -213,14 +213,14 @@ public class ELVONEXNetViewController : MonoBehaviour {
                     checkAmount = Mathf.Ceil(checkAmount);
                 }
 
-                ELVONEXNetArmyController.Get().KillPeople(sourceSquadNetID, checkAmount, killForce, fromCombat);
+                CYENetArmyController.Get().KillPeople(sourceSquadNetID, checkAmount, killForce, fromCombat);
                 squad.KillPeople(checkAmount, killForce, fromCombat, true);
 
                 break;
             }
         }
 
-        foreach (ELVONEXSquadController animalSquad in ELVONEXWorldController.Get().AllAnimalSquads)
+        foreach (CYESquadController animalSquad in CYEWorldController.Get().AllAnimalSquads)
         {
             if (animalSquad.NetID == sourceSquadNetID)
             {
@@ -231,7 +231,7 @@ public class ELVONEXNetViewController : MonoBehaviour {
                     checkAmount = Mathf.Ceil(checkAmount);
                 }
 
-                ELVONEXNetArmyController.Get().KillPeople(sourceSquadNetID, checkAmount, killForce, fromCombat);
+                CYENetArmyController.Get().KillPeople(sourceSquadNetID, checkAmount, killForce, fromCombat);
                 animalSquad.KillPeople(checkAmount, killForce, fromCombat, true);
 
                 break;
@@ -243,7 +243,7 @@ public class ELVONEXNetViewController : MonoBehaviour {
     public void KillPeopleComplex(int sourceSquadNetID, float amount, float killForce, bool fromCombat, 
         bool canKillDuringMove, float fromSideX, float fromSideY, bool byBossHit, PhotonMessageInfo info)
     {
-        ELVONEXSquadController squad = GetSquadByNetId(sourceSquadNetID);
+        CYESquadController squad = GetSquadByNetId(sourceSquadNetID);
         if(!squad)
         {
             Debug.LogError("KillPeopleComplex: No Squad in list! ID = " + sourceSquadNetID);
@@ -257,7 +257,7 @@ public class ELVONEXNetViewController : MonoBehaviour {
     public void PleaseKillPeopleComplex(int sourceSquadNetID, float amount, float killForce, 
         bool fromCombat, bool canKillDuringMove, float fromSideX, float fromSideY, bool byBossHit, PhotonMessageInfo info)
     {
-        ELVONEXSquadController squad = GetSquadByNetId(sourceSquadNetID);
+        CYESquadController squad = GetSquadByNetId(sourceSquadNetID);
         if (!squad)
         {
             Debug.LogError("PleaseKillPeopleComplex: No Squad in list! ID = " + sourceSquadNetID);
@@ -270,7 +270,7 @@ public class ELVONEXNetViewController : MonoBehaviour {
             amount = Mathf.Ceil(amount);
         }
 
-        ELVONEXNetArmyController.Get().KillPeopleComplex(sourceSquadNetID, amount, killForce, fromCombat, 
+        CYENetArmyController.Get().KillPeopleComplex(sourceSquadNetID, amount, killForce, fromCombat, 
             canKillDuringMove, fromSideX, fromSideY, byBossHit);
 
         squad.KillPeople(amount, killForce, fromCombat, true, fromSideX, fromSideY, true, byBossHit);
@@ -282,14 +282,14 @@ public class ELVONEXNetViewController : MonoBehaviour {
     [PunRPC]
     void ChangeTilePlayer(int x, int y, int newPlayer, PhotonMessageInfo info)
     {
-        ELVONEXWorldController.Get().GetTileAtIndex(x, y).ChangePlayer((ELVONEX_PLAYER)newPlayer, false);
+        CYEWorldController.Get().GetTileAtIndex(x, y).ChangePlayer((CYE_PLAYER)newPlayer, false);
     }
 
     [PunRPC]
     void MorphSquad(int squadNetId, int x, int y, PhotonMessageInfo info)
     {
-        ELVONEXTileController tile = ELVONEXWorldController.Get().GetTileAtIndex(x, y);
-        ELVONEXSquadController newSquad = GetSquadByNetId(squadNetId);
+        CYETileController tile = CYEWorldController.Get().GetTileAtIndex(x, y);
+        CYESquadController newSquad = GetSquadByNetId(squadNetId);
 
         tile.BuildingOnTile.HelperSquadMorph.MorphSquad(newSquad);
     }
@@ -297,8 +297,8 @@ public class ELVONEXNetViewController : MonoBehaviour {
     [PunRPC]
     void SpawnPeople(int squadNetId, int x, int y, float peopleCount, PhotonMessageInfo info)
     {
-        ELVONEXTileController tile = ELVONEXWorldController.Get().GetTileAtIndex(x, y);
-        ELVONEXSquadController newSquad = GetSquadByNetId(squadNetId);
+        CYETileController tile = CYEWorldController.Get().GetTileAtIndex(x, y);
+        CYESquadController newSquad = GetSquadByNetId(squadNetId);
 
         tile.BuildingOnTile.HelperSquadSpawn.AddPeople(peopleCount, newSquad, true);
     }
@@ -306,8 +306,8 @@ public class ELVONEXNetViewController : MonoBehaviour {
     [PunRPC]
     void FinishBuilding(int squadNetId, int x, int y, PhotonMessageInfo info)
     {
-        ELVONEXTileController tile = ELVONEXWorldController.Get().GetTileAtIndex(x, y);
-        ELVONEXSquadController newSquad = GetSquadByNetId(squadNetId);
+        CYETileController tile = CYEWorldController.Get().GetTileAtIndex(x, y);
+        CYESquadController newSquad = GetSquadByNetId(squadNetId);
 
         tile.BuildingOnTile.HelperBuildingMorph.FinishBuilding(newSquad);
     }
@@ -315,8 +315,8 @@ public class ELVONEXNetViewController : MonoBehaviour {
     [PunRPC]
     void JoinSquad(int squadSourceId, int squadDestId, PhotonMessageInfo info)
     {
-        ELVONEXSquadController squadSource = GetSquadByNetId(squadSourceId);
-        ELVONEXSquadController squadDest = GetSquadByNetId(squadDestId);
+        CYESquadController squadSource = GetSquadByNetId(squadSourceId);
+        CYESquadController squadDest = GetSquadByNetId(squadDestId);
 
         squadSource.JoinToSquad(squadDest);
     }
@@ -332,8 +332,8 @@ public class ELVONEXNetViewController : MonoBehaviour {
     [PunRPC]
     void OnDistantAttackStart(int shootingSquadId, int targetSquadId, PhotonMessageInfo info)
     {
-        ELVONEXSquadController squadAttacker = GetSquadByNetId(shootingSquadId);
-        ELVONEXSquadController squadTarget = GetSquadByNetId(targetSquadId);
+        CYESquadController squadAttacker = GetSquadByNetId(shootingSquadId);
+        CYESquadController squadTarget = GetSquadByNetId(targetSquadId);
         if(!squadAttacker)
         {
             Debug.LogError("OnDistantAttackStart No squadAttacker ! ID = " + shootingSquadId);
@@ -357,7 +357,7 @@ public class ELVONEXNetViewController : MonoBehaviour {
     [PunRPC]
     void OnDistantAttackStop(int shootingSquadId, PhotonMessageInfo info)
     {
-        ELVONEXSquadController squadAttacker = GetSquadByNetId(shootingSquadId);
+        CYESquadController squadAttacker = GetSquadByNetId(shootingSquadId);
         if (!squadAttacker)
         {
             Debug.LogError("OnDistantAttackStop: no squadAttacker!");
@@ -370,9 +370,9 @@ public class ELVONEXNetViewController : MonoBehaviour {
     [PunRPC]
     void OnDistantAttackBounceStart(int shootingSquadId, int sourceSquadId, int targetSquadId, PhotonMessageInfo info)
     {
-        ELVONEXSquadController squad = GetSquadByNetId(shootingSquadId);
-        ELVONEXSquadController squadSourceToBeCopied = GetSquadByNetId(sourceSquadId);
-        ELVONEXSquadController squadTargetBounce = GetSquadByNetId(targetSquadId);
+        CYESquadController squad = GetSquadByNetId(shootingSquadId);
+        CYESquadController squadSourceToBeCopied = GetSquadByNetId(sourceSquadId);
+        CYESquadController squadTargetBounce = GetSquadByNetId(targetSquadId);
 
         squad.StartForcedDistantAttackBouncing(squadSourceToBeCopied.HelperDistantAttacks, squadTargetBounce);
     }
@@ -380,14 +380,14 @@ public class ELVONEXNetViewController : MonoBehaviour {
     [PunRPC]
     void OnDistantAttackBounceStop(int shootingSquadId, PhotonMessageInfo info)
     {
-        ELVONEXSquadController squad = GetSquadByNetId(shootingSquadId);
+        CYESquadController squad = GetSquadByNetId(shootingSquadId);
         squad.StopForcedDistantAttackBouncing();
     }
 
     [PunRPC]
     void RoundSquadHP(int squadId, PhotonMessageInfo info)
     {
-        ELVONEXSquadController squad = GetSquadByNetId(squadId);
+        CYESquadController squad = GetSquadByNetId(squadId);
         if(!squad)
         {
             Debug.LogError("RoundSquadHP: no squad!");
@@ -400,21 +400,21 @@ public class ELVONEXNetViewController : MonoBehaviour {
     [PunRPC]
     void ExtractResource(int x, int y, float quantity, PhotonMessageInfo info)
     {
-        ELVONEXTileController tile = ELVONEXWorldController.Get().GetTileAtIndex(x, y);
+        CYETileController tile = CYEWorldController.Get().GetTileAtIndex(x, y);
         tile.ResourceOnTile.ForceExtraction(quantity, null, true);
     }
 
     [PunRPC]
     void UpdateResourceQuantity(int x, int y, float quantity, PhotonMessageInfo info)
     {
-        ELVONEXTileController tile = ELVONEXWorldController.Get().GetTileAtIndex(x, y);
+        CYETileController tile = CYEWorldController.Get().GetTileAtIndex(x, y);
         tile.ResourceOnTile.UpdateResourceQuantity(quantity);
     }
 
     [PunRPC]
     void StartBuilding(int squadId, PhotonMessageInfo info)
     {
-        ELVONEXSquadController squad = GetSquadByNetId(squadId);
+        CYESquadController squad = GetSquadByNetId(squadId);
         if(squad)
         {
             squad.SetCombatForAllPeople(true);
@@ -424,7 +424,7 @@ public class ELVONEXNetViewController : MonoBehaviour {
     [PunRPC]
     void StopBuilding(int squadId, PhotonMessageInfo info)
     {
-        ELVONEXSquadController squad = GetSquadByNetId(squadId);
+        CYESquadController squad = GetSquadByNetId(squadId);
         if (squad)
         {
             squad.SetCombatForAllPeople(false);
@@ -434,23 +434,23 @@ public class ELVONEXNetViewController : MonoBehaviour {
     [PunRPC]
     void UseItem(string itemName, int x, int y, int destPlayer, Vector3 startPos, int newNetID, int dummySquadNetId, PhotonMessageInfo info)
     {
-        ELVONEXTileController tile = ELVONEXWorldController.Get().GetTileAtIndex(x, y);
+        CYETileController tile = CYEWorldController.Get().GetTileAtIndex(x, y);
 
-        if (ELVONEXIngameUI.Get())
+        if (CYEIngameUI.Get())
         {
-            ELVONEXItemsController itemController = ELVONEXIngameUI.Get().GetItemsControllerForPlayer((ELVONEX_PLAYER)destPlayer);
+            CYEItemsController itemController = CYEIngameUI.Get().GetItemsControllerForPlayer((CYE_PLAYER)destPlayer);
             if (itemController)
             {
-                GameObject newObj = itemController.SpawnItem(itemName, tile, (ELVONEX_PLAYER)destPlayer, newNetID);
+                GameObject newObj = itemController.SpawnItem(itemName, tile, (CYE_PLAYER)destPlayer, newNetID);
                 if (newObj)
                 {
-                    ELVONEXItem newItem = newObj.GetComponent<ELVONEXItem>();
+                    CYEItem newItem = newObj.GetComponent<CYEItem>();
                     if (newItem)
                     {
                         newItem.StartPos = startPos;
                     }
 
-                    ELVONEXDummyItemController dummyItem = newItem.GetComponent<ELVONEXDummyItemController>();
+                    CYEDummyItemController dummyItem = newItem.GetComponent<CYEDummyItemController>();
                     if (dummyItem)
                     {
                         dummyItem.SetNewNetIdForSquadInDummyItem(dummySquadNetId);
@@ -463,8 +463,8 @@ public class ELVONEXNetViewController : MonoBehaviour {
     [PunRPC]
     void DestroyItem(int itemId, PhotonMessageInfo info)
     {
-        ELVONEXItem item = GetItemByNetId(itemId);
-        ELVONEXDummyItemController dummyItem = item.GetComponent<ELVONEXDummyItemController>();
+        CYEItem item = GetItemByNetId(itemId);
+        CYEDummyItemController dummyItem = item.GetComponent<CYEDummyItemController>();
         if (dummyItem)
         {
             dummyItem.DestroyDummyItem(false);
@@ -474,10 +474,10 @@ public class ELVONEXNetViewController : MonoBehaviour {
     [PunRPC]
     void DestroyDummyItem(int itemId)
     {
-        ELVONEXItem item = GetItemByNetId(itemId);
+        CYEItem item = GetItemByNetId(itemId);
         if (item)
         {
-            ELVONEXDummyItemController dummy = item.GetComponent<ELVONEXDummyItemController>();
+            CYEDummyItemController dummy = item.GetComponent<CYEDummyItemController>();
             if (dummy)
             {
                 dummy.DestroyDummyItem(true);
@@ -488,10 +488,10 @@ public class ELVONEXNetViewController : MonoBehaviour {
     [PunRPC]
     void TakeLifeInDummyItem(float amount, int itemId)
     {
-        ELVONEXItem item = GetItemByNetId(itemId);
+        CYEItem item = GetItemByNetId(itemId);
         if (item)
         {
-            ELVONEXDummyItemController dummy = item.GetComponent<ELVONEXDummyItemController>();
+            CYEDummyItemController dummy = item.GetComponent<CYEDummyItemController>();
             if (dummy)
             {
                 dummy.TakeLifeInDummyItem(amount, true);
@@ -502,10 +502,10 @@ public class ELVONEXNetViewController : MonoBehaviour {
     [PunRPC]
     void UpdateDummyItemState(float operatingCounter, float hp_qunatity, float morphingSpeedPerSingleItem, float enemyDefenseDivider, int itemId)
     {
-        ELVONEXItem item = GetItemByNetId(itemId);
+        CYEItem item = GetItemByNetId(itemId);
         if (item)
         {
-            ELVONEXDummyItemController dummy = item.GetComponent<ELVONEXDummyItemController>();
+            CYEDummyItemController dummy = item.GetComponent<CYEDummyItemController>();
             if (dummy)
             {
                 dummy.UpdateDummyItemState(operatingCounter, hp_qunatity, morphingSpeedPerSingleItem, enemyDefenseDivider);
@@ -516,10 +516,10 @@ public class ELVONEXNetViewController : MonoBehaviour {
     [PunRPC]
     void BeginDetonateLandmineItem(float timeOffset, int itemId)
     {
-        ELVONEXItem item = GetItemByNetId(itemId);
+        CYEItem item = GetItemByNetId(itemId);
         if (item)
         {
-            ELVONEXLandmineItemController controller = item.GetComponent<ELVONEXLandmineItemController>();
+            CYELandmineItemController controller = item.GetComponent<CYELandmineItemController>();
             if (controller)
             {
                 controller.BeginDetonateLandmineItem(timeOffset, true);
@@ -530,10 +530,10 @@ public class ELVONEXNetViewController : MonoBehaviour {
     [PunRPC]
     void DetonateLandmineItem(int itemId)
     {
-        ELVONEXItem item = GetItemByNetId(itemId);
+        CYEItem item = GetItemByNetId(itemId);
         if (item)
         {
-            ELVONEXLandmineItemController controller = item.GetComponent<ELVONEXLandmineItemController>();
+            CYELandmineItemController controller = item.GetComponent<CYELandmineItemController>();
             if (controller)
             {
                 controller.DetonateLandmineItem(true);
@@ -544,10 +544,10 @@ public class ELVONEXNetViewController : MonoBehaviour {
     [PunRPC]
     void DestroySmokescreenItem(int itemId)
     {
-        ELVONEXItem item = GetItemByNetId(itemId);
+        CYEItem item = GetItemByNetId(itemId);
         if (item)
         {
-            ELVONEXSmokescreenItemController controller = item.GetComponent<ELVONEXSmokescreenItemController>();
+            CYESmokescreenItemController controller = item.GetComponent<CYESmokescreenItemController>();
             if (controller)
             {
                 controller.DestroySmokescreenItem(true);
@@ -558,17 +558,17 @@ public class ELVONEXNetViewController : MonoBehaviour {
     [PunRPC]
     void TakeOverBoss(int squadID, int destPlayer, PhotonMessageInfo info)
     {
-        ELVONEXSquadController thisSquad = GetSquadByNetId(squadID);
+        CYESquadController thisSquad = GetSquadByNetId(squadID);
         if (thisSquad)
         {
-            thisSquad.TakeOverBoss((ELVONEX_PLAYER)destPlayer);
+            thisSquad.TakeOverBoss((CYE_PLAYER)destPlayer);
         }
     }
 
     [PunRPC]
     void SetBossExhausted(int squadID, bool exhausted, bool withSFX, PhotonMessageInfo info)
     {
-        ELVONEXSquadController thisSquad = GetSquadByNetId(squadID);
+        CYESquadController thisSquad = GetSquadByNetId(squadID);
         if (thisSquad && thisSquad.ThisDragon)
         {
             thisSquad.ThisDragon.SetIsExhausted(exhausted, withSFX);

@@ -1,8 +1,8 @@
 using UnityEngine;
 
-public class ELVONEXAccountStatusButton : MonoBehaviour {
+public class CYEAccountStatusButton : MonoBehaviour {
 
-    ELVONEXPremiumSummaryMessage PremiumSummaryMessage;
+    CYEPremiumSummaryMessage PremiumSummaryMessage;
 
     public void OnPremiumButtonClick()
     {
@@ -11,7 +11,7 @@ public class ELVONEXAccountStatusButton : MonoBehaviour {
 
     public void ShowPremiumSummaryMessage()
     {
-        PremiumSummaryMessage = ELVONEXPremiumSummaryMessage.Get();
+        PremiumSummaryMessage = CYEPremiumSummaryMessage.Get();
         if (PremiumSummaryMessage && !PremiumSummaryMessage.gameObject.GetActive())
         {
             PremiumSummaryMessage.gameObject.SetActive(true);

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class ELVONEXAnimateOtherObject : MonoBehaviour {
+public class CYEAnimateOtherObject : MonoBehaviour {
 
     public Animator OtherObject;
 
