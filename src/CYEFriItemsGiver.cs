@@ -24,7 +24,7 @@ public class CYEFreeItemsGiver : MonoBehaviour {
 
 	void Awake() {
 		if (CYEIngameUI.Get()) {
-			if(ForPlayer == CYE_PLAYER.PLAYER_1) {
+			if(ForPlayer == CYE_PLAYER.PLAYER1) {
 				MyItemsController = CYEIngameUI.Get().ItemsControllerForPlayer1;
 			} else {
 				MyItemsController = CYEIngameUI.Get().ItemsControllerForPlayer2;

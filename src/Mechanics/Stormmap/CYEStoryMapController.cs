@@ -214,7 +214,7 @@ public class CYEStoryMapController : MonoBehaviour
         int playerSquadsCount = 0;
         foreach (CYESquadController s in CYEWorldController.Get().AllSquads)
         {
-            if (s.Player == CYE_PLAYER.PLAYER_ONE &&
+            if (s.Player == CYE_PLAYER.PLAYER1 &&
                 !s.IsDuringControll)
             {
                 this.PlayerPosX = (this.PlayerPosX * playerSquadsCount + s.AvargePeoplePosition.x) / (playerSquadsCount + 1);

@@ -174,7 +174,7 @@ public partial class CYESquadController : MonoBehaviour
     public bool UseOnlyBarbarianVO = false;
 
     [Serializable]
-    public struct VoiceSet
+    public struct VoiceClipsSet
     {
         public AudioClip[] BoostingVOs;
         public AudioClip[] TileMorphingVOs;
@@ -185,7 +185,7 @@ public partial class CYESquadController : MonoBehaviour
         public AudioClip[] BeginCooldownVOs;
         public AudioClip[] CooldownVOs;
 
-        public void OverwriteAllEmpty(VoiceSet from)
+        public void OverwriteAllEmpty(VoiceClipsSet from)
         {
             if(BoostingVOs==null || BoostingVOs.Length<1)
             {
@@ -222,8 +222,8 @@ public partial class CYESquadController : MonoBehaviour
             
         }
     }
-    public VoiceSet BarbarianVoiceSet;
-    public VoiceSet GeneriaVoiceSet;
+    public VoiceClipsSet BarbarianVoiceSet;
+    public VoiceClipsSet GeneriaVoiceSet;
 
 
     CYESoundObject BoostingVO;

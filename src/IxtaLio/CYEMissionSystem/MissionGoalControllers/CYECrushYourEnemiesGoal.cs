@@ -270,7 +270,7 @@ public class CYECrushYourEnemiesGoal : CYEMissionGoal {
 		{
 			string[]	prohibited_squad_types = this.ProhibitedSquadTypes.Split(';');
 
-			CYE_PLAYER[] AllPlayersList = {CYE_PLAYER.PLAYER1, CYE_PLAYER.PLAYER2, CYE_PLAYER.NONE, CYE_PLAYER.PLAYERIA};
+			CYE_PLAYER[] AllPlayersList = {CYE_PLAYER.PLAYER1, CYE_PLAYER.PLAYER2, CYE_PLAYER.NONE, CYE_PLAYER.NEUTRAL};
 			for(int q = 0; q < AllPlayersList.Length; q++)
 			{
 				if(AllPlayersList[q] == this.EnemyPlayer)

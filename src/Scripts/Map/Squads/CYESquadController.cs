@@ -8,70 +8,6 @@ using UnityEngine.Analytics;
 [RequireComponent( typeof( AudioSource ) )]
 public partial class CYESquadController : MonoBehaviour
 {
-	private CYELineDrawer LineDrawer = null;
-
-	[HideInInspector]
-	public float PeopleToSend = 0f;
-	private float SendedPeople = 0f;       // count of people actualy sended trought path
-	private bool DuringMovement = false;
-
-	[HideInInspector]
-	public bool PathByPathFinding = false;
-
-	[HideInInspector]
-	public Vector3 PreviousPosition;    // when squad is controlled by user , it update this variables every time when squad stop
-
-	[HideInInspector]
-	public CYESquadController DestinationSquad = null;
-
-	[HideInInspector]
-	public CYESquadController FromSquad = null;
-
-	// prefab to instantiate
-	private GameObject SquadPrefab = null;
-
-	public bool							CanMeleeWithHis = false;
-	public CYE_PLAYER					Player = new CYE_PLAYER();
-	[HideInInspector]
-	public Vector3						AvargePeoplePosition;
-
-	private float						PeopleHPSum = 0f;
-	private float						HPSumFractureBeforeRound = 0f;
-	private float						InactivePeopleHPSum = 0f;
-
-	[HideInInspector]
-	public bool							WaitForTileSeizure = false;
-
-	[HideInInspector]
-	public bool                         IsThisRealCombat = false;
-
-	public float PeopleHPSumValue
-	{
-		get
-		{
-			return PeopleHPSum;
-		}
-
-	}
-
-	public float InactivePeopleHPSumValue
-	{
-		get
-		{
-			return InactivePeopleHPSum;
-		}
-	}
-
-	private bool WaitForSquad = false;
-	private bool WaitForSquadCount = false;
-
-	[HideInInspector]
-	public CYEFlagController SquadFlag = null;
-
-	[HideInInspector]
-	public CYEFlagController MovementTargetSquadFlag = null;
-
-	private float TimeOfMove = 0f;
 
 	public void StopMovement()
 	{
@@ -87,15 +23,6 @@ public partial class CYESquadController : MonoBehaviour
 		}
 		this.RemoveTargetFlag();
 		this.RefreshDestinationTile();
-	}
-
-
-	public bool IsDuringMovement
-	{
-		get
-		{
-			return DuringMovement;
-		}
 	}
 
 	public void RemoveTargetFlag()
@@ -281,8 +208,6 @@ public partial class CYESquadController : MonoBehaviour
 		return foundPeople;
 	}
 
-
-
 	public CYESquadController TeleportToTile( CYETileController destTile , bool forceReposition = false )
 	{
 		this.StopMovement();
@@ -342,7 +267,6 @@ public partial class CYESquadController : MonoBehaviour
 					}
 				}
 
-
 				if ( ActualMover.SquadFlag )
 				{
 					ActualMover.SquadFlag.transform.position = destTile.transform.position + flagOffset;
@@ -368,39 +292,4 @@ public partial class CYESquadController : MonoBehaviour
 		return ActualMover;
 	}
 
-	[HideInInspector]
-	public bool IsDuringControll = false;
-
-	[HideInInspector]
-	private GameObject SelectionObject = null;
-
-	[HideInInspector]
-	public float BlinkingDelta = 0f;
-
-	private GameObject MovementSoundObject = null;
-
-	[HideInInspector]
-	public GameObject ClickableMesh = null;
-
-	[HideInInspector]
-	public CYETileController PreviousTile = null;
-
-	private CYETileController MyTile = null;
-
-	public CYETileController SquadTile
-	{
-		get
-		{
-			return this.MyTile;
-		}
-	}
-
-	[HideInInspector]
-	public bool ThisIsDragon = false;
-
-	[HideInInspector]
-	public CYEAISquadHelper AIHelper = null;
-
-	[HideInInspector]
-	public int NetID = 0;
 }

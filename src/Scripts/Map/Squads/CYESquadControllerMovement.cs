@@ -4,28 +4,12 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-
 public partial class CYESquadController : MonoBehaviour 
 {
-	private bool WasStart = false;
-
-	[HideInInspector]
-	protected ArrayList Path;
-
-	public string SquadType;
-
-	[HideInInspector]
-	public LinkedList<CYESquadPersonController> People;
-	[HideInInspector]
-	public LinkedList<CYESquadPersonController> InactivePeople;
-
-	[HideInInspector]
-	private Quaternion SelectionObjectStartRot;
 
 	public CYESquadController MoveAlongPath( bool overrideTask = false, CYEAISquadHelper.TASK newTask = CYEAISquadHelper.TASK.NONE )
 	{
 		
-
 		if ( !SquadPrefab || !WasStart )
 		{
 			return null;
@@ -567,8 +551,5 @@ public partial class CYESquadController : MonoBehaviour
 		return newSquad;
 		
 	}
-
-	[HideInInspector]
-	private ArrayList DrawPath;
 
 }

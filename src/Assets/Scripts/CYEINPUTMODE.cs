@@ -1,0 +1,9 @@
+public enum CYEINPUTMODE
+{
+    GAME,
+    ITEMS,
+    SETUPPHASE,
+    MAIN_MENU,
+    NONE,
+    MAX
+}

@@ -1,0 +1,5 @@
+public enum CYE_TALK_TYPE
+{
+	CONVERSATION,
+	QUARREL
+}

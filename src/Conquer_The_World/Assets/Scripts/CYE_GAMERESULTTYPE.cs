@@ -1,0 +1,7 @@
+public enum CYE_GAMERESULTTYPE
+{
+    NONE,
+    PLAYER1WINS,
+    PLAYER2WINS,
+    DRAW
+}

@@ -1,0 +1,38 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+public class CYETilesManager : MonoBehaviour
+{
+    private static CYETilesManager m_Instance;
+
+    [HideInInspector]
+    public LinkedList<CYETileController> TileControllers = new LinkedList<CYETileController>();
+
+    public static CYETilesManager Get()
+    {
+        return m_Instance;
+    }
+
+    void Awake()
+    {
+        m_Instance = this;
+    }
+
+    void OnDestroy()
+    {
+        if (m_Instance == this)
+            m_Instance = null;
+    }
+
+    public void AddTileController(LinkedListNode<CYETileController> node)
+    {
+        if (node.List == null)
+            TileControllers.AddLast(node);
+    }
+
+    public void RemoveTileController(LinkedListNode<CYETileController> node)
+    {
+        if (node.List == TileControllers)
+            TileControllers.Remove(node);
+    }
+}
