@@ -1,12 +1,5 @@
-namespace ArabicSupport { class __a{} }
-namespace Trollpants { class __a{} }
-namespace Trollpants.CloudOnce { class __a{} }
+// Placeholders for namespaces the game's files import (`using Mivirix;`, `using KA;`, `using RTS;`)
+// but from which nothing is used; each needs one type to exist.
 namespace Mivirix { class __a{} }
-namespace DarkTonic.MasterAudio { class __a{} }
-namespace UnityStandardAssets.ImageEffects { class __a{} }
-namespace Steamworks { class __a{} }
-namespace Soomla.Store { class __a{} }
-namespace Soomla.Store.Example { class __a{} }
 namespace RTS { class __a{} }
-namespace Photon { class __a{} }
 namespace KA { class __a{} }

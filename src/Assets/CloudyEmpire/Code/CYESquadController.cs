@@ -1,3 +1,4 @@
+using System.Collections;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -78,7 +79,7 @@ public partial class CYESquadController : MonoBehaviour
     private float LastInactivePeopleCount = -1f;
     private float InactivePeopleHPSum = 0f;
     [HideInInspector]
-    public SQUAD_STATE CurrentSquadState = SQUAD_STATE.DEFAULT;
+    public SQUAD_STATE CurrentSquadState = SQUAD_STATE.IDLE;
     [HideInInspector]
     public bool WaitForTileSeizure = false;
     private bool DuringCombat;
@@ -222,8 +223,8 @@ public partial class CYESquadController : MonoBehaviour
             
         }
     }
-    public VoiceClipsSet BarbarianVoiceSet;
-    public VoiceClipsSet GeneriaVoiceSet;
+    public VoiceSet BarbarianVoiceSet;
+    public VoiceSet GeneriaVoiceSet;
 
 
     CYESoundObject BoostingVO;

@@ -1027,7 +1027,7 @@ public class CYEDialogueUI : MonoBehaviour
 
                                 if (CurrentActor != null)
                                 {
-                                    if (chunkSide == CYEDialogueActorSet.E_SIDE.NONE || chunkSide == CYEDialogueActorSet.E_SIDE.FORCE_DEFAULT)
+                                    if (chunkSide == CYEDialogueActorSet.E_SIDE.DEFAULT || chunkSide == CYEDialogueActorSet.E_SIDE.FORCE_DEFAULT)
                                     {
                                         nameTagPanelIsInLeft = CurrentActor.DefaultSide != CYEDialogueActorSet.E_SIDE.RIGHT && CurrentActor.DefaultSide != CYEDialogueActorSet.E_SIDE.FORCE_RIGHT && CurrentActor.DefaultSide != CYEDialogueActorSet.E_SIDE.INSTR_RIGHT;
                                     }
@@ -1048,14 +1048,14 @@ public class CYEDialogueUI : MonoBehaviour
                                 if (curActorSet.ActorID == CurrentActor.ActorID)
                                 {
                                     // Set z aktualneho dialogu pre actora
-                                    if (!forceDialogNameTagPanels && chunk.Side != CYEDialogueActorSet.E_SIDE.NONE && chunk.Side != CYEDialogueActorSet.E_SIDE.FORCE_DEFAULT && chunk.Side != CYEDialogueActorSet.E_SIDE.FORCE_STOP)
+                                    if (!forceDialogNameTagPanels && chunk.Side != CYEDialogueActorSet.E_SIDE.DEFAULT && chunk.Side != CYEDialogueActorSet.E_SIDE.FORCE_DEFAULT && chunk.Side != CYEDialogueActorSet.E_SIDE.FORCE_STOP)
                                     {
                                         curActorSet.Side = chunk.Side;
                                     }
 
                                     //Localiacia text boxu
                                     //Default side pre actor set je NONE, preto potrebujem kontrolovat FORCE keywords
-                                    if (curActorSet.Side != CYEDialogueActorSet.E_SIDE.NONE && curActorSet.Side != CYEDialogueActorSet.E_SIDE.FORCE_DEFAULT && curActorSet.Side != CYEDialogueActorSet.E_SIDE.FORCE_STOP)
+                                    if (curActorSet.Side != CYEDialogueActorSet.E_SIDE.DEFAULT && curActorSet.Side != CYEDialogueActorSet.E_SIDE.FORCE_DEFAULT && curActorSet.Side != CYEDialogueActorSet.E_SIDE.FORCE_STOP)
                                     {
                                         nameTagPanelIsInLeft = (curActorSet.Side == CYEDialogueActorSet.E_SIDE.LEFT || curActorSet.Side == CYEDialogueActorSet.E_SIDE.FORCE_LEFT || curActorSet.Side == CYEDialogueActorSet.E_SIDE.INSTR_LEFT);
                                     }

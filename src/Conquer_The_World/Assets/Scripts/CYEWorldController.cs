@@ -132,6 +132,7 @@ public class CYEWorldController : MonoBehaviour
     public CYEStoryMapController StoryMapController = null;
 
     public static bool IsStoryMap = false;
+    public const CYE_PLAYER GAME_SITE_PLAYER = CYE_PLAYER.PLAYER1;
 
     [HideInInspector]
     public Bounds GlobalBounds;

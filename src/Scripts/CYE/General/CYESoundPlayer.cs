@@ -61,7 +61,7 @@ public class CYESoundPlayer : MonoBehaviour
 	//---------------------------------------------------------------------------------------
 	public void PlaySoundFromListWhenOnActive(string listType)
 	{
-		if(MyActivationAnimation == false || MyActivationAnimation.LastState == CYEActivationAnimation.ACTIVE_STATE.ACTIVE
+		if(MyActivationAnimation == false || MyActivationAnimation.LastState == CYEActivationAnimation.ACTIVE_STATE.ON_ACTIVE
 		 || MyActivationAnimation.LastState == CYEActivationAnimation.ACTIVE_STATE.IDLE)
 			PlaySoundFromList(listType);
 	}

@@ -212,10 +212,10 @@ public class CYELandmineItemController : MonoBehaviour {
 					}
 					if (!_mineCivillianKillPowerGiven) {
 						CYENetArmyController.Get().PleaseKillPeopleComplex(squad.NetID, _mineCivillianKillPower,
-												_howMuchToKill, true, true, _peopleVelocityXToSet, -666);
+												_howMuchToKill, true, true, _peopleVelocityXToSet, -666, false);
 					} else {
 						CYENetArmyController.Get().KillPeopleComplex(squad.NetID, _mineCivillianKillPower,
-												_howMuchToKill, true, true, _peopleVelocityXToSet, -666);
+												_howMuchToKill, true, true, _peopleVelocityXToSet, -666, false);
 					}
 				}
 				if (_mineCivillianKillPowerGiven) {

@@ -76,7 +76,7 @@ public class CYEFingerDrawPath : MonoBehaviour
                     if (SquadItr.isActiveAndEnabled == false)
                         continue;
 
-                    if (SquadItr.Player != CYESquadController.SquadPlayer.Player)
+                    if (SquadItr.Player != CYEWorldController.Get().GetLeadingPlayer())
                         continue;
 
                     if (ClosestSquadType != string.Empty && ClosestSquadType.Contains(SquadItr.SquadType) == false)

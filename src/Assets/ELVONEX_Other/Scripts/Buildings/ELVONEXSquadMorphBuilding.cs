@@ -113,7 +113,7 @@ public class CYESquadMorphBuilding : CYEStaticObjectController {
 			CYEHumanArmyController[] NewAllArmyControllers = CYEWorldController.Get().GetComponents<CYEHumanArmyController>();
 			foreach(CYEHumanArmyController NextArmyController in NewAllArmyControllers){
 				if(NextArmyController.enabled && NextArmyController.InputController.OwningPlayer == squadToMorph.Player
-					&& NextArmyController.InputController.GetCurrentMode() == E_INPUT_MODES.MODE_GAME){
+					&& NextArmyController.InputController.GetCurrentMode() == CYEINPUTMODE.GAME){
 
 
 

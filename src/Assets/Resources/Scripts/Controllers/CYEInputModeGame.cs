@@ -492,7 +492,7 @@ public class CYEInputModeGame : CYEInputMode
 				if ((storyMapSquad) && (CheckIsSquadPathCorrect) && (storyMapTargetTile))
 				{
 					if (((storyMapSquad.InactivePeople.Count <= 0) && (storyMapSquad.MovementPath.Count <= 0) && (storyMapTargetTile != storyMapSquad.SquadTile))
-						|| ((storyMapSquad.MovementPath.Count > 0) && (CYEWorldController.Get().GetTileControllerAt(storyMapSquad.MovementPath[storyMapSquad.MovementPath.Count-1]) != storyMapTargetTile)))
+						|| ((storyMapSquad.MovementPath.Count > 0) && (CYEWorldController.Get().GetTileControllerAt((Vector3)storyMapSquad.MovementPath[storyMapSquad.MovementPath.Count-1]) != storyMapTargetTile)))
 					{
 						if (CYEStoryMapUI.Get().IsBattlePanelActive() == false)
 						{

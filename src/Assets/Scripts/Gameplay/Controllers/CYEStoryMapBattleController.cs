@@ -578,7 +578,7 @@ public class CYEStoryMapBattleController : CYEStaticObjectController
 
                 if (this.MyTile)
                 {
-                    this.MyTile.ChangePlayer(CYE_PLAYER.PLAYER1);
+                    this.MyTile.ChangePlayer(CYE_PLAYER.PLAYER1, false);
                 }
 
                 CYESoundManager.Get().PlaySoundType("checkbox_positive");

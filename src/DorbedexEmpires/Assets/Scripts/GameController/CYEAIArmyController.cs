@@ -1365,7 +1365,7 @@ public class CYEAIArmyController : CYEArmyController
 
 		if(bestSquad != null)
 		{
-			Move(bestSquad, building.Tile, BaseInitialSpawningSquadCount, CYEAISquadHelper.TASK.SPAWN);
+			Move(bestSquad, building.Tile, BaseInitialSpawningSquadCount, CYEAISquadHelper.TASK.SPAWN, 0);
       return true;
 		}
     return false;
@@ -1431,7 +1431,7 @@ public class CYEAIArmyController : CYEArmyController
 
 		if(bestSquad != null)
 		{
-			Move(bestSquad, res.Tile, BaseResourceSquadCount, CYEAISquadHelper.TASK.GATHERRES);
+			Move(bestSquad, res.Tile, BaseResourceSquadCount, CYEAISquadHelper.TASK.GATHERRES, 0);
 		}
 	}
 

@@ -95,7 +95,7 @@ public class CYESquadDistantAttacks : MonoBehaviour {
 
     bool wasCopyAttackState;
 
-    void Awake () {
+    public void Awake () {
         if (PreviousOwner == null && OwnerSquad)
         {
             PreviousOwner = OwnerSquad;

@@ -40,7 +40,7 @@ public class CYEUIConditionSet : CYEConditionBase
         {
             if (CheckIsSomeItemToSetup)
             {
-                if (CYEMainSetupPhaseController.Get().CurrentPlayer == ECYEMainSetupPhasePlayerEnum.EPlayer1)
+                if (CYEMainSetupPhaseController.Get().CurrentPlayer == CYE_PLAYER.PLAYER1)
                 {
                     tmpIsSomeItemToSetup = CYEMainSetupPhaseController.Get().IsSomeItemToSetupForPlayer1;
                 }

@@ -1,0 +1,18 @@
+// Stand-in for UnityEngine.ScriptableObject: a data asset object not attached to a GameObject.
+using System;
+
+namespace UnityEngine
+{
+	public class ScriptableObject : Object
+	{
+		public static ScriptableObject CreateInstance(Type type)
+		{
+			return (ScriptableObject)Activator.CreateInstance(type, true);
+		}
+
+		public static T CreateInstance<T>() where T : ScriptableObject
+		{
+			return (T)CreateInstance(typeof(T));
+		}
+	}
+}

@@ -1,0 +1,28 @@
+// Stand-in for UnityEngine.UI.Button: a selectable whose onClick listeners run when it is clicked while active and interactable.
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+	public class Button : Selectable, IPointerClickHandler
+	{
+		public class ButtonClickedEvent : UnityEvent
+		{
+		}
+
+		[SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+
+		public ButtonClickedEvent onClick
+		{
+			get { return m_OnClick; }
+			set { m_OnClick = value; }
+		}
+
+		public virtual void OnPointerClick(PointerEventData eventData)
+		{
+			if (!IsActive() || !IsInteractable())
+				return;
+			m_OnClick.Invoke();
+		}
+	}
+}
