@@ -100,12 +100,6 @@ namespace I2.Loc
 			return languages.ConvertAll(l => l.Name);
 		}
 
-		public static List<string> GetTermsList()
-		{
-			EnsureLoaded();
-			return new List<string>(terms.Keys);
-		}
-
 		public static string GetTermTranslation(string term)
 		{
 			return GetTermTranslation(term, true);

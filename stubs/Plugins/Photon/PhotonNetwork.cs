@@ -123,12 +123,6 @@ public static class PhotonNetwork
 		get { return localPlayer; }
 	}
 
-	public static string playerName
-	{
-		get { return localPlayer.name; }
-		set { localPlayer.name = value; }
-	}
-
 	public static bool isMasterClient
 	{
 		get { return offline || (currentRoom != null && currentRoom.masterClientId == localPlayer.ID); }

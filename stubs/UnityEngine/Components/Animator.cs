@@ -134,7 +134,7 @@ namespace UnityEngine
 
 		public void Update(float deltaTime)
 		{
-			m_StateExtraTime += deltaTime;
+			m_StateExtraTime += deltaTime * m_Speed;
 		}
 
 		private AnimationClip StateClip()

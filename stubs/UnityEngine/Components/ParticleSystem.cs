@@ -38,7 +38,7 @@ namespace UnityEngine
 		// A system left to play on awake counts as started the first time it is looked at.
 		private void Resolve()
 		{
-			if (m_State == State.NotStarted && m_PlayOnAwake && gameObject != null && gameObject.activeInHierarchy)
+			if (m_State == State.NotStarted && m_PlayOnAwake && gameObject != null && !gameObject.m_IsAsset && gameObject.activeInHierarchy)
 			{
 				m_State = State.Playing;
 				m_PlayTime = Time.time;

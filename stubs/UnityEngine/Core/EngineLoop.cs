@@ -15,8 +15,11 @@
 //   EngineLoop.LogEnabled                                Debug.Log output on/off
 //   EngineLoop.QuitRequested, EngineLoop.OpenedURLs      what Application.Quit / OpenURL asked for
 //   EngineLoop.SendApplicationPause(bool), SendApplicationFocus(bool)
-//   Input.SetKey / SetMouseButton / SetMousePosition / SetAxis / SetButton / SetTouches ... (state for the next Step)
-//   Application.persistentDataPath (settable), Application.platform (settable), Screen.width / height (settable)
+//   Input.SetKey(KeyCode, bool), SetMouseButton(int, bool), SetMousePosition(Vector3), SetMouseScrollDelta(Vector2),
+//   SetAxis(string, float), SetButton(string, bool), SetTouches(params Touch[]), SetJoystickNames(params string[]),
+//   Input.touchSupported / mousePresent: the state the next Step sees; GetKeyDown/Up etc. come from the change between frames
+//   Application.persistentDataPath, platform, systemLanguage; Screen.width, height, resolutions: settable
+//   Debug.Log goes to Console.Out, warnings and errors to Console.Error
 using System;
 using System.Collections.Generic;
 using System.Reflection;

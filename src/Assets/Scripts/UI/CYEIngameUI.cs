@@ -88,13 +88,13 @@ public class CYEIngameUI : MonoBehaviour
 
     public static CYEIngameUI Get()
     {
-        if (CanFindInstance && m_Instance == null && (CYEWorldController.IsStoryMap || !CYEWorldController.Get()))
-        {
-            CanFindInstance = false;
-        }
-        else if (CanFindInstance && m_Instance == null)
+        if (CanFindInstance && m_Instance == null)
         {
             m_Instance = (CYEIngameUI)FindObjectOfType(typeof(CYEIngameUI));
+            if (!m_Instance)
+            {
+                CanFindInstance = false;
+            }
         }
         return m_Instance;
     }

@@ -112,6 +112,7 @@ public class CYEMainSetupPhaseController : MonoBehaviour
     private List<CYEInputModeSetupPhase> InputModes = new List<CYEInputModeSetupPhase>();
     private CYESetupSlotController PressedSlot = null;
     private CYESetupSlotController HoverSlot = null;
+    private string PendingChoiceCategory = null;
 
     public static CYEMainSetupPhaseController Get()
     {
@@ -212,6 +213,34 @@ public class CYEMainSetupPhaseController : MonoBehaviour
 
         UpdateInputControllers();
         UpdateMapSlotButtons();
+
+        if (PendingChoiceCategory != null)
+        {
+            string category = PendingChoiceCategory;
+            PendingChoiceCategory = null;
+            if (CurrentSelectedSlot)
+            {
+                ShowChoiceBox(category);
+            }
+        }
+
+        if (Input.GetKeyDown(KeyCode.Escape) && !CYEGenericMessageBox.GetCurrentMessageBox() && !CYEGenericUILocker.GetCurrentUILocker() &&
+            (!CYEDialogueUI.Get() || !CYEDialogueUI.Get().IsDialoguePanelActive()) &&
+            CYEIngameUI.Get() && !CYEIngameUI.Get().IsPrepareSplashPanelActive() && !CYEIngameUI.Get().IsPausePanelActive())
+        {
+            if (CurrentSelectedSlot)
+            {
+                ClearCurrentSelection();
+            }
+            else if (CYEIngameUI.Get().ExitButton && CYEIngameUI.Get().ExitButton.activeInHierarchy && CYEIngameUI.Get().ExitButton.GetComponent<Button>())
+            {
+                CYEIngameUI.Get().ExitButton.GetComponent<Button>().onClick.Invoke();
+            }
+            else
+            {
+                OnReadyButtonClick();
+            }
+        }
 
         foreach (KeyValuePair<CYESetupSlotController, CYESetupPhaseButtonsController> pair in MapSlotButtons)
         {
@@ -460,7 +489,7 @@ public class CYEMainSetupPhaseController : MonoBehaviour
             }
             foreach (CYEShopItem shopItem in itemsByCategory.ShopItems)
             {
-                if (!shopItem || !shopItem.ObjectPrefab)
+                if (!shopItem || !shopItem.ObjectPrefab || inventory.GetItemByPrefab(shopItem.ObjectPrefab) != null)
                 {
                     continue;
                 }
@@ -524,8 +553,14 @@ public class CYEMainSetupPhaseController : MonoBehaviour
 
     public void ShowChoiceBox(string category)
     {
-        if (!CurrentSelectedSlot || GameStarted)
+        if (GameStarted)
         {
+            return;
+        }
+        if (!CurrentSelectedSlot)
+        {
+            // A slot button with one category opens it before it becomes the selected slot
+            PendingChoiceCategory = category;
             return;
         }
 

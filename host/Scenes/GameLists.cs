@@ -1,0 +1,19 @@
+// The campaigns list prefab (CYECampaignsList) shared by the main menu and the game state controller.
+// Boot builds it empty before the scenes register; StoryMapScenes.Register adds campaign descriptions to
+// GameLists.CampaignsList.Campaigns, BattleScenes.Register adds battle descriptions to LocalMultiBattles / OnlineMultiBattles.
+using UnityEngine;
+
+namespace Host
+{
+	public static class GameLists
+	{
+		public static CYECampaignsList CampaignsList;
+
+		public static CYECampaignsList Build()
+		{
+			GameObject go = EngineLoop.BuildPrefab(() => new GameObject("CampaignsList"));
+			CampaignsList = go.AddComponent<CYECampaignsList>();
+			return CampaignsList;
+		}
+	}
+}
