@@ -24,6 +24,30 @@ public class CYETilesManager : MonoBehaviour
             m_Instance = null;
     }
 
+    void Update()
+    {
+        LinkedListNode<CYETileController> node = TileControllers.First;
+        while (node != null)
+        {
+            LinkedListNode<CYETileController> next = node.Next;
+            if (node.Value)
+                node.Value.UpdateTile();
+            node = next;
+        }
+    }
+
+    void LateUpdate()
+    {
+        LinkedListNode<CYETileController> node = TileControllers.First;
+        while (node != null)
+        {
+            LinkedListNode<CYETileController> next = node.Next;
+            if (node.Value)
+                node.Value.LateUpdateTile();
+            node = next;
+        }
+    }
+
     public void AddTileController(LinkedListNode<CYETileController> node)
     {
         if (node.List == null)
