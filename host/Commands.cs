@@ -1,4 +1,4 @@
-// Parses one input line of the host (click NAME, press/drag/release X Y, key KEYCODE, frames N, show, scene, quit) and runs it.
+// Parses one input line of the host (see Help) and runs it through Game; lines starting with # are comments.
 using System;
 using System.Globalization;
 using UnityEngine;
@@ -7,7 +7,7 @@ namespace Host
 {
 	public static class Commands
 	{
-		public const string Help = "commands: click NAME | press X Y | drag X Y | release X Y | key KEYCODE | frames N | show | scene | quit";
+		public const string Help = "commands: click NAME | press X Y | drag X Y | release X Y | key KEYCODE | button A|B|X|Y|LB|RB | stick X Y [FRAMES] | frames N | show | scene | restart [pad] [LANGUAGE] | quit";
 
 		public static bool QuitRequested { get; set; }
 
@@ -22,6 +22,8 @@ namespace Host
 			string arg = space < 0 ? "" : trimmed.Substring(space + 1).Trim();
 			int errors = EngineLoop.Exceptions.Count;
 			string result = Run(cmd, arg);
+			if (EngineLoop.Exceptions.Count < errors)
+				errors = 0; // restart cleared the list
 			for (int i = errors; i < EngineLoop.Exceptions.Count; i++)
 				result += (result.Length > 0 ? "\n" : "") + "script exception: " + EngineLoop.Exceptions[i].GetType().Name + ": " + EngineLoop.Exceptions[i].Message;
 			return result;
@@ -32,7 +34,7 @@ namespace Host
 			switch (cmd)
 			{
 				case "click":
-					return Game.Click(arg) ? "clicked " + arg : "no button " + arg;
+					return Game.Click(arg) ? "clicked " + arg : "no active, interactable button " + arg;
 				case "press":
 					Game.MouseDown(ParseVector(arg));
 					return "";
@@ -48,6 +50,16 @@ namespace Host
 						return "no key " + arg;
 					Game.Key(key);
 					return "";
+				case "button":
+					Game.PadButton(arg.ToUpperInvariant());
+					return "";
+				case "stick":
+					string[] p = arg.Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
+					Vector3 v = ParseVector(arg);
+					Game.Stick(v.x, v.y, p.Length > 2 ? int.Parse(p[2]) : 1);
+					return "";
+				case "restart":
+					return Restart(arg);
 				case "frames":
 					int n;
 					if (!int.TryParse(arg, out n) || n < 0)
@@ -64,6 +76,22 @@ namespace Host
 				default:
 					return Help;
 			}
+		}
+
+		// Starts the game again on the same save, optionally with a gamepad and in another system language.
+		static string Restart(string arg)
+		{
+			bool pad = false;
+			SystemLanguage language = SystemLanguage.English;
+			foreach (string word in arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+			{
+				if (word.ToLowerInvariant() == "pad")
+					pad = true;
+				else if (!Enum.TryParse(word, true, out language))
+					return "no language " + word;
+			}
+			Game.Boot(Game.DataDir, language, pad);
+			return "restarted: " + Game.SceneName() + (pad ? " (gamepad)" : "") + " " + language;
 		}
 
 		static Vector3 ParseVector(string arg)

@@ -1,7 +1,5 @@
 // The host's side of the game: boots the engine stand-in with the config prefab and the scenes, and feeds it the player's input.
-using System.Collections.Generic;
 using System.IO;
-using System.Text;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -17,21 +15,27 @@ namespace Host
 
 		public static string DataDir { get; private set; }
 
-		// Starts the game from nothing: config prefab, scenes, then the main menu.
-		public static void Boot(string dataDir)
+		// Starts the game from nothing: config prefab, singleton prefabs, scenes, then the main menu.
+		// language: the system's language (the platform controller picks the game's language from it);
+		// gamepad: a pad is connected and no mouse, so the menus' human army controller takes a CYEPadController.
+		public static void Boot(string dataDir, SystemLanguage language = SystemLanguage.English, bool gamepad = false)
 		{
 			EngineLoop.Reset();
-			EngineLoop.Exceptions.Clear();
 			Directory.CreateDirectory(dataDir);
 			DataDir = dataDir;
 			Application.persistentDataPath = dataDir;
+			Application.systemLanguage = language;
 			UnityEngine.Screen.width = ScreenWidth;
 			UnityEngine.Screen.height = ScreenHeight;
-			Input.mousePresent = true;
+			Input.mousePresent = !gamepad;
+			if (gamepad)
+				Input.SetJoystickNames("Gamepad 1");
 			Commands.QuitRequested = false;
+			MenuTerms.Load();
 
-			GameLists.Build();
+			CYECampaignsList campaigns = GameLists.Build();
 			GameObject config = MainConfigPrefab.Register();
+			SingletonPrefabs.Register(campaigns);
 			MainMenuScene.Register();
 			BattleScenes.Register();
 			StoryMapScenes.Register();
@@ -92,6 +96,26 @@ namespace Host
 			Frames(1);
 		}
 
+		// Presses a button of the first gamepad ("A", "B", "X", "Y", "LB", "RB") for one frame, then releases it for one frame.
+		public static void PadButton(string button)
+		{
+			Input.SetButton("Pad1 " + button, true);
+			Frames(1);
+			Input.SetButton("Pad1 " + button, false);
+			Frames(1);
+		}
+
+		// Holds the first gamepad's left stick (x right, y up, -1..1) for the number of frames, then lets it go for one frame.
+		public static void Stick(float x, float y, int frames = 1)
+		{
+			Input.SetAxis("Pad1 LS_X_AXIS", x);
+			Input.SetAxis("Pad1 LS_Y_AXIS", -y);
+			Frames(frames);
+			Input.SetAxis("Pad1 LS_X_AXIS", 0f);
+			Input.SetAxis("Pad1 LS_Y_AXIS", 0f);
+			Frames(1);
+		}
+
 		public static Vector3 ToScreen(Vector3 world)
 		{
 			Camera cam = Camera.main;
@@ -102,15 +126,10 @@ namespace Host
 			return screen;
 		}
 
-		// The active object of that name in the loaded scenes (null when none).
+		// The active object of that name (or path) in the loaded scenes (null when none), as GameObject.Find.
 		public static GameObject Find(string name)
 		{
-			foreach (Transform t in Object.FindObjectsOfType<Transform>())
-			{
-				if (t.name == name && t.gameObject.activeInHierarchy)
-					return t.gameObject;
-			}
-			return null;
+			return GameObject.Find(name);
 		}
 
 		public static T Find<T>(string name) where T : Component
@@ -119,14 +138,24 @@ namespace Host
 			return go ? go.GetComponent<T>() : null;
 		}
 
+		// The active button on the object of that name, or else the active button whose label text is that;
+		// an interactable one before one that is not.
 		static Button FindButton(string name)
 		{
-			foreach (Button b in Object.FindObjectsOfType<Button>())
+			Button found = null;
+			for (int pass = 0; pass < 2 && found == null; pass++)
 			{
-				if (b.name == name && b.gameObject.activeInHierarchy && b.enabled)
-					return b;
+				foreach (Button b in Object.FindObjectsOfType<Button>())
+				{
+					if (!b.gameObject.activeInHierarchy || !b.enabled)
+						continue;
+					Text label = pass == 1 ? b.GetComponentInChildren<Text>() : null;
+					bool match = pass == 0 ? b.name == name : label != null && label.text == name;
+					if (match && (found == null || (!found.IsInteractable() && b.IsInteractable())))
+						found = b;
+				}
 			}
-			return null;
+			return found;
 		}
 
 		// What the screen shows, as text.

@@ -1,6 +1,9 @@
-// The host program: boots the game to the main menu, then runs the commands read from stdin, one a line, until quit or end of input.
+// The host program: boots the game to the main menu, then runs the commands read from stdin, one a line,
+// until quit, the game's own exit, or the end of input.
+// Arguments: [data folder for the save (default: a new temp folder)] [--log: show the game's Debug.Log lines]
 using System;
 using System.IO;
+using UnityEngine;
 
 namespace Host
 {
@@ -8,8 +11,21 @@ namespace Host
 	{
 		public static int Main(string[] args)
 		{
-			string dataDir = args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), "cye-host-" + Guid.NewGuid().ToString("N"));
+			string dataDir = null;
+			EngineLoop.LogEnabled = false;
+			foreach (string arg in args)
+			{
+				if (arg == "--log")
+					EngineLoop.LogEnabled = true;
+				else
+					dataDir = arg;
+			}
+			if (dataDir == null)
+				dataDir = Path.Combine(Path.GetTempPath(), "cye-host-" + Guid.NewGuid().ToString("N"));
+
 			Game.Boot(dataDir);
+			foreach (Exception e in EngineLoop.Exceptions)
+				Console.WriteLine("script exception: " + e.GetType().Name + ": " + e.Message);
 			Console.WriteLine("ready: " + Game.SceneName() + " (" + Commands.Help + ")");
 			string line;
 			while (!Commands.QuitRequested && (line = Console.ReadLine()) != null)
@@ -25,6 +41,11 @@ namespace Host
 				}
 				if (result.Length > 0)
 					Console.WriteLine(result);
+				if (EngineLoop.QuitRequested)
+				{
+					Console.WriteLine("the game quit");
+					break;
+				}
 			}
 			return 0;
 		}

@@ -1,7 +1,10 @@
-// Writes what the screen shows as text: the scene, the active UI under each root canvas, the visible texts, and on a battle map the tiles and squads.
+// Writes what the screen shows as text: the scene, the active UI under each root canvas (buttons and texts marked),
+// the clickable buttons, the selected UI object, and on a battle map the tiles and squads.
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -9,7 +12,7 @@ namespace Host
 {
 	public static class ScreenText
 	{
-		public static int PanelDepth = 3;
+		public static int PanelDepth = 8;
 
 		public static string Describe()
 		{
@@ -25,16 +28,14 @@ namespace Host
 			List<string> buttons = new List<string>();
 			foreach (Button b in Object.FindObjectsOfType<Button>())
 			{
-				if (b.gameObject.activeInHierarchy && b.enabled)
-					buttons.Add(b.interactable ? b.name : b.name + "(off)");
+				if (b.gameObject.activeInHierarchy && b.enabled && b.interactable && !buttons.Contains(b.name))
+					buttons.Add(b.name);
 			}
 			buttons.Sort();
 			sb.AppendLine("buttons: " + string.Join(", ", buttons.ToArray()));
-			foreach (Text t in Object.FindObjectsOfType<Text>())
-			{
-				if (t.gameObject.activeInHierarchy && t.enabled && !string.IsNullOrEmpty(t.text))
-					sb.AppendLine("text " + t.name + ": " + t.text.Replace("\n", " | "));
-			}
+			EventSystem es = EventSystem.current;
+			if (es != null && es.currentSelectedGameObject != null)
+				sb.AppendLine("selected: " + es.currentSelectedGameObject.name);
 			AppendBattle(sb);
 			return sb.ToString();
 		}
@@ -52,11 +53,35 @@ namespace Host
 			for (int i = 0; i < parent.childCount; i++)
 			{
 				Transform child = parent.GetChild(i);
-				if (!child.gameObject.activeSelf)
+				if (!child.gameObject.activeSelf || IsLabel(child))
 					continue;
-				sb.Append(' ', depth * 2).AppendLine(child.name);
+				sb.Append(' ', depth * 2).AppendLine(Describe(child));
 				AppendTree(sb, child, depth + 1);
 			}
+		}
+
+		// A button's own label text is shown on the button's line.
+		static bool IsLabel(Transform t)
+		{
+			return t.childCount == 0 && t.GetComponent<Text>() != null && t.parent != null && t.parent.GetComponent<Button>() != null
+				&& t.parent.GetComponentInChildren<Text>() == t.GetComponent<Text>();
+		}
+
+		static string Describe(Transform t)
+		{
+			string line = t.name;
+			Button b = t.GetComponent<Button>();
+			if (b != null && b.enabled)
+				line += b.interactable ? " [button]" : " [button, off]";
+			InputField field = t.GetComponent<InputField>();
+			if (field != null)
+				line += " [input \"" + field.text + "\"]";
+			Text text = t.GetComponent<Text>();
+			if (b != null)
+				text = t.GetComponentInChildren<Text>();
+			if (text != null && text.enabled && !string.IsNullOrEmpty(text.text))
+				line += " \"" + text.text.Replace("\n", " | ") + "\"";
+			return line;
 		}
 
 		static void AppendBattle(StringBuilder sb)
@@ -68,8 +93,12 @@ namespace Host
 			{
 				foreach (CYETileController tile in world.AllTiles)
 				{
-					if (tile)
-						sb.AppendLine("tile " + (int)tile.TileIndex.x + "," + (int)tile.TileIndex.y + ": " + tile.Player);
+					if (!tile)
+						continue;
+					Vector3 p = tile.transform.position;
+					string building = tile.BuildingOnTile ? " building " + tile.BuildingOnTile.name : "";
+					sb.AppendLine("tile " + (int)tile.TileIndex.x + "," + (int)tile.TileIndex.y + " at (" + p.x.ToString("0.##", CultureInfo.InvariantCulture)
+						+ " " + p.y.ToString("0.##", CultureInfo.InvariantCulture) + "): " + tile.Player + building);
 				}
 			}
 			foreach (CYESquadController squad in world.AllSquads)

@@ -1,10 +1,159 @@
-// Registers the battle scenes (filled in by the battle scenes' author).
+// Registers the battle scenes (against the AI, two players on this machine, online), the prefabs they instantiate,
+// the battle-only parts of the config prefab still empty, and the battles' entries in the campaigns list.
+using UnityEngine;
+
 namespace Host
 {
 	public static class BattleScenes
 	{
+		public const string AIBattle = "Battle_AI_1";
+		public const string LocalBattle = "Battle_Local_1";
+		public const string OnlineBattle = "Battle_Online_1";
+
 		public static void Register()
 		{
+			BattlePrefabs.Build();
+			FillConfig();
+			RegisterResources();
+
+			EngineLoop.RegisterScene(AIBattle, () => BattleScene.Build(AIBattle, BattleKind.AI));
+			EngineLoop.RegisterScene(LocalBattle, () => BattleScene.Build(LocalBattle, BattleKind.Local));
+			EngineLoop.RegisterScene(OnlineBattle, () => BattleScene.Build(OnlineBattle, BattleKind.Online));
+
+			if (GameLists.CampaignsList)
+			{
+				GameLists.CampaignsList.LocalMultiBattles.Add(Description(LocalBattle));
+				GameLists.CampaignsList.OnlineMultiBattles.Add(Description(OnlineBattle));
+			}
+		}
+
+		static CYEBattleDescription Description(string name)
+		{
+			GameObject go = EngineLoop.BuildPrefab(() => new GameObject(name));
+			CYEBattleDescription description = go.AddComponent<CYEBattleDescription>();
+			description.BattleName = name;
+			description.AvailableOnFreeAccountStatus = true;
+			return description;
+		}
+
+		// The battle prefabs the code reaches through CYEMainConfig, where the config prefab has none yet.
+		static void FillConfig()
+		{
+			GameObject prefab = Resources.Load("CYEMAINCONFIG") as GameObject;
+			CYEMainConfig config = prefab ? prefab.GetComponent<CYEMainConfig>() : null;
+			if (!config)
+			{
+				return;
+			}
+			if (config.GameplaySettings == null)
+			{
+				config.GameplaySettings = new CYEGameplaySettings();
+			}
+			if (config.InputSettings == null)
+			{
+				config.InputSettings = new CYEInputSettings();
+			}
+			if (config.GraphicsSettings == null)
+			{
+				config.GraphicsSettings = new CYEGraphicsSettings();
+			}
+			if (config.CombatSettings == null)
+			{
+				config.CombatSettings = new CYECombatSettings();
+			}
+			if (config.AudioSettings == null)
+			{
+				config.AudioSettings = new CYEAudioSettings();
+			}
+			if (config.DebugSettings == null)
+			{
+				config.DebugSettings = new CYEDebugSettings();
+			}
+
+			CYEGameplaySettings gameplay = config.GameplaySettings;
+			if (!gameplay.DefaultSquad)
+			{
+				gameplay.DefaultSquad = BattlePrefabs.Peasants.GetComponent<CYESquadController>();
+			}
+			if (!gameplay.SquadFlagPrefab)
+			{
+				gameplay.SquadFlagPrefab = BattlePrefabs.Flag;
+			}
+			if (!gameplay.BuildingBannerPrefab)
+			{
+				gameplay.BuildingBannerPrefab = BattlePrefabs.Banner;
+			}
+
+			CYEInputSettings input = config.InputSettings;
+			if (!input.LineDrawerPrefab)
+			{
+				input.LineDrawerPrefab = BattlePrefabs.LineDrawerP1;
+			}
+			if (!input.GeneriaLineDrawerPrefab)
+			{
+				input.GeneriaLineDrawerPrefab = BattlePrefabs.LineDrawerP2;
+			}
+			if (!input.SquadCountButtonPrefab)
+			{
+				input.SquadCountButtonPrefab = BattlePrefabs.CountButton;
+			}
+			if (!input.SquadSmoothCountButtonPrefab)
+			{
+				input.SquadSmoothCountButtonPrefab = BattlePrefabs.CountButton;
+			}
+			if (!input.SquadSmoothCountPanelPlayer1Prefab)
+			{
+				input.SquadSmoothCountPanelPlayer1Prefab = BattlePrefabs.CountPanelP1.GetComponent<CYESquadSmoothCountController>();
+			}
+			if (!input.SquadSmoothCountPanelPlayer2Prefab)
+			{
+				input.SquadSmoothCountPanelPlayer2Prefab = BattlePrefabs.CountPanelP2.GetComponent<CYESquadSmoothCountController>();
+			}
+
+			CYEGraphicsSettings graphics = config.GraphicsSettings;
+			if (!graphics.BuildingSkullPrefab)
+			{
+				graphics.BuildingSkullPrefab = BattlePrefabs.Skull;
+			}
+			if (!graphics.SquadTalkCloud)
+			{
+				graphics.SquadTalkCloud = BattlePrefabs.TalkCloud.GetComponent<CYESquadTalkCloud>();
+			}
+			if (graphics.SquadFightEffectPrefabs == null)
+			{
+				graphics.SquadFightEffectPrefabs = new GameObject[0];
+			}
+			if (graphics.SquadMoveEffectPrefabs == null)
+			{
+				graphics.SquadMoveEffectPrefabs = new GameObject[0];
+			}
+		}
+
+		// Resources the battle code loads by name, unless another part of the host registered them.
+		static void RegisterResources()
+		{
+			if (!Resources.Load("ACHIEVETHAT"))
+			{
+				GameObject sarver = EngineLoop.BuildPrefab(() =>
+				{
+					GameObject go = new GameObject("ATFakeSarver");
+					go.AddComponent<ATFakeSarver>();
+					return go;
+				});
+				GameObject achieveThat = EngineLoop.BuildPrefab(() =>
+				{
+					GameObject go = new GameObject("ACHIEVETHAT");
+					AchieveThat at = go.AddComponent<AchieveThat>();
+					at.FakeMode = true;
+					at.FakeSarverPrefab = sarver;
+					return go;
+				});
+				Resources.Register("ACHIEVETHAT", achieveThat);
+			}
+			if (!Resources.Load("CYEPOOLMANAGER"))
+			{
+				Resources.Register("CYEPOOLMANAGER", BattlePrefabs.PoolManager);
+			}
 		}
 	}
 }

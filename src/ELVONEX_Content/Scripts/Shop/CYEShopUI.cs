@@ -127,6 +127,8 @@ public class CYEShopUI : MonoBehaviour
             CYEShopController.Get().AddItemToMyAssortment(CurrentItem.NameID, 1);
             CYEShopController.Get().UpdateAvailableItemsToBuy();
             JustBuyedSomeStuff = true;
+            if (CYEStoryMapUI.Get())
+                CYEStoryMapUI.Get().UpdateStatisticsPanel();
             CYEGameStateController.Get().SaveState();
             WasRebuildContent = false;
         }

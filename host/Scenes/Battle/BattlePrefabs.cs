@@ -1,0 +1,352 @@
+// The prefabs the battle code instantiates (squads and their people, flags, path lines, banners, buildings, items,
+// the shop, UI item buttons and setup slots), built as assets; missing art is a blank placeholder.
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host
+{
+	public static class BattlePrefabs
+	{
+		public static GameObject Person;
+		public static GameObject Peasants;
+		public static GameObject Archers;
+		public static GameObject Flag;
+		public static GameObject LineDrawerP1;
+		public static GameObject LineDrawerP2;
+		public static GameObject Banner;
+		public static GameObject Skull;
+		public static GameObject TalkCloud;
+		public static GameObject SpawnHut;
+		public static GameObject Watchtower;
+		public static GameObject PoolManager;
+		public static GameObject Shop;
+		public static GameObject InventoryItem;
+		public static GameObject SetupSlotButton;
+		public static GameObject ChoiceBoxItem;
+		public static GameObject RespectObject;
+		public static GameObject Notify;
+		public static GameObject CountButton;
+		public static GameObject CountPanelP1;
+		public static GameObject CountPanelP2;
+		public static readonly List<GameObject> Items = new List<GameObject>();
+
+		public static void Build()
+		{
+			Items.Clear();
+			Person = Prefab(BuildPerson);
+			Flag = Prefab(BuildFlag);
+			Peasants = Prefab(() => BuildSquad("Peasants", "Peasant", false));
+			Archers = Prefab(() => BuildSquad("Archers", "Archer", true));
+			LineDrawerP1 = Prefab(() => BuildLineDrawer("LineDrawer", CYE_PLAYER.PLAYER1));
+			LineDrawerP2 = Prefab(() => BuildLineDrawer("GeneriaLineDrawer", CYE_PLAYER.PLAYER2));
+			Banner = Prefab(BuildBanner);
+			Skull = Prefab(() => new GameObject("BuildingSkull"));
+			TalkCloud = Prefab(BuildTalkCloud);
+			SpawnHut = Prefab(() => BuildBuilding("SpawnHut", false));
+			Watchtower = Prefab(() => BuildBuilding("Watchtower", true));
+			PoolManager = Prefab(() =>
+			{
+				GameObject go = new GameObject("CYEPOOLMANAGER");
+				go.AddComponent<CYEPoolManager>();
+				return go;
+			});
+			InventoryItem = Prefab(BuildInventoryItem);
+			SetupSlotButton = Prefab(BuildSetupSlotButton);
+			ChoiceBoxItem = Prefab(BuildChoiceBoxItem);
+			RespectObject = Prefab(() =>
+			{
+				GameObject go = new GameObject("RespectObject");
+				BattleKit.Rect(go).sizeDelta = new Vector2(30f, 30f);
+				go.AddComponent<Image>();
+				return go;
+			});
+			Notify = Prefab(() =>
+			{
+				GameObject go = new GameObject("Notify");
+				BattleKit.Rect(go);
+				BattleKit.TextChild(go, "Text", "");
+				return go;
+			});
+			CountButton = Prefab(BuildCountButton);
+			CountPanelP1 = Prefab(() => BuildCountPanel("SquadSmoothCountPanelPlayer1"));
+			CountPanelP2 = Prefab(() => BuildCountPanel("SquadSmoothCountPanelPlayer2"));
+			BattleItems.Build(Items);
+			Shop = Prefab(BuildShop);
+		}
+
+		// Builds a prefab and gives its serialized fields Unity's defaults.
+		public static GameObject Prefab(System.Func<GameObject> build)
+		{
+			GameObject go = EngineLoop.BuildPrefab(build);
+			UnityDefaults.Apply(go);
+			return go;
+		}
+
+		// A person of a squad: the controller, the animated sprite and its shadow.
+		static GameObject BuildPerson()
+		{
+			GameObject go = new GameObject("Person");
+			CYESquadPersonController person = go.AddComponent<CYESquadPersonController>();
+			GameObject visual = BattleKit.Child(go, "Visual");
+			SpriteRenderer anim = BattleKit.SpriteChild(visual, "Anim");
+			person.VisualPersonObject = visual;
+			person.AnimPersonObject = anim.gameObject;
+			person.ShadowUnderPersonRenderer = BattleKit.SpriteChild(go, "Shadow");
+			return go;
+		}
+
+		static GameObject BuildSquad(string name, string type, bool archers)
+		{
+			GameObject go = new GameObject(name);
+			CYESquadController squad = go.AddComponent<CYESquadController>();
+			squad.PersonPrefab = Person;
+			squad.InitialPersonCount = 10;
+			squad.SquadType = type;
+			squad.SquadSymbol = BattleKit.Blank(name + "Symbol");
+			squad.SquadBigSymbol = BattleKit.Blank(name + "BigSymbol");
+			go.AddComponent<CYEAISquadHelper>();
+			if (archers)
+			{
+				go.AddComponent<CYESquadDistantAttacks>();
+			}
+			// The spawner names the prefab the squad instantiates when it splits to send people away.
+			GameObject spawner = new GameObject(name + "Spawner");
+			spawner.AddComponent<CYESquadSpawner>().SquadPrefab = go;
+			squad.SquadSpawnerPrefab = spawner;
+			return go;
+		}
+
+		// The squad flag: visual parts (symbol, the flag with and without progress bar, the number) and a shadow.
+		static GameObject BuildFlag()
+		{
+			GameObject go = new GameObject("SquadFlag");
+			CYEFlagController flag = go.AddComponent<CYEFlagController>();
+			GameObject visual = BattleKit.Child(go, "VisualParts");
+			flag.VisualPartsObject = visual;
+			flag.SymbolObject = BattleKit.SpriteChild(visual, "Symbol").gameObject;
+			flag.FlagNormal = BattleKit.SpriteChild(visual, "FlagNormal").gameObject;
+			flag.FlagWithProgressbar = BattleKit.SpriteChild(visual, "FlagWithProgressbar").gameObject;
+			flag.ProgressBarSpriteRenderer = BattleKit.SpriteChild(visual, "ProgressBar");
+			flag.WatchtowerSymbolObject = BattleKit.SpriteChild(visual, "WatchtowerSymbol").gameObject;
+			BattleKit.TextMeshChild(visual, "Count", "0");
+			flag.ShadowObject = BattleKit.SpriteChild(go, "Shadow").gameObject;
+			go.AddComponent<CYESimpleMover>();
+			return go;
+		}
+
+		// A path line: one segment prefab per pair of directions (named by CYELineDrawer's scheme) and the diagonal connectors.
+		static GameObject BuildLineDrawer(string name, CYE_PLAYER player)
+		{
+			GameObject go = new GameObject(name);
+			CYELineDrawer drawer = go.AddComponent<CYELineDrawer>();
+			drawer.Player = player;
+			string dirs = "-01235678";
+			List<GameObject> segments = new List<GameObject>();
+			List<Sprite> sprites = new List<Sprite>();
+			foreach (char a in dirs)
+			{
+				foreach (char b in dirs)
+				{
+					if (a > b && a != '-' && b != '-')
+					{
+						continue; // the reversed name matches too
+					}
+					string segName = a + "4" + b;
+					GameObject seg = new GameObject(segName);
+					SpriteRenderer sr = seg.AddComponent<SpriteRenderer>();
+					sr.sprite = BattleKit.Blank(segName);
+					sprites.Add(sr.sprite);
+					sprites.Add(BattleKit.Blank("wrong" + segName));
+					segments.Add(seg);
+				}
+			}
+			drawer.SegmentPrefabs = segments.ToArray();
+			drawer.SegmentSprites = sprites.ToArray();
+			drawer.LeftRightSegmentConnectorPrefabs = Connectors("LR");
+			drawer.RightLeftSegmentConnectorPrefabs = Connectors("RL");
+			return go;
+		}
+
+		static GameObject[] Connectors(string prefix)
+		{
+			GameObject[] list = new GameObject[4];
+			for (int i = 0; i < 4; i++)
+			{
+				list[i] = new GameObject(prefix + i);
+				list[i].AddComponent<SpriteRenderer>().sprite = BattleKit.Blank(prefix + i);
+			}
+			return list;
+		}
+
+		static GameObject BuildBanner()
+		{
+			GameObject go = new GameObject("BuildingBanner");
+			CYEBannerController banner = go.AddComponent<CYEBannerController>();
+			GameObject visual = BattleKit.Child(go, "VisualParts");
+			banner.VisualPartsObject = visual;
+			BattleKit.SpriteChild(visual, "Flag");
+			banner.SymbolObject = BattleKit.SpriteChild(visual, "Symbol").gameObject;
+			return go;
+		}
+
+		static GameObject BuildTalkCloud()
+		{
+			GameObject go = new GameObject("SquadTalkCloud");
+			go.AddComponent<SpriteRenderer>();
+			CYESquadTalkCloud cloud = go.AddComponent<CYESquadTalkCloud>();
+			cloud.SquadsConversationSprite = BattleKit.Blank("Conversation");
+			cloud.SquadsQuarrelSprite = BattleKit.Blank("Quarrel");
+			return go;
+		}
+
+		// A building: its look (VisualParts) and, by kind, the spawn or the watchtower part.
+		static GameObject BuildBuilding(string name, bool watchtower)
+		{
+			GameObject go = new GameObject(name);
+			CYEBuildingController building = go.AddComponent<CYEBuildingController>();
+			building.Symbol = BattleKit.Blank(name + "Symbol");
+			GameObject visual = BattleKit.Child(go, "VisualParts");
+			BattleKit.SpriteChild(visual, "Building");
+			if (watchtower)
+			{
+				go.AddComponent<CYESquadDistantAttacks>();
+				CYEWatchtowerBuilding tower = go.AddComponent<CYEWatchtowerBuilding>();
+				tower.MyBallistaSpriteRenderer = BattleKit.SpriteChild(visual, "Ballista");
+			}
+			else
+			{
+				go.AddComponent<CYESpawnBuilding>();
+			}
+			return go;
+		}
+
+		// One button of an inventory bar; it is also the setup slot of that item during the setup phase.
+		static GameObject BuildInventoryItem()
+		{
+			GameObject go = new GameObject("InventoryItem");
+			BattleKit.Rect(go).sizeDelta = new Vector2(60f, 60f);
+			go.AddComponent<Image>().sprite = BattleKit.Blank("InventoryItem");
+			go.AddComponent<Button>();
+			CYEInventoryItemController item = go.AddComponent<CYEInventoryItemController>();
+			item.ItemImageElement = BattleKit.ImageChild(go, "ItemImage");
+			BattleKit.TextChild(go, "ItemCount", "0");
+			BattleKit.TextChild(go, "ItemAllCount", "0");
+			BattleKit.TextChild(go, "ItemName", "");
+			GameObject padContainer = BattleKit.Panel(go, "PadButtonImageContainer");
+			item.PadButtonImageContainer = padContainer;
+			item.PadButtonImage = BattleKit.ImageChild(padContainer, "PadButtonImage");
+			padContainer.SetActive(false);
+			go.AddComponent<CYESetupPhaseButtonsController>();
+			HostClickCall.Wire(go, item, "OnClick");
+			AddSetupCategory(go, "Items", "items_category");
+			return go;
+		}
+
+		// The button of a setup slot on the map: it offers the categories the slot can take.
+		static GameObject BuildSetupSlotButton()
+		{
+			GameObject go = new GameObject("SetupSlotButton");
+			BattleKit.Rect(go).sizeDelta = new Vector2(60f, 60f);
+			go.AddComponent<Image>().sprite = BattleKit.Blank("SetupSlotButton");
+			go.AddComponent<Button>();
+			CYESetupPhaseButtonsController slot = go.AddComponent<CYESetupPhaseButtonsController>();
+			HostClickCall.Wire(go, slot, "OnUISlotClick");
+			AddSetupCategory(go, "Squads", "squads_category");
+			AddSetupCategory(go, "Buildings", "buildings_category");
+			return go;
+		}
+
+		static void AddSetupCategory(GameObject slotButton, string name, string category)
+		{
+			Button b = BattleKit.ButtonChild(slotButton, name, name, new Vector2(0f, 50f));
+			CYESetupPhaseUISlot uiSlot = b.gameObject.AddComponent<CYESetupPhaseUISlot>();
+			uiSlot.ItemsCategoryToShow = category;
+			HostClickCall.Wire(b.gameObject, uiSlot, "OnClick");
+		}
+
+		// One entry of the setup phase's choice box (named after the shop item when made).
+		static GameObject BuildChoiceBoxItem()
+		{
+			GameObject go = new GameObject("ChoiceBoxItem");
+			BattleKit.Rect(go).sizeDelta = new Vector2(80f, 80f);
+			go.AddComponent<Image>().sprite = BattleKit.Blank("ChoiceBoxItem");
+			go.AddComponent<Button>();
+			CYEMySetupController box = go.AddComponent<CYEMySetupController>();
+			BattleKit.ImageChild(go, "Image");
+			BattleKit.TextChild(go, "Amount", "0");
+			HostClickCall.Wire(go, box, "OnClick");
+			return go;
+		}
+
+		// A button of the people-to-send menu: a click sends its number of people (named SendCount_<number> on screen).
+		static GameObject BuildCountButton()
+		{
+			GameObject go = new GameObject("SquadCountButton");
+			BattleKit.Rect(go).sizeDelta = new Vector2(40f, 40f);
+			go.AddComponent<Image>().sprite = BattleKit.Blank("SquadCountButton");
+			go.AddComponent<Button>();
+			CYESquadCountButtonController count = go.AddComponent<CYESquadCountButtonController>();
+			BattleKit.TextChild(go, "Text", "0");
+			go.AddComponent<CircleCollider2D>().radius = 20f;
+			HostClickCall.Wire(go, count, "OnClick");
+			go.AddComponent<HostNameByText>().Prefix = "SendCount_";
+			return go;
+		}
+
+		// The people-to-send menu shown at the end of a path: its buttons are laid on an arc around the needle.
+		static GameObject BuildCountPanel(string name)
+		{
+			GameObject go = new GameObject(name);
+			BattleKit.Rect(go).sizeDelta = new Vector2(200f, 200f);
+			CYESquadSmoothCountController panel = go.AddComponent<CYESquadSmoothCountController>();
+			panel.FlagImageObject = BattleKit.ImageChild(go, "FlagImage").gameObject;
+			panel.Needle = BattleKit.ImageChild(go, "Needle").gameObject;
+			panel.SliderObject = BattleKit.ImageChild(go, "Slider").gameObject;
+			panel.SmoothCountDisplay = BattleKit.Panel(go, "SmoothCountDisplay");
+			BattleKit.TextChild(panel.SmoothCountDisplay, "Text", "");
+			panel.ArcRadius = 80f;
+			panel.ArcSpreadAngle = 30f;
+			return go;
+		}
+
+		// The shop of the battles: squads, buildings and items by category (the setup phase and the inventory bars read it).
+		static GameObject BuildShop()
+		{
+			GameObject go = new GameObject("BattleShop");
+			go.AddComponent<CYEShopController>();
+			GameObject squads = ShopCategory(go, "squads_category");
+			ShopItem(squads, "peasants", Peasants);
+			ShopItem(squads, "archers", Archers);
+			GameObject buildings = ShopCategory(go, "buildings_category");
+			ShopItem(buildings, "spawn_hut", SpawnHut);
+			GameObject items = ShopCategory(go, "items_category");
+			foreach (GameObject item in Items)
+			{
+				ShopItem(items, item.GetComponent<CYEItem>().NameID, item);
+			}
+			return go;
+		}
+
+		static GameObject ShopCategory(GameObject shop, string nameID)
+		{
+			GameObject go = BattleKit.Child(shop, nameID);
+			CYEShopCategory category = go.AddComponent<CYEShopCategory>();
+			category.NameID = nameID;
+			category.Name = nameID;
+			return go;
+		}
+
+		static void ShopItem(GameObject category, string nameID, GameObject prefab)
+		{
+			GameObject go = BattleKit.Child(category, nameID);
+			CYEShopItem item = go.AddComponent<CYEShopItem>();
+			item.NameID = nameID;
+			item.Name = nameID;
+			item.ObjectPrefab = prefab;
+			item.Price = 1;
+			item.IconSmall = BattleKit.Blank(nameID + "Small");
+			item.IconBig = BattleKit.Blank(nameID + "Big");
+		}
+	}
+}

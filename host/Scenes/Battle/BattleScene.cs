@@ -1,0 +1,197 @@
+// Builds one battle scene in code: EventSystem, camera, tiles manager, the world object (CYEWorldController with water,
+// mission, resources and the armies; children Tiles, Squads, Buildings), the battle's description with its goals, and
+// the in-game UI. The map is 6x4 tiles of one unit, tile (i, j) centred at (i + 0.5, j + 0.5): PLAYER1 owns column 0,
+// PLAYER2 column 5, the rest is nobody's.
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+namespace Host
+{
+	public enum BattleKind
+	{
+		AI,
+		Local,
+		Online
+	}
+
+	public static class BattleScene
+	{
+		public const int SizeX = 6;
+		public const int SizeY = 4;
+
+		// The centre of tile (i, j) in world units.
+		public static Vector3 TilePos(int i, int j)
+		{
+			return new Vector3(i + 0.5f, j + 0.5f, 0f);
+		}
+
+		public static void Build(string sceneName, BattleKind kind)
+		{
+			GameObject eventSystem = new GameObject("EventSystem");
+			eventSystem.AddComponent<EventSystem>();
+
+			GameObject cameraObject = new GameObject("Main Camera");
+			cameraObject.tag = "MainCamera";
+			Camera camera = cameraObject.AddComponent<Camera>();
+			camera.orthographic = true;
+			cameraObject.transform.position = new Vector3(SizeX * 0.5f, SizeY * 0.5f, -10f);
+			cameraObject.AddComponent<CYECameraController>();
+
+			GameObject managers = new GameObject("Managers");
+			managers.AddComponent<CYETilesManager>();
+
+			// The UI first: the world's parts look it up in their Awake.
+			CYEIngameUI ui = BattleUI.Build(kind);
+
+			GameObject world = new GameObject("World");
+			CYEWorldController worldController = world.AddComponent<CYEWorldController>();
+			worldController.ShopPrefab = BattlePrefabs.Shop;
+			CYEWaterRender water = world.AddComponent<CYEWaterRender>();
+			water.enabled = false;
+			world.AddComponent<CYEMainResourcesController>();
+			world.AddComponent<CYEMissionController>();
+			AddArmies(world, kind);
+
+			GameObject tiles = BattleKit.Child(world, "Tiles");
+			BattleKit.Child(world, "Squads");
+			BattleKit.Child(world, "Buildings");
+			for (int i = 0; i < SizeX; i++)
+			{
+				for (int j = 0; j < SizeY; j++)
+				{
+					CYE_PLAYER owner = i == 0 ? CYE_PLAYER.PLAYER1 : (i == SizeX - 1 ? CYE_PLAYER.PLAYER2 : CYE_PLAYER.NONE);
+					Tile(tiles.transform, i + 0.5f, j + 0.5f, owner);
+				}
+			}
+
+			GameObject buildings = world.transform.FindChild("Buildings").gameObject;
+			Place(BattlePrefabs.SpawnHut, buildings, 0, 1);
+			Place(BattlePrefabs.SpawnHut, buildings, 5, 2);
+			Place(BattlePrefabs.Watchtower, buildings, 2, 3);
+
+			GameObject squads = world.transform.FindChild("Squads").gameObject;
+			Squad(squads.transform, 0.5f, 1.5f, CYE_PLAYER.PLAYER1, 10);
+			Squad(squads.transform, 0.5f, 2.5f, CYE_PLAYER.PLAYER1, 10);
+			Squad(squads.transform, 5.5f, 2.5f, CYE_PLAYER.PLAYER2, 10);
+			Squad(squads.transform, 5.5f, 1.5f, CYE_PLAYER.PLAYER2, 6);
+
+			GameObject description = BuildDescription(sceneName, kind);
+			GameObject giver1 = GiveFreeItems(CYE_PLAYER.PLAYER1);
+			GameObject giver2 = kind != BattleKind.AI ? GiveFreeItems(CYE_PLAYER.PLAYER2) : null;
+
+			foreach (GameObject root in new[] { eventSystem, cameraObject, managers, ui.gameObject, world, description, giver1, giver2 })
+			{
+				if (root)
+				{
+					UnityDefaults.Apply(root);
+				}
+			}
+		}
+
+		// Items given for free at the start (more kinds than the bar holds, so the setup phase offers a choice).
+		static GameObject GiveFreeItems(CYE_PLAYER player)
+		{
+			GameObject go = new GameObject("FreeItemsGiver" + (player == CYE_PLAYER.PLAYER1 ? "P1" : "P2"));
+			CYEFreeItemsGiver giver = go.AddComponent<CYEFreeItemsGiver>();
+			giver.ForPlayer = player;
+			foreach (GameObject item in BattlePrefabs.Items)
+			{
+				CYEFreeItemInfoData data = new CYEFreeItemInfoData();
+				data.ItemPrefab = item;
+				data.QuantityToAdd = 2;
+				giver.FreeItemsToGive.Add(data);
+			}
+			return go;
+		}
+
+		// A human player's army on the world object, with its own mouse and keyboard input controller.
+		public static CYEHumanArmyController AddHumanArmy(GameObject world, CYE_PLAYER player)
+		{
+			CYEHumanArmyController human = world.AddComponent<CYEHumanArmyController>();
+			human.Player = player;
+			human.InputController = world.AddComponent<CYEMouseKeyboardInputController>();
+			return human;
+		}
+
+		static void AddArmies(GameObject world, BattleKind kind)
+		{
+			AddHumanArmy(world, CYE_PLAYER.PLAYER1);
+			if (kind == BattleKind.AI)
+			{
+				CYEAIArmyController ai = world.AddComponent<CYEAIArmyController>();
+				ai.Player = CYE_PLAYER.PLAYER2;
+				ai.HisPlayer = CYE_PLAYER.PLAYER1;
+				ai.OperationalColliders = new BoxCollider[0];
+			}
+			else if (kind == BattleKind.Local)
+			{
+				AddHumanArmy(world, CYE_PLAYER.PLAYER2);
+			}
+			else
+			{
+				CYENetArmyController net = world.AddComponent<CYENetArmyController>();
+				net.Player = CYE_PLAYER.PLAYER2;
+			}
+		}
+
+		// A tile (CYETileController with its sprite child) centred at (x, y); x, y are whole numbers plus one half.
+		public static CYETileController Tile(Transform parent, float x, float y, CYE_PLAYER owner)
+		{
+			GameObject go = new GameObject("Tile_" + Mathf.FloorToInt(x) + "_" + Mathf.FloorToInt(y));
+			go.transform.SetParent(parent, false);
+			go.transform.position = new Vector3(x, y, 0f);
+			CYETileController tile = go.AddComponent<CYETileController>();
+			tile.Player = owner;
+			tile.Player1Sprite = BattleKit.Blank("TileP1");
+			tile.Player2Sprite = BattleKit.Blank("TileP2");
+			tile.Player1BuildingSprite = BattleKit.Blank("TileP1Building");
+			tile.Player2BuildingSprite = BattleKit.Blank("TileP2Building");
+			tile.NeutralSprite = BattleKit.Blank("TileNeutral");
+			tile.NoneSprite = BattleKit.Blank("TileNone");
+			BattleKit.SpriteChild(go, "Sprite");
+			return tile;
+		}
+
+		static GameObject Place(GameObject prefab, GameObject parent, int i, int j)
+		{
+			GameObject go = (GameObject)Object.Instantiate(prefab, TilePos(i, j), Quaternion.identity);
+			go.name = prefab.name;
+			go.transform.SetParent(parent.transform, true);
+			return go;
+		}
+
+		// A squad of peasants (the BattlePrefabs.Peasants prefab) at (x, y), before its Awake: player and people set.
+		public static CYESquadController Squad(Transform parent, float x, float y, CYE_PLAYER player, int people)
+		{
+			return Squad(BattlePrefabs.Peasants, parent, x, y, player, people);
+		}
+
+		public static CYESquadController Squad(GameObject prefab, Transform parent, float x, float y, CYE_PLAYER player, int people)
+		{
+			GameObject go = (GameObject)Object.Instantiate(prefab, new Vector3(x, y, 0f), Quaternion.identity);
+			go.transform.SetParent(parent, true);
+			go.name = prefab.name + "_" + (player == CYE_PLAYER.PLAYER1 ? "P1" : "P2") + "_" + Mathf.FloorToInt(x) + "_" + Mathf.FloorToInt(y);
+			CYESquadController squad = go.GetComponent<CYESquadController>();
+			squad.Player = player;
+			squad.InitialPersonCount = people;
+			return squad;
+		}
+
+		// The battle's description (its name is the battle's NameID) carries the mission goals.
+		static GameObject BuildDescription(string sceneName, BattleKind kind)
+		{
+			GameObject go = new GameObject(sceneName);
+			CYEBattleDescription description = go.AddComponent<CYEBattleDescription>();
+			description.BattleName = sceneName;
+			description.Description = "Crush your enemies";
+			description.AvailableSquadTypesInBattle.Add("Peasant");
+			description.AvailableOnFreeAccountStatus = true;
+			CYECrushYourEnemiesGoal crush = go.AddComponent<CYECrushYourEnemiesGoal>();
+			crush.NameID = "crush";
+			crush.Name = "Crush your enemies";
+			crush.Description = "Destroy every enemy squad";
+			crush.IsMainGoal = true;
+			return go;
+		}
+	}
+}
