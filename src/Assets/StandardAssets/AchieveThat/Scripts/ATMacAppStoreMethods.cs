@@ -2,68 +2,26 @@ using UnityEngine;
 using System.Collections.Generic;
 
 // Are the methods of the Mac App Store version: the achievements go to the fake sarver and are reported to Game Center.
-public class ATMacAppStoreMethods : ATMethods
+public class ATMacAppStoreMethods : ATFakeMethods
 {
-	#region Variables
-
-	// Is the fake sarver.
-	public ATFakeSarver FakeServer;
-	#endregion
-
-	// Setup our related attributes.
-	public override void Ini()
-	{
-		base.Ini();																						// Do the base initialize.
-	}
-
-	// Get all achievements.
-	public override List<ATAchievements.Achievement> GetAllAchievements()
-	{
-		if (FakeServer)																					// If we do have an fake sarver.
-		{
-			return FakeServer.GetAllAchievements();														// Return a list of all achievements.
-		}
-		return null;																					// Return nothing that was an error.
-	}
-
-	// Get a single achievement.
-	public override ATAchievements.Achievement GetAchievement(string id)
-	{
-		if (FakeServer)																					// If we do have an fake sarver.
-		{
-			return FakeServer.GetAchievement(id);														// Return a single achievement.
-		}
-		return null;																					// Return nothing that was an error.
-	}
-
 	// Increment an achievement.
 	public override void IncrementAchievement(string id, int numSteps)
 	{
-		base.IncrementAchievement(id, numSteps);														// Run the base component.
-		if (FakeServer) FakeServer.IncrementAchievement(id, numSteps);									// Increment the achievement on our fake sarver.
+		base.IncrementAchievement(id, numSteps);														// Run the fake sarver's component.
 		ReportProgress(GetAchievement(id));																// Report the progress to Game Center.
-	}
-
-	// Reveal an achievement.
-	public override void RevealAchievement(string id)
-	{
-		base.RevealAchievement(id);																		// Run the base component.
-		if (FakeServer) FakeServer.RevealAchievement(id);												// Reveal the achievement on our fake sarver.
 	}
 
 	// Set the steps of an achievement.
 	public override void SetStepsAchievement(string id, int numSteps)
 	{
-		base.SetStepsAchievement(id, numSteps);															// Run the base component.
-		if (FakeServer) FakeServer.SetStepsAchievement(id, numSteps);									// Set the steps of the achievement on our fake sarver.
+		base.SetStepsAchievement(id, numSteps);															// Run the fake sarver's component.
 		ReportProgress(GetAchievement(id));																// Report the progress to Game Center.
 	}
 
 	// Unlock an achievement.
 	public override void UnlockAchievement(string id)
 	{
-		base.UnlockAchievement(id);																		// Run the base component.
-		if (FakeServer) FakeServer.UnlockAchievement(id);												// Unlock the achievement on our fake sarver.
+		base.UnlockAchievement(id);																		// Run the fake sarver's component.
 		if (Social.localUser.authenticated)																// If we are signed in Game Center.
 		{
 			Social.ReportProgress(id, 100.0, OnReported);												// Report the achievement as done.
@@ -73,7 +31,7 @@ public class ATMacAppStoreMethods : ATMethods
 	// Display the Game Center view.
 	public override void DisplayAchievements()
 	{
-		base.DisplayAchievements();																		// Run the base component.
+		base.DisplayAchievements();																		// Run the fake sarver's component.
 		if (Social.localUser.authenticated)																// If we are signed in Game Center.
 		{
 			Social.ShowAchievementsUI();																// Display the achievements.
