@@ -150,6 +150,18 @@ namespace Host
 				});
 				Resources.Register("ACHIEVETHAT", achieveThat);
 			}
+			if (!Resources.Load("NetController"))
+			{
+				// PhotonNetwork.Instantiate("NetController"): the view the two sides of an online battle talk through
+				GameObject netController = EngineLoop.BuildPrefab(() =>
+				{
+					GameObject go = new GameObject("NetController");
+					go.AddComponent<PhotonView>();
+					go.AddComponent<CYENetViewController>();
+					return go;
+				});
+				Resources.Register("NetController", netController);
+			}
 			if (!Resources.Load("CYEPOOLMANAGER"))
 			{
 				Resources.Register("CYEPOOLMANAGER", BattlePrefabs.PoolManager);

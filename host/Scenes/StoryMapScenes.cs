@@ -1,7 +1,9 @@
 // Registers the campaign's story map scene (StoryMap_1): its campaign description in the campaigns list, the story-map-only
-// settings of CYEMAINCONFIG (only where still empty), and the scene built in code from StoryMap/ (world, camera, UI canvas,
-// dialogue canvas, event system).
+// settings of CYEMAINCONFIG (only where still empty), the scene built in code from StoryMap/ (world, camera, UI canvas,
+// dialogue canvas, event system), and the map's bonus battle scene (Battle_Bonus_1: an AI battle as the battle helper
+// builds them, opening with a tutorial).
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 namespace Host
 {
@@ -36,20 +38,30 @@ namespace Host
 			{
 				config.GameplaySettings.AlmanachPrefab = StoryMapPrefabs.Almanach;
 			}
+			if (!config.GraphicsSettings.ExplosionPrefab)
+			{
+				config.GraphicsSettings.ExplosionPrefab = StoryMapPrefabs.Explosion;
+			}
 			if (!config.GameplaySettings.BeerTributeIconPrefab)
 			{
 				config.GameplaySettings.BeerTributeIconPrefab = StoryMapPrefabs.TributeIcon;
 			}
 
 			EngineLoop.RegisterScene(Name, Build);
+			// The bonus battle of the map: a battle against the AI built as the battle helper builds Battle_AI_1, with a tutorial first.
+			EngineLoop.RegisterScene(StoryMapPrefabs.BonusBattleName, () => StoryMapTutorial.BuildBattle(StoryMapPrefabs.BonusBattleName));
 		}
 
 		static void Build()
 		{
 			StoryMapWorld.Build();
 			CYEStoryMapUI ui = StoryMapCanvas.Build();
-			StoryMapCanvas.BuildDialogue(ui);
-			UiKit.EventSystem();
+			CYEDialogueUI dialogue = StoryMapCanvas.BuildDialogue(ui.GamePanel);
+			EventSystem eventSystem = UiKit.EventSystem();
+			foreach (Component root in new Component[] { ui, dialogue, eventSystem })
+			{
+				UnityDefaults.Apply(root.gameObject);
+			}
 		}
 	}
 }

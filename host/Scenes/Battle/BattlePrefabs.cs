@@ -18,7 +18,15 @@ namespace Host
 		public static GameObject Skull;
 		public static GameObject TalkCloud;
 		public static GameObject SpawnHut;
+		public static GameObject SpawnHutRuin;
 		public static GameObject Watchtower;
+		public static GameObject WatchtowerRuin;
+		public static GameObject Arrow;
+		public static GameObject ArcheryRange;
+		public static GameObject ArcheryRangeRuin;
+		public static GameObject Fort;
+		public static GameObject FortRuin;
+		public static GameObject Food;
 		public static GameObject PoolManager;
 		public static GameObject Shop;
 		public static GameObject InventoryItem;
@@ -36,6 +44,7 @@ namespace Host
 			Items.Clear();
 			Person = Prefab(BuildPerson);
 			Flag = Prefab(BuildFlag);
+			Arrow = Prefab(BuildArrow);
 			Peasants = Prefab(() => BuildSquad("Peasants", "Peasant", false));
 			Archers = Prefab(() => BuildSquad("Archers", "Archer", true));
 			LineDrawerP1 = Prefab(() => BuildLineDrawer("LineDrawer", CYE_PLAYER.PLAYER1));
@@ -43,8 +52,19 @@ namespace Host
 			Banner = Prefab(BuildBanner);
 			Skull = Prefab(() => new GameObject("BuildingSkull"));
 			TalkCloud = Prefab(BuildTalkCloud);
-			SpawnHut = Prefab(() => BuildBuilding("SpawnHut", false));
-			Watchtower = Prefab(() => BuildBuilding("Watchtower", true));
+			SpawnHutRuin = Prefab(() => BuildRuin("SpawnHutRuin"));
+			SpawnHut = Prefab(() => BuildBuilding("SpawnHut", false, SpawnHutRuin));
+			SpawnHutRuin.GetComponent<CYEBuildingMorphBuilding>().DestBuildingPrefab = SpawnHut;
+			WatchtowerRuin = Prefab(() => BuildRuin("WatchtowerRuin"));
+			Watchtower = Prefab(() => BuildBuilding("Watchtower", true, WatchtowerRuin));
+			WatchtowerRuin.GetComponent<CYEBuildingMorphBuilding>().DestBuildingPrefab = Watchtower;
+			ArcheryRangeRuin = Prefab(() => BuildRuin("ArcheryRangeRuin"));
+			ArcheryRange = Prefab(() => BuildBuilding("ArcheryRange", false, ArcheryRangeRuin));
+			ArcheryRangeRuin.GetComponent<CYEBuildingMorphBuilding>().DestBuildingPrefab = ArcheryRange;
+			FortRuin = Prefab(() => BuildRuin("FortRuin"));
+			Fort = Prefab(() => BuildBuilding("Fort", false, FortRuin));
+			FortRuin.GetComponent<CYEBuildingMorphBuilding>().DestBuildingPrefab = Fort;
+			Food = Prefab(BuildFood);
 			PoolManager = Prefab(() =>
 			{
 				GameObject go = new GameObject("CYEPOOLMANAGER");
@@ -99,6 +119,11 @@ namespace Host
 		static GameObject BuildSquad(string name, string type, bool archers)
 		{
 			GameObject go = new GameObject(name);
+			if (archers)
+			{
+				// before the squad controller: its OnEnable sends EnterTile, which needs the distant attacks awake
+				AddDistantAttacks(go, 2);
+			}
 			CYESquadController squad = go.AddComponent<CYESquadController>();
 			squad.PersonPrefab = Person;
 			squad.InitialPersonCount = 10;
@@ -106,10 +131,6 @@ namespace Host
 			squad.SquadSymbol = BattleKit.Blank(name + "Symbol");
 			squad.SquadBigSymbol = BattleKit.Blank(name + "BigSymbol");
 			go.AddComponent<CYEAISquadHelper>();
-			if (archers)
-			{
-				go.AddComponent<CYESquadDistantAttacks>();
-			}
 			// The spawner names the prefab the squad instantiates when it splits to send people away.
 			GameObject spawner = new GameObject(name + "Spawner");
 			spawner.AddComponent<CYESquadSpawner>().SquadPrefab = go;
@@ -200,24 +221,99 @@ namespace Host
 			return go;
 		}
 
-		// A building: its look (VisualParts) and, by kind, the spawn or the watchtower part.
-		static GameObject BuildBuilding(string name, bool watchtower)
+		// Shooting from afar: the targets are the tiles at the given range in the eight directions; arrows fly on a parabola.
+		static CYESquadDistantAttacks AddDistantAttacks(GameObject go, int range)
+		{
+			CYESquadDistantAttacks distant = go.AddComponent<CYESquadDistantAttacks>();
+			List<CYESquadDistantAttackEntry> entries = new List<CYESquadDistantAttackEntry>();
+			for (int x = -range; x <= range; x++)
+			{
+				for (int y = -range; y <= range; y++)
+				{
+					if (Mathf.Max(Mathf.Abs(x), Mathf.Abs(y)) == range)
+					{
+						CYESquadDistantAttackEntry entry = new CYESquadDistantAttackEntry();
+						entry.Offset = new Vector2(x, y);
+						entries.Add(entry);
+					}
+				}
+			}
+			distant.DistantAttacks = entries.ToArray();
+			distant.DistantAttackMultiplier = 0.05f;
+			distant.BulletPlayer1Prefab = Arrow;
+			distant.BulletPlayer2Prefab = Arrow;
+			return distant;
+		}
+
+		static GameObject BuildArrow()
+		{
+			GameObject go = new GameObject("Arrow");
+			go.AddComponent<SpriteRenderer>().sprite = BattleKit.Blank("Arrow");
+			CYEParabolicMove move = go.AddComponent<CYEParabolicMove>();
+			move.MinTimeOfLife = move.MaxTimeOfLife = 0.6f;
+			return go;
+		}
+
+		// The ruin a building leaves when its tile is taken: the owner's squad builds it again (CYEBuildingMorphBuilding).
+		static GameObject BuildRuin(string name)
 		{
 			GameObject go = new GameObject(name);
 			CYEBuildingController building = go.AddComponent<CYEBuildingController>();
+			building.Incomplete = true;
+			building.Symbol = BattleKit.Blank(name + "Symbol");
+			GameObject visual = BattleKit.Child(go, "VisualParts");
+			BattleKit.SpriteChild(visual, "Ruin");
+			BattleKit.TextMeshChild(visual, "Cost", "");
+			go.AddComponent<CYEBuildingMorphBuilding>();
+			return go;
+		}
+
+		// A building: its look (VisualParts) and, by kind, the spawn or the watchtower part.
+		static GameObject BuildBuilding(string name, bool watchtower, GameObject ruin)
+		{
+			GameObject go = new GameObject(name);
+			CYEBuildingController building = go.AddComponent<CYEBuildingController>();
+			building.IncompleteBuildingPrefab = ruin;
 			building.Symbol = BattleKit.Blank(name + "Symbol");
 			GameObject visual = BattleKit.Child(go, "VisualParts");
 			BattleKit.SpriteChild(visual, "Building");
 			if (watchtower)
 			{
-				go.AddComponent<CYESquadDistantAttacks>();
+				AddDistantAttacks(go, 2);
 				CYEWatchtowerBuilding tower = go.AddComponent<CYEWatchtowerBuilding>();
 				tower.MyBallistaSpriteRenderer = BattleKit.SpriteChild(visual, "Ballista");
+			}
+			else if (name == "ArcheryRange")
+			{
+				go.AddComponent<CYESquadMorphBuilding>().DestSquadPrefab = Archers;
+			}
+			else if (name == "Fort")
+			{
+				CYEBoostBuilding boost = go.AddComponent<CYEBoostBuilding>();
+				boost.AttackMultBoost = 1.5f;
+				boost.MorphingSpeedPerPerson = 1.5f;
 			}
 			else
 			{
 				go.AddComponent<CYESpawnBuilding>();
 			}
+			return go;
+		}
+
+		// A field of food: the player who holds its tile gathers it (the resource bar shows it); recruiting costs food.
+		static GameObject BuildFood()
+		{
+			GameObject go = new GameObject("Food");
+			CYEResourceController food = go.AddComponent<CYEResourceController>();
+			food.Type = "Food";
+			food.Quantity = 20f;
+			food.SpriteUI = BattleKit.Blank("FoodIcon");
+			food.ExtractingArea = new Rect(-0.3f, -0.3f, 0.6f, 0.6f);
+			food.MyVisualObject = BattleKit.SpriteChild(go, "Field").gameObject;
+			GameObject phases = BattleKit.Child(go, "Phases");
+			BattleKit.SpriteChild(phases, "phase1");
+			BattleKit.SpriteChild(phases, "phase2");
+			BattleKit.TextMeshChild(go, "Quantity", "");
 			return go;
 		}
 
@@ -239,6 +335,9 @@ namespace Host
 			padContainer.SetActive(false);
 			go.AddComponent<CYESetupPhaseButtonsController>();
 			HostClickCall.Wire(go, item, "OnClick");
+			HostNameByText naming = go.AddComponent<HostNameByText>();
+			naming.Prefix = "Item_";
+			naming.TextName = "ItemName";
 			AddSetupCategory(go, "Items", "items_category");
 			return go;
 		}

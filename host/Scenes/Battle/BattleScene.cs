@@ -36,6 +36,7 @@ namespace Host
 			camera.orthographic = true;
 			cameraObject.transform.position = new Vector3(SizeX * 0.5f, SizeY * 0.5f, -10f);
 			cameraObject.AddComponent<CYECameraController>();
+			cameraObject.AddComponent<CYECameraShake>().Intensity = 0.1f;
 
 			GameObject managers = new GameObject("Managers");
 			managers.AddComponent<CYETilesManager>();
@@ -43,12 +44,21 @@ namespace Host
 			// The UI first: the world's parts look it up in their Awake.
 			CYEIngameUI ui = BattleUI.Build(kind);
 
+			// Resources before the world: their Start (which puts them on their tile) must come before the AI's,
+			// which looks for them on the tiles once.
+			GameObject resourcesRoot = new GameObject("Resources");
+			Place(BattlePrefabs.Food, resourcesRoot, 3, 1);
+
 			GameObject world = new GameObject("World");
+			resourcesRoot.transform.SetParent(world.transform, true);
 			CYEWorldController worldController = world.AddComponent<CYEWorldController>();
 			worldController.ShopPrefab = BattlePrefabs.Shop;
 			CYEWaterRender water = world.AddComponent<CYEWaterRender>();
 			water.enabled = false;
-			world.AddComponent<CYEMainResourcesController>();
+			CYEMainResourcesController resources = world.AddComponent<CYEMainResourcesController>();
+			resources.ResourcesQuantityForPlayer1.Add(Resource("Food", 3f));
+			resources.ResourcesQuantityForPlayer2.Add(Resource("Food", 3f));
+			world.AddComponent<CYEDayNightController>();
 			world.AddComponent<CYEMissionController>();
 			AddArmies(world, kind);
 
@@ -68,12 +78,20 @@ namespace Host
 			Place(BattlePrefabs.SpawnHut, buildings, 0, 1);
 			Place(BattlePrefabs.SpawnHut, buildings, 5, 2);
 			Place(BattlePrefabs.Watchtower, buildings, 2, 3);
+			Place(BattlePrefabs.ArcheryRange, buildings, 1, 0);
+			Place(BattlePrefabs.Fort, buildings, 4, 0);
+
+
+			GameObject slots = BattleKit.Child(world, "SetupSlots");
+			SetupSlot(slots, 0, 0);
+			SetupSlot(slots, 5, 0);
 
 			GameObject squads = world.transform.FindChild("Squads").gameObject;
 			Squad(squads.transform, 0.5f, 1.5f, CYE_PLAYER.PLAYER1, 10);
 			Squad(squads.transform, 0.5f, 2.5f, CYE_PLAYER.PLAYER1, 10);
 			Squad(squads.transform, 5.5f, 2.5f, CYE_PLAYER.PLAYER2, 10);
 			Squad(squads.transform, 5.5f, 1.5f, CYE_PLAYER.PLAYER2, 6);
+			Squad(BattlePrefabs.Archers, squads.transform, 0.5f, 3.5f, CYE_PLAYER.PLAYER1, 6);
 
 			GameObject description = BuildDescription(sceneName, kind);
 			GameObject giver1 = GiveFreeItems(CYE_PLAYER.PLAYER1);
@@ -102,6 +120,14 @@ namespace Host
 				giver.FreeItemsToGive.Add(data);
 			}
 			return go;
+		}
+
+		static CYEResourcesInfoData Resource(string type, float quantity)
+		{
+			CYEResourcesInfoData data = new CYEResourcesInfoData();
+			data.Type = type;
+			data.Quantity = quantity;
+			return data;
 		}
 
 		// A human player's army on the world object, with its own mouse and keyboard input controller.
@@ -150,6 +176,17 @@ namespace Host
 			tile.NoneSprite = BattleKit.Blank("TileNone");
 			BattleKit.SpriteChild(go, "Sprite");
 			return tile;
+		}
+
+		// A setup slot on the map: squads or buildings bought for the battle are put there in the setup phase.
+		static void SetupSlot(GameObject parent, int i, int j)
+		{
+			GameObject go = BattleKit.Child(parent, "SetupSlot_" + i + "_" + j);
+			go.transform.position = TilePos(i, j);
+			go.AddComponent<SpriteRenderer>().sprite = BattleKit.Blank("SetupSlot");
+			go.AddComponent<CYESetupSlotController>();
+			BattleKit.TextMeshChild(go, "Name", "Name");
+			BattleKit.TextMeshChild(go, "Count", "Count");
 		}
 
 		static GameObject Place(GameObject prefab, GameObject parent, int i, int j)

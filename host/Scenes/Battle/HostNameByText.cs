@@ -1,5 +1,6 @@
-// Names its object after the text it shows (Prefix + text), so the host can click one of several same buttons by name,
-// e.g. the squad count buttons "SendCount_5" of the people-to-send menu.
+// Names its object after the text it shows (Prefix + text of its child Text, or of the child Text named TextName),
+// so the host can click one of several same buttons by name: the squad count buttons "SendCount_5" of the
+// people-to-send menu, the inventory bar's item buttons "Item_Landmine".
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -8,13 +9,17 @@ namespace Host
 	public class HostNameByText : MonoBehaviour
 	{
 		public string Prefix = string.Empty;
+		public string TextName = string.Empty;
 
 		void LateUpdate()
 		{
-			Text text = GetComponentInChildren<Text>();
-			if (text)
+			foreach (Text text in GetComponentsInChildren<Text>(true))
 			{
-				gameObject.name = Prefix + text.text;
+				if (TextName.Length == 0 || text.name == TextName)
+				{
+					gameObject.name = Prefix + text.text;
+					return;
+				}
 			}
 		}
 	}

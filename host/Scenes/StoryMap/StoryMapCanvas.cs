@@ -22,7 +22,10 @@ namespace Host
 			BuildAlmanachPanel(almanach, root);
 
 			ui.PausePanel = UiKit.Node(root, "PausePanel", false);
-			UiKit.Button(ui.PausePanel.transform, "ResumeButton", "RESUME", ui, "OnInStoryMapMenuHide");
+			Button resume = UiKit.Button(ui.PausePanel.transform, "ResumeButton", "RESUME", ui, "SetPausePanelActive");
+			resume.GetComponent<ClickCall>().Kind = ClickCall.ArgKind.Bool;
+			UiKit.OnClick(resume, ui, "SetGamePanelActive", true);
+			UiKit.OnClick(resume, ui, "OnInStoryMapMenuHide");
 			UiKit.Button(ui.PausePanel.transform, "MainMenuButton", "MAIN MENU", ui, "OnMainMenu");
 
 			ui.NewCampaignPanel = UiKit.Node(root, "NewCampaignPanel", false);
@@ -34,6 +37,7 @@ namespace Host
 			ui.EpilogueScreen = UiKit.Node(root, "EpilogueScreen", false);
 			UiKit.Text(ui.EpilogueScreen.transform, "EpilogueText", "And so the barbarians drank for a week.");
 			UiKit.Button(ui.EpilogueScreen.transform, "EpilogueMainMenuButton", "MAIN MENU", ui, "OnMainMenu");
+			UiKit.OnClick(UiKit.Button(ui.EpilogueScreen.transform, "EpilogueCloseButton", "CLOSE", null, null), ui.EpilogueScreen, "SetActive", false);
 			ui.CredtitsScreen = UiKit.Node(root, "CreditsScreen", false);
 
 			BuildHintBox(root);
@@ -193,12 +197,12 @@ namespace Host
 			hint.IGetItButton = UiKit.Button(hint.Content.transform, "IGetItButton", "I GET IT", hint, "HideBox");
 		}
 
-		// The dialogue canvas: the dialogue panel with its wrappers, name labels, portraits and buttons.
-		public static CYEDialogueUI BuildDialogue(CYEStoryMapUI storyMapUI)
+		// The dialogue canvas (the story map's, and the bonus battle's, where tutorials are shown through it): the dialogue panel with its wrappers, name labels, portraits and buttons.
+		public static CYEDialogueUI BuildDialogue(GameObject gamePanel)
 		{
 			GameObject canvas = UiKit.Canvas("DialogueUI");
 			CYEDialogueUI ui = canvas.AddComponent<CYEDialogueUI>();
-			ui.GamePanel = storyMapUI.GamePanel;
+			ui.GamePanel = gamePanel;
 			ui.DialogueActorsPrefab = StoryMapPrefabs.DialogueActors;
 			ui.DialoguePanel = UiKit.Node(canvas.transform, "DialoguePanel", false);
 			Transform dialogue = ui.DialoguePanel.transform;

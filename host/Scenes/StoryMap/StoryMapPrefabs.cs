@@ -1,6 +1,6 @@
 // The campaign's data prefabs: the campaign description with its battles list, the story battles' descriptions (with their
 // mission goals), the dialogues shown before and after the story battle, the dialogue actors, the beer tribute icon, the
-// exclamation mark of unvisited battles and the almanach (categories and entries). Missing art is a blank placeholder.
+// exclamation mark of unvisited battles, the explosion over a won battle and the almanach (categories and entries). Missing art is a blank placeholder.
 using UnityEngine;
 
 namespace Host
@@ -21,11 +21,12 @@ namespace Host
 		public static GameObject TributeIcon;
 		public static GameObject ExclamationMark;
 		public static GameObject Almanach;
+		public static GameObject Explosion;
 
 		public static void Build(string campaignSceneName)
 		{
-			StoryBattle = EngineLoop.BuildPrefab(() => BattleDescription(StoryBattleName, "Crush the chieftain of the river", "crush_enemies", "Crush your enemies")).GetComponent<CYEBattleDescription>();
-			BonusBattle = EngineLoop.BuildPrefab(() => BattleDescription(BonusBattleName, "A bonus brawl by the swamp", "bonus_crush", "Win the brawl")).GetComponent<CYEBattleDescription>();
+			StoryBattle = EngineLoop.BuildPrefab(() => BattleDescription(StoryBattleName, "Crush the chieftain of the river", "crush", "Crush your enemies")).GetComponent<CYEBattleDescription>();
+			BonusBattle = EngineLoop.BuildPrefab(() => BattleDescription(BonusBattleName, "A bonus brawl by the swamp", "crush", "Win the brawl")).GetComponent<CYEBattleDescription>();
 			Campaign = EngineLoop.BuildPrefab(() => CampaignDescription(campaignSceneName)).GetComponent<CYECampaignDescription>();
 			DialogueActors = EngineLoop.BuildPrefab(BuildDialogueActors);
 			DialogueBefore = EngineLoop.BuildPrefab(() => Dialogue(DialogueBeforeName,
@@ -35,6 +36,8 @@ namespace Host
 			DialogueAfter = EngineLoop.BuildPrefab(() => Dialogue(DialogueAfterName,
 				Chunk("enemy", CYEDialogueActorSet.E_SIDE.RIGHT, "We yield! The road east is yours."),
 				Chunk("chief", CYEDialogueActorSet.E_SIDE.LEFT, "And the beer too."))).GetComponent<CYEDialogueSet>();
+			// The last battle of the campaign: its closing dialogue brings the epilogue (shown once the dialogue is closed).
+			EngineLoop.BuildPrefab(() => BattleKit.Child(DialogueAfter.gameObject, "ShowEpilogue")).AddComponent<CYEShowEpilogueScreen>();
 			TributeIcon = EngineLoop.BuildPrefab(BuildTributeIcon);
 			ExclamationMark = EngineLoop.BuildPrefab(() =>
 			{
@@ -43,6 +46,15 @@ namespace Host
 				return go;
 			});
 			Almanach = EngineLoop.BuildPrefab(BuildAlmanach);
+			Explosion = EngineLoop.BuildPrefab(BuildExplosion);
+			foreach (Component c in new Component[] { StoryBattle, BonusBattle, Campaign, DialogueBefore, DialogueAfter })
+			{
+				UnityDefaults.Apply(c.gameObject);
+			}
+			foreach (GameObject go in new[] { DialogueActors, TributeIcon, ExclamationMark, Almanach, Explosion })
+			{
+				UnityDefaults.Apply(go);
+			}
 		}
 
 		static GameObject BattleDescription(string name, string description, string goalID, string goalName)
@@ -136,6 +148,18 @@ namespace Host
 			icon.MySpriteRenderer = BattleKit.SpriteChild(visual, "Beer");
 			icon.MyShadowRenderer = BattleKit.SpriteChild(go, "Shadow");
 			BattleKit.TextMeshChild(go, "Count", "1");
+			return go;
+		}
+
+		// The explosion over a won battle (and a destroyed building): a short particle burst that removes itself when done.
+		static GameObject BuildExplosion()
+		{
+			GameObject go = new GameObject("Explosion");
+			ParticleSystem ps = go.AddComponent<ParticleSystem>();
+			ps.loop = false;
+			ps.duration = 0.4f;
+			ps.startLifetime = 0.3f;
+			go.AddComponent<CYEDestroyWhenNoParticles>().ParticleToWatch = ps;
 			return go;
 		}
 

@@ -3,7 +3,8 @@
 // StoryPath (the path nodes, the battle ones in order) and StoryBattles (the story battle icons in the same order), the
 // village and the bonus battle, and the camera. Map: 7 x 3 tiles, x 0..6, y 0..2 (tile centres on whole numbers).
 //   area 0 (unlocked): x 0..3 — the squad starts at (0,1), the village (unguarded, pays beer) at (2,2), the bonus battle at (2,0)
-//   area 1 (locked):   x 4..6 — the story battle Battle_AI_1 at (4,1); winning it unlocks the area
+//                      (it asks for 1 respect: the story battle's)
+//   area 1 (locked):   x 4..6 — the story battle Battle_AI_1 at (4,1); winning it unlocks the area and brings archers to the shop
 //   path: (0,1) .. (6,1) along y = 1
 using UnityEngine;
 
@@ -21,8 +22,10 @@ namespace Host
 
 		public static GameObject Build()
 		{
-			Camera cam = UiKit.Camera(4.5f, 1f);
+			Camera cam = UiKit.Camera(3f, 1f);
 			cam.gameObject.AddComponent<CYECameraController>();
+			cam.gameObject.AddComponent<CYECameraShake>();
+			UnityDefaults.Apply(cam.gameObject);
 
 			GameObject world = new GameObject("World");
 			world.AddComponent<CYETilesManager>();
@@ -41,7 +44,8 @@ namespace Host
 			{
 				for (int y = 0; y < Height; y++)
 				{
-					Tile(x < FirstLockedX ? unlocked : locked, x, y, x < FirstLockedX ? CYE_PLAYER.PLAYER1 : CYE_PLAYER.PLAYER2);
+					GameObject area = x < FirstLockedX ? unlocked : locked;
+					BattleScene.Tile(area.transform.Find("StoryTiles"), x, y, x < FirstLockedX ? CYE_PLAYER.PLAYER1 : CYE_PLAYER.PLAYER2);
 				}
 			}
 
@@ -62,19 +66,17 @@ namespace Host
 			CYEStoryMapBattleController story = BattleIcon(battles, StoryMapPrefabs.StoryBattleName, StoryBattlePos, StoryMapPrefabs.StoryBattle);
 			story.StuffToShowBefore = StoryMapPrefabs.DialogueBefore;
 			story.StuffToShowAfter = StoryMapPrefabs.DialogueAfter;
+			story.NewShopAssortmentAfterWin.Add(Assortment("archers", 1));
 
 			GameObject places = BattleKit.Child(world, "Places");
 			Village(places);
 			CYEStoryMapBattleController bonus = BattleIcon(places, StoryMapPrefabs.BonusBattleName, BonusBattlePos, StoryMapPrefabs.BonusBattle);
 			bonus.gameObject.AddComponent<CYEStoryMapBonusBattleController>();
+			bonus.RequairedRespectPoints = 1;
 
-			GameObject squadGo = (GameObject)Object.Instantiate(BattlePrefabs.Peasants, SquadStart, Quaternion.identity);
-			squadGo.name = "PlayerSquad";
-			squadGo.transform.SetParent(squads.transform, true);
-			CYESquadController squad = squadGo.GetComponent<CYESquadController>();
-			squad.Player = CYE_PLAYER.PLAYER1;
-			squad.InitialPersonCount = 5;
-			squadGo.AddComponent<CYEAlmanachHint>().NameID = "peasants";
+			CYESquadController squad = BattleScene.Squad(squads.transform, SquadStart.x, SquadStart.y, CYE_PLAYER.PLAYER1, 5);
+			squad.gameObject.AddComponent<CYEAlmanachHint>().NameID = "peasants";
+			UnityDefaults.Apply(world);
 			return world;
 		}
 
@@ -105,22 +107,6 @@ namespace Host
 			return area;
 		}
 
-		// A tile: the controller with its sprites per owner and the tile sprite child it takes as its look.
-		static CYETileController Tile(GameObject parent, int x, int y, CYE_PLAYER player)
-		{
-			Transform storyTiles = parent.transform.Find("StoryTiles");
-			GameObject go = BattleKit.Child(storyTiles ? storyTiles.gameObject : parent, "Tile_" + x + "_" + y);
-			go.transform.position = new Vector3(x, y, 0f);
-			CYETileController tile = go.AddComponent<CYETileController>();
-			tile.Player = player;
-			tile.Player1Sprite = BattleKit.Blank("TileP1");
-			tile.Player2Sprite = BattleKit.Blank("TileP2");
-			tile.NeutralSprite = BattleKit.Blank("TileNeutral");
-			tile.NoneSprite = BattleKit.Blank("TileNone");
-			BattleKit.SpriteChild(go, "TileSprite");
-			return tile;
-		}
-
 		// A battle icon on the map: its look (post, won heads, lock) and the battle's name.
 		static CYEStoryMapBattleController BattleIcon(GameObject parent, string name, Vector3 pos, CYEBattleDescription data)
 		{
@@ -128,7 +114,6 @@ namespace Host
 			go.transform.position = pos;
 			CYEStoryMapBattleController battle = go.AddComponent<CYEStoryMapBattleController>();
 			battle.BattleDataPrefab = data ? data.gameObject : null;
-			battle.AchievementToUnlockAfterWin = string.Empty;
 			GameObject visual = BattleKit.Child(go, "VisualParts");
 			BattleKit.SpriteChild(visual, "BattlePost");
 			GameObject won = BattleKit.Child(visual, "BattleWon");
@@ -147,7 +132,6 @@ namespace Host
 			GameObject go = BattleKit.Child(parent, "Village_1");
 			go.transform.position = VillagePos;
 			CYEStoryMapBattleController battle = go.AddComponent<CYEStoryMapBattleController>();
-			battle.AchievementToUnlockAfterWin = string.Empty;
 			CYEStoryMapVillage village = go.AddComponent<CYEStoryMapVillage>();
 			village.IsGuarded = false;
 			village.BeerTributeQuantity = 3;

@@ -238,7 +238,14 @@ public class CYESquadPersonController : MonoBehaviour
 
 	public void BeginMoveWithoutActivationChange(Vector3 destination, float movementCooldownMult, float beginSpeedMult, float endSpeedMult, bool withOffset, bool returnToSquad)
 	{
+		// a walk under way keeps its time left, so the person still arrives (and becomes active) when it was due
+		float timeLeft = DuringMovement ? Mathf.Max(TimeToMove - TimeOfMove, 0f) : -1f;
 		StartMove(destination, movementCooldownMult, beginSpeedMult, endSpeedMult, withOffset, returnToSquad);
+		if (timeLeft >= 0f && timeLeft < TimeToMove)
+		{
+			TimeToMove = timeLeft;
+			Acceleration = (TimeToMove > 0f) ? (Mathf.Max(endSpeedMult, 0.01f) - BeginSpeed) / TimeToMove : 0f;
+		}
 	}
 
 	private void StartMove(Vector3 destination, float movementCooldownMult, float beginSpeedMult, float endSpeedMult, bool withOffset, bool returnToSquad)

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.TextMesh: keeps text, colour, font and style; draws nothing.
 namespace UnityEngine
 {
+	[RequireComponent(typeof(MeshRenderer))]
 	public sealed class TextMesh : Component
 	{
 		private string m_Text = "";

@@ -37,7 +37,13 @@ public class CYETutorialUI : MonoBehaviour
     // Use this for initialization
     void Awake()
     {
-        
+        TutorialPanel = transform.FindChild("TutorialPanel").gameObject;
+        SimplePanel = TutorialPanel.transform.FindChild("SimplePanel").gameObject;
+        HeaderText = SimplePanel.transform.FindChild("HeaderText").GetComponent<Text>();
+        ContentText = SimplePanel.transform.FindChild("ContentText").GetComponent<Text>();
+        TutorialImage = SimplePanel.transform.FindChild("TutorialImage").GetComponent<Image>();
+        OKButton = SimplePanel.transform.FindChild("OKButton").gameObject;
+        NextButton = SimplePanel.transform.FindChild("NextButton").gameObject;
     }
 
     void Start()

@@ -185,10 +185,8 @@ public class CYEGameStateController : MonoBehaviour
 
 	void OnApplicationQuit()
 	{
-		if (TimeToPendingSave >= 0.0f)
-		{
-			SaveState();
-		}
+		// Also keeps what was changed without a save request (the hints toggle of the menu)
+		SaveState();
 	}
 
 	void OnDestroy()
