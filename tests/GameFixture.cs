@@ -19,14 +19,14 @@ namespace Tests
 		{
 			DataDir = Path.Combine(Path.GetTempPath(), "cye-tests", Guid.NewGuid().ToString("N"));
 			EngineLoop.LogEnabled = false;
-			//NewProcessStatics();
+			NewProcessStatics();
 			Game.Boot(DataDir);
 		}
 
 		// Starts again on the same save (optionally in another system language, or with a gamepad and no mouse).
 		protected void Restart(SystemLanguage language = SystemLanguage.English, bool gamepad = false)
 		{
-			//NewProcessStatics();
+			NewProcessStatics();
 			Game.Boot(DataDir, language, gamepad);
 		}
 

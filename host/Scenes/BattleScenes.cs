@@ -9,6 +9,7 @@ namespace Host
 		public const string AIBattle = "Battle_AI_1";
 		public const string LocalBattle = "Battle_Local_1";
 		public const string OnlineBattle = "Battle_Online_1";
+		public const string DragonBattle = "Battle_Dragon_1";
 
 		public static void Register()
 		{
@@ -19,6 +20,7 @@ namespace Host
 			EngineLoop.RegisterScene(AIBattle, () => BattleScene.Build(AIBattle, BattleKind.AI));
 			EngineLoop.RegisterScene(LocalBattle, () => BattleScene.Build(LocalBattle, BattleKind.Local));
 			EngineLoop.RegisterScene(OnlineBattle, () => BattleScene.Build(OnlineBattle, BattleKind.Online));
+			EngineLoop.RegisterScene(DragonBattle, () => BattleScene.Build(DragonBattle, BattleKind.AI, true));
 
 			if (GameLists.CampaignsList)
 			{

@@ -11,6 +11,7 @@ namespace Host
 		public static GameObject Person;
 		public static GameObject Peasants;
 		public static GameObject Archers;
+		public static GameObject Dragon;
 		public static GameObject Flag;
 		public static GameObject LineDrawerP1;
 		public static GameObject LineDrawerP2;
@@ -47,6 +48,7 @@ namespace Host
 			Arrow = Prefab(BuildArrow);
 			Peasants = Prefab(() => BuildSquad("Peasants", "Peasant", false));
 			Archers = Prefab(() => BuildSquad("Archers", "Archer", true));
+			Dragon = Prefab(BuildDragon);
 			LineDrawerP1 = Prefab(() => BuildLineDrawer("LineDrawer", CYE_PLAYER.PLAYER1));
 			LineDrawerP2 = Prefab(() => BuildLineDrawer("GeneriaLineDrawer", CYE_PLAYER.PLAYER2));
 			Banner = Prefab(BuildBanner);
@@ -133,6 +135,30 @@ namespace Host
 			go.AddComponent<CYEAISquadHelper>();
 			// The spawner names the prefab the squad instantiates when it splits to send people away.
 			GameObject spawner = new GameObject(name + "Spawner");
+			spawner.AddComponent<CYESquadSpawner>().SquadPrefab = go;
+			squad.SquadSpawnerPrefab = spawner;
+			return go;
+		}
+
+		// The dragon boss: one big person who shoots from afar until exhausted; a squad that reaches it then takes it over.
+		static GameObject BuildDragon()
+		{
+			GameObject go = new GameObject("Dragon");
+			CYESquadDistantAttacks distant = AddDistantAttacks(go, 1);
+			distant.TickCountForDistantAttackCooldown = 20;
+			distant.TickCountForDistantAttackSeries = 10;
+			CYESquadController squad = go.AddComponent<CYESquadController>();
+			squad.PersonPrefab = Person;
+			squad.InitialPersonCount = 5;
+			squad.SquadType = "Dragon";
+			squad.CanBeReqruited = false;
+			squad.CanBeRetyped = false;
+			squad.SquadSymbol = BattleKit.Blank("DragonSymbol");
+			go.AddComponent<CYEAISquadHelper>().IsDragonTamer = false;
+			CYESquadDragonBoss boss = go.AddComponent<CYESquadDragonBoss>();
+			boss.TakeOverBySquadDuringRegeneration = true;
+			boss.CanTakeOverBySquadOnNoMyTile = true;
+			GameObject spawner = new GameObject("DragonSpawner");
 			spawner.AddComponent<CYESquadSpawner>().SquadPrefab = go;
 			squad.SquadSpawnerPrefab = spawner;
 			return go;

@@ -27,6 +27,12 @@ namespace Host
 
 		public static void Build(string sceneName, BattleKind kind)
 		{
+			Build(sceneName, kind, false);
+		}
+
+		// withDragon: a dragon boss nobody owns waits on tile (3,3).
+		public static void Build(string sceneName, BattleKind kind, bool withDragon)
+		{
 			GameObject eventSystem = new GameObject("EventSystem");
 			eventSystem.AddComponent<EventSystem>();
 
@@ -92,6 +98,10 @@ namespace Host
 			Squad(squads.transform, 5.5f, 2.5f, CYE_PLAYER.PLAYER2, 10);
 			Squad(squads.transform, 5.5f, 1.5f, CYE_PLAYER.PLAYER2, 6);
 			Squad(BattlePrefabs.Archers, squads.transform, 0.5f, 3.5f, CYE_PLAYER.PLAYER1, 6);
+			if (withDragon)
+			{
+				Squad(BattlePrefabs.Dragon, squads.transform, 3.5f, 3.5f, CYE_PLAYER.NONE, 5);
+			}
 
 			GameObject description = BuildDescription(sceneName, kind);
 			GameObject giver1 = GiveFreeItems(CYE_PLAYER.PLAYER1);
@@ -228,6 +238,16 @@ namespace Host
 			crush.Name = "Crush your enemies";
 			crush.Description = "Destroy every enemy squad";
 			crush.IsMainGoal = true;
+			if (kind == BattleKind.AI)
+			{
+				CYEGatherResourceGoal gather = go.AddComponent<CYEGatherResourceGoal>();
+				gather.NameID = "gather_food";
+				gather.Name = "Gather food";
+				gather.Description = "Gather [RequiredTotalExtractedQuantity] [ResourceType]";
+				gather.ResourceType = "Food";
+				gather.RequiredTotalExtractedQuantity = 5f;
+				gather.SortID = 1;
+			}
 			return go;
 		}
 	}
