@@ -121,14 +121,8 @@ namespace Host
 			{
 				graphics.SquadTalkCloud = BattlePrefabs.TalkCloud.GetComponent<CYESquadTalkCloud>();
 			}
-			if (graphics.SquadFightEffectPrefabs == null)
-			{
-				graphics.SquadFightEffectPrefabs = new GameObject[0];
-			}
-			if (graphics.SquadMoveEffectPrefabs == null)
-			{
-				graphics.SquadMoveEffectPrefabs = new GameObject[0];
-			}
+			// as loaded by Unity: the settings' arrays and lists empty rather than null (e.g. AudioSettings.TileTakingOverSounds)
+			UnityDefaults.Apply(prefab);
 		}
 
 		// Resources the battle code loads by name, unless another part of the host registered them.

@@ -128,7 +128,7 @@ namespace Host
 			}
 			CYESquadController squad = go.AddComponent<CYESquadController>();
 			squad.PersonPrefab = Person;
-			squad.InitialPersonCount = 10;
+			squad.InitialPersonCount = 1;
 			squad.SquadType = type;
 			squad.SquadSymbol = BattleKit.Blank(name + "Symbol");
 			squad.SquadBigSymbol = BattleKit.Blank(name + "BigSymbol");
@@ -305,7 +305,8 @@ namespace Host
 			BattleKit.SpriteChild(visual, "Building");
 			if (watchtower)
 			{
-				AddDistantAttacks(go, 2);
+				// the tower's own shooting is a template copied onto the squad that holds it
+				AddDistantAttacks(go, 2).enabled = false;
 				CYEWatchtowerBuilding tower = go.AddComponent<CYEWatchtowerBuilding>();
 				tower.MyBallistaSpriteRenderer = BattleKit.SpriteChild(visual, "Ballista");
 			}
@@ -408,28 +409,45 @@ namespace Host
 		static GameObject BuildCountButton()
 		{
 			GameObject go = new GameObject("SquadCountButton");
+			ConfigureCountButton(go);
+			return go;
+		}
+
+		static void ConfigureCountButton(GameObject go)
+		{
 			BattleKit.Rect(go).sizeDelta = new Vector2(40f, 40f);
 			go.AddComponent<Image>().sprite = BattleKit.Blank("SquadCountButton");
 			go.AddComponent<Button>();
 			CYESquadCountButtonController count = go.AddComponent<CYESquadCountButtonController>();
 			BattleKit.TextChild(go, "Text", "0");
-			go.AddComponent<CircleCollider2D>().radius = 20f;
+			go.AddComponent<BoxCollider2D>().size = new Vector2(40f, 40f);
 			HostClickCall.Wire(go, count, "OnClick");
 			go.AddComponent<HostNameByText>().Prefix = "SendCount_";
-			return go;
 		}
 
-		// The people-to-send menu shown at the end of a path: its buttons are laid on an arc around the needle.
+		// The people-to-send menu shown at the end of a path: the needle and its four buttons (all the people, then
+		// the choices made from the squad's size); the gamepad's A, Y and X press the first, third and fourth.
 		static GameObject BuildCountPanel(string name)
 		{
 			GameObject go = new GameObject(name);
 			BattleKit.Rect(go).sizeDelta = new Vector2(200f, 200f);
 			CYESquadSmoothCountController panel = go.AddComponent<CYESquadSmoothCountController>();
-			panel.FlagImageObject = BattleKit.ImageChild(go, "FlagImage").gameObject;
+			Image flag = BattleKit.ImageChild(go, "FlagImage");
+			flag.gameObject.AddComponent<PolygonCollider2D>();
+			panel.FlagImageObject = flag.gameObject;
 			panel.Needle = BattleKit.ImageChild(go, "Needle").gameObject;
 			panel.SliderObject = BattleKit.ImageChild(go, "Slider").gameObject;
 			panel.SmoothCountDisplay = BattleKit.Panel(go, "SmoothCountDisplay");
 			BattleKit.TextChild(panel.SmoothCountDisplay, "Text", "");
+			panel.SmoothCountDisplay.AddComponent<CircleCollider2D>().radius = 20f;
+			Vector2[] places = { new Vector2(0f, 60f), new Vector2(-60f, 40f), new Vector2(0f, 100f), new Vector2(60f, 40f) };
+			for (int i = 0; i < places.Length; i++)
+			{
+				GameObject button = BattleKit.Panel(go, "SquadCountButton" + i);
+				ConfigureCountButton(button);
+				BattleKit.Rect(button).anchoredPosition = places[i];
+				panel.PredefinedListOfButtons.Add(button.GetComponent<CYESquadCountButtonController>());
+			}
 			panel.ArcRadius = 80f;
 			panel.ArcSpreadAngle = 30f;
 			return go;

@@ -107,6 +107,8 @@ namespace Host
 			GameObject giver1 = GiveFreeItems(CYE_PLAYER.PLAYER1);
 			GameObject giver2 = kind != BattleKind.AI ? GiveFreeItems(CYE_PLAYER.PLAYER2) : null;
 
+			BattleDecor.Add(world);
+
 			foreach (GameObject root in new[] { eventSystem, cameraObject, managers, ui.gameObject, world, description, giver1, giver2 })
 			{
 				if (root)
@@ -140,12 +142,12 @@ namespace Host
 			return data;
 		}
 
-		// A human player's army on the world object, with its own mouse and keyboard input controller.
+		// A human player's army on the world object; in its Awake it adds its own input controller (mouse and keyboard,
+		// or the gamepad of its number when a pad is connected and no mouse is present).
 		public static CYEHumanArmyController AddHumanArmy(GameObject world, CYE_PLAYER player)
 		{
 			CYEHumanArmyController human = world.AddComponent<CYEHumanArmyController>();
 			human.Player = player;
-			human.InputController = world.AddComponent<CYEMouseKeyboardInputController>();
 			return human;
 		}
 
@@ -217,7 +219,7 @@ namespace Host
 		{
 			GameObject go = (GameObject)Object.Instantiate(prefab, new Vector3(x, y, 0f), Quaternion.identity);
 			go.transform.SetParent(parent, true);
-			go.name = prefab.name + "_" + (player == CYE_PLAYER.PLAYER1 ? "P1" : "P2") + "_" + Mathf.FloorToInt(x) + "_" + Mathf.FloorToInt(y);
+			go.name = prefab.name + "_" + (player == CYE_PLAYER.PLAYER1 ? "P1" : player == CYE_PLAYER.PLAYER2 ? "P2" : "N") + "_" + Mathf.FloorToInt(x) + "_" + Mathf.FloorToInt(y);
 			CYESquadController squad = go.GetComponent<CYESquadController>();
 			squad.Player = player;
 			squad.InitialPersonCount = people;

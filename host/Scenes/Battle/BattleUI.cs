@@ -2,7 +2,9 @@
 // inventory bars, resources, goal challenges; the timer; the mission goals panel and its summary; the pause menu; the
 // prepare, success and failure splashes) and the setup phase panel with CYEMainSetupPhaseController.
 // Buttons (click them by name): PauseButton, FasterButton, ExitButton, BackToBattleButton, CampaignMapButton,
-// TryAgainButton, MainMenuButton, SuccessContinueButton, FailureContinueButton, ReadyButton.
+// TryAgainButton, MainMenuButton, SuccessContinueButton, FailureContinueButton; in the setup phase ReadyButton, ExitButton,
+// the inventory bar's Item_<name> buttons and their "Items" category, the choice box's <shop item NameID> buttons;
+// after a squad is dragged, the people-to-send buttons SendCount_<number>.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -63,11 +65,11 @@ namespace Host
 			BuildPausePanel(canvasObject, ui);
 			BuildSplashes(canvasObject, ui);
 
-			Button exit = BattleKit.ButtonChild(canvasObject, "ExitButton", "Exit");
+			CYEMainSetupPhaseController setup = BuildSetupPhase(canvasObject);
+			// leaving the battle before it starts: shown with the setup panel
+			Button exit = BattleKit.ButtonChild(setup.SetupPhasePanel, "ExitButton", "Exit", new Vector2(0f, -360f));
 			exit.onClick.AddListener(ui.OnBackToMap);
 			ui.ExitButton = exit.gameObject;
-
-			BuildSetupPhase(canvasObject);
 			return ui;
 		}
 
@@ -166,7 +168,7 @@ namespace Host
 		}
 
 		// The setup phase: its panel (map slot buttons go there), the ready button and the choice box of a slot.
-		static void BuildSetupPhase(GameObject canvas)
+		static CYEMainSetupPhaseController BuildSetupPhase(GameObject canvas)
 		{
 			GameObject go = BattleKit.Panel(canvas, "SetupPhase");
 			CYEMainSetupPhaseController setup = go.AddComponent<CYEMainSetupPhaseController>();
@@ -179,6 +181,7 @@ namespace Host
 			setup.CB_ItemBoxPrefab = BattlePrefabs.ChoiceBoxItem;
 			setup.IB_ChoosenName = BattleKit.TextChild(setup.ChoiceBoxPanel, "ChoosenName", "");
 			setup.IB_ChoosenNumber = BattleKit.TextChild(setup.ChoiceBoxPanel, "ChoosenNumber", "");
+			return setup;
 		}
 	}
 }

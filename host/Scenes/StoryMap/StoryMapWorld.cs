@@ -6,6 +6,9 @@
 //                      (it asks for 1 respect: the story battle's)
 //   area 1 (locked):   x 4..6 — the story battle Battle_AI_1 at (4,1); winning it unlocks the area and brings archers to the shop
 //   path: (0,1) .. (6,1) along y = 1
+//   area 2 (locked):   x 7..8 — the road goes on beyond this campaign: under fog (CYEFadeOutTile) until area 1 is unlocked
+// Its look (BattleDecor): margins and clouds around the map, a windmill, the locked area's fog (FadeTilePrefab), the camera's
+// position fixer and ambient sound.
 using UnityEngine;
 
 namespace Host
@@ -15,6 +18,7 @@ namespace Host
 		public const int Width = 7;
 		public const int Height = 3;
 		public const int FirstLockedX = 4;
+		public const int FoggedWidth = 2;
 		public static readonly Vector3 SquadStart = new Vector3(0f, 1f, 0f);
 		public static readonly Vector3 VillagePos = new Vector3(2f, 2f, 0f);
 		public static readonly Vector3 BonusBattlePos = new Vector3(2f, 0f, 0f);
@@ -22,9 +26,14 @@ namespace Host
 
 		public static GameObject Build()
 		{
+			BattleDecor.Assets();
 			Camera cam = UiKit.Camera(3f, 1f);
-			cam.gameObject.AddComponent<CYECameraController>();
+			// the camera shows the map's three rows and about five columns: the rest is reached by following the squad or a drag
+			CYECameraController camera = cam.gameObject.AddComponent<CYECameraController>();
+			camera.MaxTileCountX = 5;
+			camera.MaxTileCountY = Height;
 			cam.gameObject.AddComponent<CYECameraShake>();
+			BattleDecor.CameraParts(cam.gameObject);
 			UnityDefaults.Apply(cam.gameObject);
 
 			GameObject world = new GameObject("World");
@@ -33,6 +42,7 @@ namespace Host
 			wc.ShopPrefab = BattlePrefabs.Shop;
 			CYEStoryMapController smc = world.AddComponent<CYEStoryMapController>();
 			smc.ExclamationMarkPrefab = StoryMapPrefabs.ExclamationMark;
+			smc.FadeTilePrefab = FadeTilePrefab();
 			world.AddComponent<CYEWaterRender>();
 			world.AddComponent<CYEHumanArmyController>().Player = CYE_PLAYER.PLAYER1;
 			AddUpgrades(world);
@@ -46,6 +56,14 @@ namespace Host
 				{
 					GameObject area = x < FirstLockedX ? unlocked : locked;
 					BattleScene.Tile(area.transform.Find("StoryTiles"), x, y, x < FirstLockedX ? CYE_PLAYER.PLAYER1 : CYE_PLAYER.PLAYER2);
+				}
+			}
+			GameObject fogged = Area(tiles, "Area2", false);
+			for (int x = Width; x < Width + FoggedWidth; x++)
+			{
+				for (int y = 0; y < Height; y++)
+				{
+					BattleScene.Tile(fogged.transform.Find("StoryTiles"), x, y, CYE_PLAYER.PLAYER2);
 				}
 			}
 
@@ -74,10 +92,26 @@ namespace Host
 			bonus.gameObject.AddComponent<CYEStoryMapBonusBattleController>();
 			bonus.RequairedRespectPoints = 1;
 
+			BattleDecor.Margins(world);
+			BattleDecor.Clouds(world);
+			BattleDecor.Windmill(world, new Vector3(-1f, 2f, 0f));
+
 			CYESquadController squad = BattleScene.Squad(squads.transform, SquadStart.x, SquadStart.y, CYE_PLAYER.PLAYER1, 5);
 			squad.gameObject.AddComponent<CYEAlmanachHint>().NameID = "peasants";
 			UnityDefaults.Apply(world);
 			return world;
+		}
+
+		// The fog over a locked area's tiles: it fades out when the area is unlocked.
+		static GameObject FadeTilePrefab()
+		{
+			return BattlePrefabs.Prefab(() =>
+			{
+				GameObject go = new GameObject("FadeTile");
+				go.AddComponent<CYEFadeOutTile>();
+				BattleKit.SpriteChild(go, "Fog");
+				return go;
+			});
 		}
 
 		// Peasants of the player march faster on the map (level 1 of their upgrades).
@@ -145,6 +179,11 @@ namespace Host
 			BattleKit.TextMeshChild(beerImage, "Text1", "0");
 			BattleKit.SpriteChild(go, "GuardPost");
 			village.TakeOverFlagObject = BattleKit.SpriteChild(go, "TakeOverFlag").gameObject;
+			village.TakeOverFlagObject.AddComponent<Animator>();
+			CYEAnimatorForSpecificPlayer flagLook = village.TakeOverFlagObject.AddComponent<CYEAnimatorForSpecificPlayer>();
+			flagLook.Player1Animator = new AnimatorOverrideController(new RuntimeAnimatorController(new AnimationClip("FlagPlayer1", 1f)));
+			flagLook.Player2Animator = new AnimatorOverrideController(new RuntimeAnimatorController(new AnimationClip("FlagPlayer2", 1f)));
+			flagLook.NeutralAnimator = new AnimatorOverrideController(new RuntimeAnimatorController(new AnimationClip("FlagNeutral", 1f)));
 			village.TakeOverFlagObject.SetActive(false);
 			go.AddComponent<CYEAlmanachHint>().NameID = "village";
 		}

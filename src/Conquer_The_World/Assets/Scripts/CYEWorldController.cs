@@ -910,7 +910,7 @@ public class CYEWorldController : MonoBehaviour
                     }
                 }
 
-                if (!FinishedGame && IsMultiplayer())
+                if (!FinishedGame && CYENetArmyController.Get())
                 {
                     if (p1SquadCount == 0 || p2SquadCount == 0)
                     {
