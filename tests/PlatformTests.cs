@@ -11,6 +11,7 @@ namespace Tests
 
 		// J18: a plain start is free: the full-version button shows the premium summary; buying from the store (which
 		// answers unpaid) leaves the account free; a friend battle shows the premium summary instead;
+		// a premium online battle shows it too and opens no room;
 		// only a premium balance in the store, found by the next check, makes the account premium.
 		[Fact]
 		public void FreeAccountGetsThePremiumSummaryUntilTheStoreHoldsPremium()
@@ -32,6 +33,16 @@ namespace Tests
 			Assert.True(message.activeSelf);
 			Assert.False(ui.MultiFriendsModePanel.activeSelf);
 			Game.Click("NoButton");
+
+			Game.Click("BarbaricDuelButton");
+			Assert.True(Game.Click("CrushAnyoneButton"));
+			Assert.True(Game.Click("NextBattleButton"));
+			Assert.True(ui.MCBP_BattleButton_GuiPremiumIcon.activeSelf);
+			Assert.True(Game.Click("BattleButton"));
+			Assert.True(message.activeSelf);
+			Assert.Null(PhotonNetwork.room);
+			Game.Click("NoButton");
+			Game.Click("BackButton");
 
 			try
 			{

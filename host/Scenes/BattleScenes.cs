@@ -10,6 +10,7 @@ namespace Host
 		public const string LocalBattle = "Battle_Local_1";
 		public const string OnlineBattle = "Battle_Online_1";
 		public const string DragonBattle = "Battle_Dragon_1";
+		public const string PremiumOnlineBattle = "Battle_Online_2";
 
 		public static void Register()
 		{
@@ -21,20 +22,22 @@ namespace Host
 			EngineLoop.RegisterScene(LocalBattle, () => BattleScene.Build(LocalBattle, BattleKind.Local));
 			EngineLoop.RegisterScene(OnlineBattle, () => BattleScene.Build(OnlineBattle, BattleKind.Online));
 			EngineLoop.RegisterScene(DragonBattle, () => BattleScene.Build(DragonBattle, BattleKind.AI, true));
+			EngineLoop.RegisterScene(PremiumOnlineBattle, () => BattleScene.Build(PremiumOnlineBattle, BattleKind.Online));
 
 			if (GameLists.CampaignsList)
 			{
 				GameLists.CampaignsList.LocalMultiBattles.Add(Description(LocalBattle));
 				GameLists.CampaignsList.OnlineMultiBattles.Add(Description(OnlineBattle));
+				GameLists.CampaignsList.OnlineMultiBattles.Add(Description(PremiumOnlineBattle, false));
 			}
 		}
 
-		static CYEBattleDescription Description(string name)
+		static CYEBattleDescription Description(string name, bool free = true)
 		{
 			GameObject go = EngineLoop.BuildPrefab(() => new GameObject(name));
 			CYEBattleDescription description = go.AddComponent<CYEBattleDescription>();
 			description.BattleName = name;
-			description.AvailableOnFreeAccountStatus = true;
+			description.AvailableOnFreeAccountStatus = free;
 			return description;
 		}
 
