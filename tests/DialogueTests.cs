@@ -90,7 +90,8 @@ namespace Tests
 			Map.WinStoryBattle();
 			Map.SkipDialogue();
 			Game.Click("EpilogueCloseButton");
-			Map.Tap(2, 0, 200);
+			Map.Tap(3, 1, 120);
+			Map.Tap(2, 0, 120);
 			Assert.True(Game.Click("LetsFightButton"));
 			Game.Frames(30);
 			Assert.Equal("Battle_Bonus_1", Game.SceneName());

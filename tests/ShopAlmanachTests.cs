@@ -42,33 +42,36 @@ namespace Tests
 			NoScriptExceptions();
 		}
 
-		// J12, squad upgrades: the player's peasants are at upgrade level 1 (x1.5 speed), so the map squad marches
-		// faster than at level 0 (a squad reads its level when it is formed: the march after the change is its last at level 1).
+		// J12, squad upgrades: the player's peasants are at upgrade level 1 (x1.5 speed), so the map squad's people
+		// march 1.5 times as fast as at level 0 (a squad reads its level when it is formed: the march after the change
+		// is its last at level 1).
 		[Fact]
 		public void UpgradedSquadMarchesFasterOnTheMap()
 		{
 			Map.Open();
-			FramesToMarch(3, 1);
-			int upgraded = FramesToMarch(0, 1);
+			FramesToMarch(3);
+			int upgraded = FramesToMarch(1);
 			CYEUpgradeLevelController levels = Object.FindObjectOfType<CYEUpgradeLevelController>();
 			levels.CurrentLevelsForPlayer[(int)CYE_PLAYER.PLAYER1].CurrentLevels[0].CurrentLevel = 0;
-			FramesToMarch(3, 1);
-			int plain = FramesToMarch(0, 1);
-			Assert.InRange(upgraded * 1.25f, 10, plain);
+			FramesToMarch(3);
+			int plain = FramesToMarch(1);
+			Assert.InRange(upgraded * 1.5f, plain - 3, plain + 3);
 			NoScriptExceptions();
 		}
 
-		static int FramesToMarch(int x, int y)
+		// Frames until the squad's people have walked along the path (y = 1) to column x.
+		static int FramesToMarch(int x)
 		{
-			Map.Tap(x, y, 0);
-			for (int frames = 2; frames < 600; frames++)
+			Map.Tap(x, 1, 0);
+			int frames = 2;
+			for (; frames < 300; frames++)
 			{
 				Game.Frames(1);
-				Vector3 at = Map.SquadAt();
-				if (Mathf.Abs(at.x - x) < 0.01f && Mathf.Abs(at.y - y) < 0.01f)
-					return frames;
+				CYESquadController squad = CYEWorldController.Get().StoryMapController.CurrentSquad;
+				if (squad && Mathf.Abs(squad.AvargePeoplePosition.x - x) < 0.05f)
+					break;
 			}
-			return 600;
+			return frames;
 		}
 
 		// J13: entries met on the map are new in the almanach (marked); reading one shows its page and hint and takes its

@@ -17,15 +17,19 @@ namespace Tests
 			Game.Frames(60);
 		}
 
-		// A tap on the map where the camera shows it.
+		// A tap: press and release at one point of the screen, where the (following) camera shows that place of the map.
 		public static void Tap(float x, float y, int frames)
 		{
 			Vector3 screen = Game.ToScreen(new Vector3(x, y, 0f));
 			Assert.InRange(screen.x, 0f, Game.ScreenWidth);
 			Assert.InRange(screen.y, 0f, Game.ScreenHeight);
-			Game.MouseDown(new Vector3(x, y, 0f));
-			Game.MouseUp(new Vector3(x, y, 0f));
-			Game.Frames(frames);
+			Input.SetMousePosition(screen);
+			Input.SetMouseButton(0, true);
+			Game.Frames(1);
+			Input.SetMouseButton(0, false);
+			Game.Frames(1);
+			if (frames > 0)
+				Game.Frames(frames);
 		}
 
 		public static void TakeVillageAndBeer()
@@ -138,7 +142,7 @@ namespace Tests
 		public void LockedAreaAndBonusBattleOpenOnlyAfterTheStoryBattleIsWon()
 		{
 			Map.Open();
-			Map.Tap(6, 1, 120);
+			Map.Tap(5, 1, 120);
 			Assert.Equal(new Vector3(0f, 1f), (Vector3)(Vector2)Map.SquadAt());
 			Map.Tap(2, 0, 120);
 			Assert.Equal("Battle_Bonus_1", Map.Text("BattlePanel/SimplePanel/BattleName"));
@@ -156,7 +160,8 @@ namespace Tests
 				Assert.Equal(CYE_PLAYER.PLAYER1, Map.Owner(x, 0));
 			Map.Tap(6, 1, 120);
 			Assert.Equal(new Vector3(6f, 1f), (Vector3)(Vector2)Map.SquadAt());
-			Map.Tap(2, 0, 200);
+			Map.Tap(3, 1, 120);
+			Map.Tap(2, 0, 120);
 			Assert.Equal("Battle_Bonus_1", Map.Text("BattlePanel/SimplePanel/BattleName"));
 			Assert.False(Map.Shown("NotEnoughRespect"));
 			Assert.True(Game.Click("LetsFightButton"));
