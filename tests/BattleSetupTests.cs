@@ -71,10 +71,19 @@ namespace Tests
 			Game.Frames(1);
 		}
 
-		// Drags and picks how many people go.
+		// Drags and picks how many people go (0: all of them, the largest number offered).
 		public static void Send(int count, params int[] tiles)
 		{
 			Drag(tiles);
+			if (count == 0)
+			{
+				foreach (UnityEngine.UI.Button b in Object.FindObjectsOfType<UnityEngine.UI.Button>())
+				{
+					int n;
+					if (b.gameObject.activeInHierarchy && b.name.StartsWith("SendCount_") && int.TryParse(b.name.Substring(10), out n))
+						count = Mathf.Max(count, n);
+				}
+			}
 			Assert.True(Game.Click("SendCount_" + count), "no SendCount_" + count + "\n" + Game.Screen());
 		}
 

@@ -566,6 +566,7 @@ public class CYEParabolicMove : MonoBehaviour
 
             CurrentPos.x += CurrentVelocity.x * K;
             CurrentPos.y += CurrentVelocity.y * K;
+            CurrentVelocity.y += (Gravity + Mass) * K;
 
             if (DestinationPlaceWeight > 0)
             {

@@ -193,11 +193,15 @@ namespace Host
 			}
 			// people and flying arrows are sorted by their height on the map; an arrow settles on the ground when it lands
 			personAnim.AddComponent<CYESpriteSorter>().SnapToGround = false;
+			// CYEParabolicMove's arc is shaped for about a second of flight: shorter, the arrow stops in mid-air before its
+			// target (asked of BattlePrefabs in requests/host-config.md; until then set here)
+			CYEParabolicMove arrowFlight = BattlePrefabs.Arrow.GetComponent<CYEParabolicMove>();
+			arrowFlight.MinTimeOfLife = arrowFlight.MaxTimeOfLife = Mathf.Max(arrowFlight.MaxTimeOfLife, 1f);
 			CYESpriteSorter arrowSorter = BattlePrefabs.Arrow.AddComponent<CYESpriteSorter>();
 			arrowSorter.SnapToGround = false;
 			arrowSorter.CanCalculateHitTheGround = true;
-			GameObject trail = BattleKit.Child(BattlePrefabs.Arrow, "Trail");
-			trail.AddComponent<CYEGhostObject>().TrackedObject = BattlePrefabs.Arrow;
+			// (a child added to a prefab is built as an asset too)
+			EngineLoop.BuildPrefab(() => BattleKit.Child(BattlePrefabs.Arrow, "Trail")).AddComponent<CYEGhostObject>().TrackedObject = BattlePrefabs.Arrow;
 
 			Voices(BattlePrefabs.Peasants.GetComponent<CYESquadController>());
 			MarginTilePrefab = BattlePrefabs.Prefab(BuildMarginTile);
@@ -210,13 +214,20 @@ namespace Host
 			Config(MainConfigPrefab.Config);
 		}
 
-		// The squads' voices when ordered (the default squad's, which every squad takes where it has none).
+		// The squads' voices when ordered and when they capture a building (the default squad's, which every squad takes
+		// where it has none).
 		static void Voices(CYESquadController squad)
 		{
-			squad.BarbarianVoiceSet.MoveOrder = new[] { Voice("BarbarianMoveOrder") };
-			squad.BarbarianVoiceSet.BuildingCapture = new[] { Voice("BarbarianBuildingCapture") };
-			squad.GeneriaVoiceSet.MoveOrder = new[] { Voice("GeneriaMoveOrder") };
-			squad.GeneriaVoiceSet.BuildingCapture = new[] { Voice("GeneriaBuildingCapture") };
+			if (squad.BarbarianVoiceSet.MoveOrder.Length == 0)
+			{
+				squad.BarbarianVoiceSet.MoveOrder = new[] { Voice("BarbarianMoveOrder") };
+				squad.BarbarianVoiceSet.BuildingCapture = new[] { Voice("BarbarianBuildingCapture") };
+			}
+			if (squad.GeneriaVoiceSet.MoveOrder.Length == 0)
+			{
+				squad.GeneriaVoiceSet.MoveOrder = new[] { Voice("GeneriaMoveOrder") };
+				squad.GeneriaVoiceSet.BuildingCapture = new[] { Voice("GeneriaBuildingCapture") };
+			}
 		}
 
 		static CYESquadController.SingleVoice Voice(string name)
@@ -264,7 +275,7 @@ namespace Host
 			if (graphics.FontsPresets.Count == 0)
 			{
 				graphics.FontsPresets.Add(FontPresets("English", 22, 1));
-				graphics.FontsPresets.Add(FontPresets("Russian", 20, 1));
+				graphics.FontsPresets.Add(FontPresets("Polish", 20, 1));
 			}
 			if (graphics.RichTextPresets && graphics.RichTextPresets.Presets.Count == 0)
 			{

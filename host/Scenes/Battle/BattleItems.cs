@@ -65,11 +65,16 @@ namespace Host
 			DummySquad = BattlePrefabs.Prefab(() =>
 			{
 				GameObject go = new GameObject("DummySquad");
+				go.tag = "Squad"; // the dummy item keeps to its squad by this tag
 				CYESquadController squad = go.AddComponent<CYESquadController>();
 				squad.PersonPrefab = BattlePrefabs.Person;
 				squad.InitialPersonCount = 0;
 				squad.SquadType = "Dummy";
 				squad.CanBeControlled = false;
+				// not controlled, so the pool gives it no clickable mesh: the prefab holds its own (InitSquad moves it)
+				GameObject clickable = BattleKit.Child(go, "SquadClickableObject");
+				clickable.AddComponent<CYESimpleMover>();
+				squad.ClickableMesh = clickable;
 				squad.SquadSymbol = BattleKit.Blank("DummySymbol");
 				go.AddComponent<CYEAISquadHelper>();
 				GameObject spawner = new GameObject("DummySquadSpawner");

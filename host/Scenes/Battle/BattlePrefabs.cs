@@ -121,6 +121,7 @@ namespace Host
 		static GameObject BuildSquad(string name, string type, bool archers)
 		{
 			GameObject go = new GameObject(name);
+			go.tag = "Squad";
 			if (archers)
 			{
 				// before the squad controller: its OnEnable sends EnterTile, which needs the distant attacks awake
@@ -144,6 +145,7 @@ namespace Host
 		static GameObject BuildDragon()
 		{
 			GameObject go = new GameObject("Dragon");
+			go.tag = "Squad";
 			CYESquadDistantAttacks distant = AddDistantAttacks(go, 1);
 			distant.TickCountForDistantAttackCooldown = 20;
 			distant.TickCountForDistantAttackSeries = 10;

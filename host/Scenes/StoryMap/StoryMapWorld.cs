@@ -6,9 +6,8 @@
 //                      (it asks for 1 respect: the story battle's)
 //   area 1 (locked):   x 4..6 — the story battle Battle_AI_1 at (4,1); winning it unlocks the area and brings archers to the shop
 //   path: (0,1) .. (6,1) along y = 1
-//   area 2 (locked):   x 7..8 — the road goes on beyond this campaign: under fog (CYEFadeOutTile) until area 1 is unlocked
-// Its look (BattleDecor): margins and clouds around the map, a windmill, the locked area's fog (FadeTilePrefab), the camera's
-// position fixer and ambient sound.
+// Its look (BattleDecor): margins and clouds around the map, a windmill, the fog over areas beyond the next locked one
+// (FadeTilePrefab; none on this two-area map), the camera's position fixer and ambient sound.
 using UnityEngine;
 
 namespace Host
@@ -18,7 +17,6 @@ namespace Host
 		public const int Width = 7;
 		public const int Height = 3;
 		public const int FirstLockedX = 4;
-		public const int FoggedWidth = 2;
 		public static readonly Vector3 SquadStart = new Vector3(0f, 1f, 0f);
 		public static readonly Vector3 VillagePos = new Vector3(2f, 2f, 0f);
 		public static readonly Vector3 BonusBattlePos = new Vector3(2f, 0f, 0f);
@@ -28,10 +26,7 @@ namespace Host
 		{
 			BattleDecor.Assets();
 			Camera cam = UiKit.Camera(3f, 1f);
-			// the camera shows the map's three rows and about five columns: the rest is reached by following the squad or a drag
-			CYECameraController camera = cam.gameObject.AddComponent<CYECameraController>();
-			camera.MaxTileCountX = 5;
-			camera.MaxTileCountY = Height;
+			cam.gameObject.AddComponent<CYECameraController>();
 			cam.gameObject.AddComponent<CYECameraShake>();
 			BattleDecor.CameraParts(cam.gameObject);
 			UnityDefaults.Apply(cam.gameObject);
@@ -56,14 +51,6 @@ namespace Host
 				{
 					GameObject area = x < FirstLockedX ? unlocked : locked;
 					BattleScene.Tile(area.transform.Find("StoryTiles"), x, y, x < FirstLockedX ? CYE_PLAYER.PLAYER1 : CYE_PLAYER.PLAYER2);
-				}
-			}
-			GameObject fogged = Area(tiles, "Area2", false);
-			for (int x = Width; x < Width + FoggedWidth; x++)
-			{
-				for (int y = 0; y < Height; y++)
-				{
-					BattleScene.Tile(fogged.transform.Find("StoryTiles"), x, y, CYE_PLAYER.PLAYER2);
 				}
 			}
 

@@ -6,7 +6,7 @@
 //   EngineLoop.LoadScene(string name)                    load a scene at once (startup); in-game loads go through
 //                                                        Application.LoadLevel / SceneManager.LoadScene and happen at frame end
 //   EngineLoop.Step(float deltaTime)                     run exactly one frame: Start, FixedUpdate, Update, Invoke and coroutine
-//                                                        timers, LateUpdate, WaitForEndOfFrame, end-of-frame destroys, pending scene load
+//                                                        timers, LateUpdate, OnGUI, WaitForEndOfFrame, end-of-frame destroys, pending scene load
 //   EngineLoop.RunFrames(int frames, float deltaTime)    Step that many times
 //   EngineLoop.BuildPrefab(Func<GameObject> build)       objects created inside build are assets (prefabs): no Awake/Update, not found
 //                                                        by Find/FindObjectsOfType, survive scene loads; Instantiate makes live copies
@@ -164,6 +164,7 @@ namespace UnityEngine
 				Invokes.Run();
 				Coroutines.Run(Coroutines.Phase.AfterUpdate);
 				RunPhase(1);
+				RunPhase(3);
 				Coroutines.Run(Coroutines.Phase.EndOfFrame);
 				RunDestroys();
 				if (s_PendingScene != null)
@@ -234,7 +235,7 @@ namespace UnityEngine
 			}
 		}
 
-		// kind: 0 Update, 1 LateUpdate, 2 FixedUpdate
+		// kind: 0 Update, 1 LateUpdate, 2 FixedUpdate, 3 OnGUI (once a frame, after LateUpdate)
 		static void RunPhase(int kind)
 		{
 			MonoBehaviour[] list = s_Behaviours.ToArray();
@@ -244,7 +245,7 @@ namespace UnityEngine
 				{
 					continue;
 				}
-				Action fn = kind == 0 ? b.m_UpdateFn : (kind == 1 ? b.m_LateUpdateFn : b.m_FixedUpdateFn);
+				Action fn = kind == 0 ? b.m_UpdateFn : (kind == 1 ? b.m_LateUpdateFn : (kind == 2 ? b.m_FixedUpdateFn : b.m_OnGUIFn));
 				if (fn == null)
 				{
 					continue;
@@ -255,7 +256,7 @@ namespace UnityEngine
 				}
 				catch (Exception e)
 				{
-					ReportException(e, b, kind == 0 ? "Update" : (kind == 1 ? "LateUpdate" : "FixedUpdate"));
+					ReportException(e, b, kind == 0 ? "Update" : (kind == 1 ? "LateUpdate" : (kind == 2 ? "FixedUpdate" : "OnGUI")));
 				}
 			}
 		}
@@ -407,6 +408,7 @@ namespace UnityEngine
 				b.m_UpdateFn = MakeAction(b, mm.Update);
 				b.m_LateUpdateFn = MakeAction(b, mm.LateUpdate);
 				b.m_FixedUpdateFn = MakeAction(b, mm.FixedUpdate);
+				b.m_OnGUIFn = MakeAction(b, mm.OnGUI);
 				s_Behaviours.Add(b);
 				s_PendingStart.Add(b);
 				b.m_InAwake = true;

@@ -18,6 +18,7 @@ namespace UnityEngine
 		public MethodInfo Update;
 		public MethodInfo LateUpdate;
 		public MethodInfo FixedUpdate;
+		public MethodInfo OnGUI;
 		public MethodInfo OnDisable;
 		public MethodInfo OnDestroy;
 		public MethodInfo OnApplicationQuit;
@@ -38,6 +39,7 @@ namespace UnityEngine
 			mm.Update = Find(type, "Update", 0);
 			mm.LateUpdate = Find(type, "LateUpdate", 0);
 			mm.FixedUpdate = Find(type, "FixedUpdate", 0);
+			mm.OnGUI = Find(type, "OnGUI", 0);
 			mm.OnDisable = Find(type, "OnDisable", 0);
 			mm.OnDestroy = Find(type, "OnDestroy", 0);
 			mm.OnApplicationQuit = Find(type, "OnApplicationQuit", 0);

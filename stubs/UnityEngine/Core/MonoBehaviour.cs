@@ -16,6 +16,7 @@ namespace UnityEngine
 		internal Action m_UpdateFn;
 		internal Action m_LateUpdateFn;
 		internal Action m_FixedUpdateFn;
+		internal Action m_OnGUIFn;
 
 		public static void print(object message)
 		{
