@@ -17,8 +17,9 @@ namespace Host
 
 		// Starts the game from nothing: config prefab, singleton prefabs, scenes, then the main menu.
 		// language: the system's language (the platform controller picks the game's language from it);
-		// gamepad: a pad is connected and no mouse, so the menus' human army controller takes a CYEPadController.
-		public static void Boot(string dataDir, SystemLanguage language = SystemLanguage.English, bool gamepad = false)
+		// gamepad: a pad is connected and no mouse, so the menus' human army controller takes a CYEPadController;
+		// touch: a touch screen and no mouse, so the human armies take a CYETouchInputController.
+		public static void Boot(string dataDir, SystemLanguage language = SystemLanguage.English, bool gamepad = false, bool touch = false)
 		{
 			EngineLoop.Reset();
 			Directory.CreateDirectory(dataDir);
@@ -27,7 +28,8 @@ namespace Host
 			Application.systemLanguage = language;
 			UnityEngine.Screen.width = ScreenWidth;
 			UnityEngine.Screen.height = ScreenHeight;
-			Input.mousePresent = !gamepad;
+			Input.mousePresent = !gamepad && !touch;
+			Input.touchSupported = touch;
 			if (gamepad)
 				Input.SetJoystickNames("Gamepad 1");
 			Commands.QuitRequested = false;

@@ -86,6 +86,7 @@ namespace Tests
 		{
 			Battle.OpenStory();
 			Battle.Start();
+			Assert.NotEmpty(Battle.Squads(CYE_PLAYER.PLAYER2, 5, 2));
 			Battle.Drag(5, 2, 4, 2);
 			Assert.Null(Game.Find("SendCount_1"));
 

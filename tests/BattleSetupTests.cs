@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using Host;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests
@@ -20,11 +22,14 @@ namespace Tests
 		}
 
 		// Main menu -> campaign -> the story map's battle and its "Let's fight": against the AI, in the campaign's save.
-		public static void OpenStory()
+		// onMap: done on the story map before the battle is picked.
+		public static void OpenStory(System.Action onMap = null)
 		{
 			Assert.True(Game.Click("ConquerButton"));
 			Assert.True(Game.Click("StoryMap_1Button"));
 			Game.Frames(60);
+			if (onMap != null)
+				onMap();
 			Tap(4, 1);
 			Game.Frames(120);
 			for (int i = 0; i < 2; i++)
@@ -77,7 +82,7 @@ namespace Tests
 			Drag(tiles);
 			if (count == 0)
 			{
-				foreach (UnityEngine.UI.Button b in Object.FindObjectsOfType<UnityEngine.UI.Button>())
+				foreach (Button b in Object.FindObjectsOfType<Button>())
 				{
 					int n;
 					if (b.gameObject.activeInHierarchy && b.name.StartsWith("SendCount_") && int.TryParse(b.name.Substring(10), out n))
@@ -85,6 +90,48 @@ namespace Tests
 				}
 			}
 			Assert.True(Game.Click("SendCount_" + count), "no SendCount_" + count + "\n" + Game.Screen());
+		}
+
+		// Clicks the button of that name inside the named object (the two players' bars hold buttons of the same names).
+		public static bool ClickIn(string parent, string name)
+		{
+			Button found = null;
+			foreach (Button b in Game.Find(parent).GetComponentsInChildren<Button>())
+				if (b.name == name && b.IsInteractable())
+					found = b;
+			if (found == null)
+				return false;
+			ExecuteEvents.Execute(found.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+			Game.Frames(1);
+			return true;
+		}
+
+		// Takes an item from the player's bar and puts it on tile (i, j).
+		public static void UseItem(CYE_PLAYER player, string item, int i, int j)
+		{
+			Assert.True(ClickIn(player == CYE_PLAYER.PLAYER1 ? "ItemsBarPlayer1" : "ItemsBarPlayer2", "Item_" + item));
+			PutHeldItem(i, j);
+		}
+
+		public static void PutHeldItem(int i, int j)
+		{
+			Vector3 p = Host.BattleScene.TilePos(i, j);
+			Game.MouseMove(p);
+			Game.MouseDown(p);
+			Game.MouseUp(p);
+			Game.Frames(1);
+		}
+
+		// The count the player's bar shows for an item (-1 when the bar holds none).
+		public static int BarCount(CYE_PLAYER player, string item)
+		{
+			Transform t = Game.Find(player == CYE_PLAYER.PLAYER1 ? "ItemsBarPlayer1" : "ItemsBarPlayer2").transform.Find("Item_" + item);
+			return t ? int.Parse(t.GetComponentInChildren<Text>().text) : -1;
+		}
+
+		public static int ItemsInWorld<T>() where T : Component
+		{
+			return CYEWorldController.Get().AllItems.FindAll(it => it && it.GetComponent<T>()).Count;
 		}
 
 		public static CYE_PLAYER Owner(int i, int j)
@@ -126,5 +173,97 @@ namespace Tests
 
 	public class BattleSetupTests : GameTest
 	{
+		const CYE_PLAYER P1 = CYE_PLAYER.PLAYER1;
+
+		// Squads bought for the campaign, kept in its save.
+		static void Stock(string nameID, int quantity)
+		{
+			CYEGameStateController.Get().CurrentCampaign.MyItems.Add(new CYEMyItemState { NameID = nameID, Quantity = quantity });
+		}
+
+		// A slot's choice box fills on the next frames.
+		static void OpenSlot(string name)
+		{
+			Assert.True(Game.Click(name));
+			Game.Frames(2);
+		}
+
+		static string ChoiceCount(string nameID)
+		{
+			return Game.Find("ChoiceBoxPanel").transform.Find("Content/" + nameID + "/Amount").GetComponent<Text>().text;
+		}
+
+		// J4: the battle waits in its setup phase; the player swaps an item of the bar for another of the free ones, puts the
+		// campaign's peasants into the setup slot, says ready, and the battle starts with both.
+		[Fact]
+		public void SetupSwapsABarItemAndFillsTheSlotThenTheBattleStarts()
+		{
+			Battle.OpenStory(() => Stock("peasants", 8));
+			Game.Frames(20);
+			Assert.False(CYEMainSetupPhaseController.Get().IsGameStarted);
+			Assert.Equal(0f, Time.timeScale);
+			Assert.Equal(0f, CYEWorldController.Get().TimeOfGameplay);
+
+			OpenSlot("Item_Smokescreen");
+			Assert.Equal("2", ChoiceCount("booze"));
+			Assert.True(Game.Click("booze"));
+			Assert.NotNull(Game.Find("Item_Booze"));
+			Assert.Null(Game.Find("Item_Smokescreen"));
+			OpenSlot("SetupSlotButton(Clone)");
+			Assert.Equal("8", ChoiceCount("peasants"));
+			Assert.True(Game.Click("peasants"));
+			Assert.True(Game.Click("ReadyButton"));
+			Game.Frames(30);
+
+			Assert.True(CYEMainSetupPhaseController.Get().IsGameStarted);
+			Assert.Null(Game.Find("ReadyButton"));
+			Assert.Equal(8, Battle.People(P1, 0, 0));
+			Assert.Equal(2, Battle.BarCount(P1, "Booze"));
+			Assert.Equal(-1, Battle.BarCount(P1, "Smokescreen"));
+			Assert.Equal(1f, Time.timeScale);
+			Assert.True(CYEWorldController.Get().TimeOfGameplay > 0.5f);
+			NoScriptExceptions();
+		}
+
+		// A slot holds one kind: choosing another gives the first back to the stock, and only the last choice comes into
+		// the battle.
+		[Fact]
+		public void ChangingTheSlotsChoiceGivesTheFirstBack()
+		{
+			Battle.OpenStory(() =>
+			{
+				Stock("peasants", 8);
+				Stock("archers", 3);
+			});
+			OpenSlot("SetupSlotButton(Clone)");
+			Assert.True(Game.Click("peasants"));
+			Assert.Equal("0", ChoiceCount("peasants"));
+			Assert.True(Game.Click("archers"));
+			Assert.Equal("8", ChoiceCount("peasants"));
+			Assert.Equal("0", ChoiceCount("archers"));
+			Assert.True(Game.Click("ReadyButton"));
+			Game.Frames(5);
+
+			CYESquadController squad = Assert.Single(Battle.Squads(P1, 0, 0));
+			Assert.Equal("Archer", squad.SquadType);
+			Assert.Equal(3, squad.People.Count);
+			NoScriptExceptions();
+		}
+
+		// Escape in the setup phase first closes the open choice, then leaves the battle for the campaign's map.
+		[Fact]
+		public void EscapeClosesTheChoiceThenLeavesForTheMap()
+		{
+			Battle.OpenStory();
+			OpenSlot("Item_Smokescreen");
+			Assert.NotNull(Game.Find("ChoiceBoxPanel"));
+			Game.Key(KeyCode.Escape);
+			Assert.Null(Game.Find("ChoiceBoxPanel"));
+			Assert.Equal("Battle_AI_1", Game.SceneName());
+			Game.Key(KeyCode.Escape);
+			Game.Frames(90);
+			Assert.Equal("StoryMap_1", Game.SceneName());
+			NoScriptExceptions();
+		}
 	}
 }

@@ -78,7 +78,7 @@ namespace Tests
 			Assert.Equal(P1, Battle.Owner(2, 3));
 			Assert.Equal(P1, World.GetBuildingAt(Host.BattleScene.TilePos(2, 3)).OwnerPlayer);
 			Assert.True(World.GetTotalKillsCount(P1, true) >= 3f);
-			Assert.InRange(Battle.People(P2, 4, 2), 1, 8);
+			Assert.InRange(Battle.People(P2, 4, 2), 0, 7);
 			NoScriptExceptions();
 		}
 

@@ -54,8 +54,9 @@ namespace Host
 			Banner = Prefab(BuildBanner);
 			Skull = Prefab(() => new GameObject("BuildingSkull"));
 			TalkCloud = Prefab(BuildTalkCloud);
-			SpawnHutRuin = Prefab(() => BuildRuin("SpawnHutRuin"));
-			SpawnHut = Prefab(() => BuildBuilding("SpawnHut", false, SpawnHutRuin));
+			// the recruiting hut is the game's "CottageBuilding": a tent item finds its building by that name
+			SpawnHutRuin = Prefab(() => BuildRuin("CottageRuin"));
+			SpawnHut = Prefab(() => BuildBuilding("CottageBuilding", false, SpawnHutRuin));
 			SpawnHutRuin.GetComponent<CYEBuildingMorphBuilding>().DestBuildingPrefab = SpawnHut;
 			WatchtowerRuin = Prefab(() => BuildRuin("WatchtowerRuin"));
 			Watchtower = Prefab(() => BuildBuilding("Watchtower", true, WatchtowerRuin));

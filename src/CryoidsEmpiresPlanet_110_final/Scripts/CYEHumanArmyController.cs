@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// The army of a human player: its orders come from an input controller (mouse and keyboard, or a gamepad).
+/// The army of a human player: its orders come from an input controller (mouse and keyboard, a gamepad or touch).
 /// The world collects these with GetComponents&lt;CYEHumanArmyController&gt;(); the main menu holds one too.
 /// </summary>
 public class CYEHumanArmyController : CYEArmyController
@@ -75,6 +75,9 @@ public class CYEHumanArmyController : CYEArmyController
 			padController.PadID = System.Array.IndexOf(humans, this) + 1;
 			return padController;
 		}
+
+		if (!Input.mousePresent && Input.touchSupported)
+			return gameObject.AddComponent<CYETouchInputController>();
 
 		return gameObject.AddComponent<CYEMouseKeyboardInputController>();
 	}
