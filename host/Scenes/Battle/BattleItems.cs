@@ -71,6 +71,9 @@ namespace Host
 				squad.InitialPersonCount = 0;
 				squad.SquadType = "Dummy";
 				squad.CanBeControlled = false;
+				// a dummy stands among the tile's animals, not its squads (CYETileController.OnSquadEnter), so its own
+				// squad is not "my squad on the tile" that ends it (CYEDummyItemController.Update)
+				squad.CanMeleeWithHis = true;
 				// not controlled, so the pool gives it no clickable mesh: the prefab holds its own (InitSquad moves it)
 				GameObject clickable = BattleKit.Child(go, "SquadClickableObject");
 				clickable.AddComponent<CYESimpleMover>();

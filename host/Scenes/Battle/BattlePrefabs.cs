@@ -67,6 +67,11 @@ namespace Host
 			FortRuin = Prefab(() => BuildRuin("FortRuin"));
 			Fort = Prefab(() => BuildBuilding("Fort", false, FortRuin));
 			FortRuin.GetComponent<CYEBuildingMorphBuilding>().DestBuildingPrefab = Fort;
+			// the fort's ruin is built again for one food
+			CYEResourcesInfoData fortCost = new CYEResourcesInfoData();
+			fortCost.Type = "Food";
+			fortCost.Quantity = 1f;
+			FortRuin.GetComponent<CYEBuildingMorphBuilding>().ResourcesCost = new[] { fortCost };
 			Food = Prefab(BuildFood);
 			PoolManager = Prefab(() =>
 			{

@@ -64,11 +64,21 @@ namespace Host
 			CYEMainResourcesController resources = world.AddComponent<CYEMainResourcesController>();
 			resources.ResourcesQuantityForPlayer1.Add(Resource("Food", 3f));
 			resources.ResourcesQuantityForPlayer2.Add(Resource("Food", 3f));
-			world.AddComponent<CYEDayNightController>();
+			// the time of day shows its set of the map's look; the dragon's battle is fought at night
+			CYEDayNightController dayNight = world.AddComponent<CYEDayNightController>();
+			dayNight.NightSet = BattleKit.SpriteChild(world, "NightSet").gameObject;
+			dayNight.MorningSet = BattleKit.SpriteChild(world, "MorningSet").gameObject;
+			dayNight.EveningSet = BattleKit.SpriteChild(world, "EveningSet").gameObject;
+			if (withDragon)
+			{
+				dayNight.CurrentState = CYEDayNightController.DayNightState.NIGHT;
+			}
 			world.AddComponent<CYEMissionController>();
 			AddArmies(world, kind);
 
 			GameObject tiles = BattleKit.Child(world, "Tiles");
+			// a player's tiles cut off from all his buildings (and squads) fall to the enemy next to them
+			tiles.AddComponent<CYECutOffMorphController>();
 			BattleKit.Child(world, "Squads");
 			BattleKit.Child(world, "Buildings");
 			for (int i = 0; i < SizeX; i++)
@@ -79,6 +89,11 @@ namespace Host
 					Tile(tiles.transform, i + 0.5f, j + 0.5f, owner);
 				}
 			}
+
+			// a rock on tile (2,0): its locker keeps every squad off the tile (CYEWorldController updates it each frame)
+			GameObject locker = BattleKit.SpriteChild(world, "TileLocker").gameObject;
+			locker.transform.position = TilePos(2, 0);
+			locker.AddComponent<CYETileLocker>();
 
 			GameObject buildings = world.transform.FindChild("Buildings").gameObject;
 			Place(BattlePrefabs.SpawnHut, buildings, 0, 1);
