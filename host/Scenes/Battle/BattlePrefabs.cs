@@ -12,6 +12,8 @@ namespace Host
 		public static GameObject Peasants;
 		public static GameObject Archers;
 		public static GameObject Dragon;
+		public static GameObject Booster;
+		public static GameObject BoostTargetEffect;
 		public static GameObject Flag;
 		public static GameObject LineDrawerP1;
 		public static GameObject LineDrawerP2;
@@ -49,6 +51,8 @@ namespace Host
 			Peasants = Prefab(() => BuildSquad("Peasants", "Peasant", false));
 			Archers = Prefab(() => BuildSquad("Archers", "Archer", true));
 			Dragon = Prefab(BuildDragon);
+			BoostTargetEffect = Prefab(BuildBoostTargetEffect);
+			Booster = Prefab(BuildBooster);
 			LineDrawerP1 = Prefab(() => BuildLineDrawer("LineDrawer", CYE_PLAYER.PLAYER1));
 			LineDrawerP2 = Prefab(() => BuildLineDrawer("GeneriaLineDrawer", CYE_PLAYER.PLAYER2));
 			Banner = Prefab(BuildBanner);
@@ -124,7 +128,7 @@ namespace Host
 			return go;
 		}
 
-		static GameObject BuildSquad(string name, string type, bool archers)
+		static GameObject BuildSquad(string name, string type, bool archers, System.Action<GameObject> addFirst = null)
 		{
 			GameObject go = new GameObject(name);
 			go.tag = "Squad";
@@ -132,6 +136,10 @@ namespace Host
 			{
 				// before the squad controller: its OnEnable sends EnterTile, which needs the distant attacks awake
 				AddDistantAttacks(go, 2);
+			}
+			if (addFirst != null)
+			{
+				addFirst(go);
 			}
 			CYESquadController squad = go.AddComponent<CYESquadController>();
 			squad.PersonPrefab = Person;
@@ -169,6 +177,44 @@ namespace Host
 			GameObject spawner = new GameObject("DragonSpawner");
 			spawner.AddComponent<CYESquadSpawner>().SquadPrefab = go;
 			squad.SquadSpawnerPrefab = spawner;
+			return go;
+		}
+
+		// A booster: a squad that, while out of combat, raises the attack of its player's squads fighting on the eight
+		// tiles around it (CYESquadBooster), showing a boosting effect towards each.
+		static GameObject BuildBooster()
+		{
+			// the booster before the squad controller, as the distant attacks: the squad's OnEnable sends EnterTile to it
+			return BuildSquad("Booster", "Booster", false, AddBooster);
+		}
+
+		static void AddBooster(GameObject go)
+		{
+			CYESquadBooster booster = go.AddComponent<CYESquadBooster>();
+			booster.BoostTargetEffect = BoostTargetEffect;
+			List<CYESquadBoostEntry> entries = new List<CYESquadBoostEntry>();
+			for (int x = -1; x <= 1; x++)
+			{
+				for (int y = -1; y <= 1; y++)
+				{
+					if (x != 0 || y != 0)
+					{
+						CYESquadBoostEntry entry = new CYESquadBoostEntry();
+						entry.Offset = new Vector2(x, y);
+						entries.Add(entry);
+					}
+				}
+			}
+			booster.BoostNeighborsEntries = entries.ToArray();
+		}
+
+		// The booster's effect towards one of the eight directions: its energy line and light ball.
+		static GameObject BuildBoostTargetEffect()
+		{
+			GameObject go = new GameObject("BoostTargetEffect");
+			go.AddComponent<CYEBoostingEffect>();
+			BattleKit.SpriteChild(go, "EnergyLine");
+			BattleKit.SpriteChild(go, "SmallLightBall");
 			return go;
 		}
 
@@ -469,6 +515,7 @@ namespace Host
 			GameObject squads = ShopCategory(go, "squads_category");
 			ShopItem(squads, "peasants", Peasants);
 			ShopItem(squads, "archers", Archers);
+			ShopItem(squads, "booster", Booster);
 			GameObject buildings = ShopCategory(go, "buildings_category");
 			ShopItem(buildings, "spawn_hut", SpawnHut);
 			GameObject items = ShopCategory(go, "items_category");
