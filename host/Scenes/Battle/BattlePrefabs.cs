@@ -415,7 +415,7 @@ namespace Host
 			item.PadButtonImage = BattleKit.ImageChild(padContainer, "PadButtonImage");
 			padContainer.SetActive(false);
 			go.AddComponent<CYESetupPhaseButtonsController>();
-			HostClickCall.Wire(go, item, "OnClick");
+			UiKit.OnClick(go.GetComponent<Button>(), item, "OnClick");
 			HostNameByText naming = go.AddComponent<HostNameByText>();
 			naming.Prefix = "Item_";
 			naming.TextName = "ItemName";
@@ -431,7 +431,7 @@ namespace Host
 			go.AddComponent<Image>().sprite = BattleKit.Blank("SetupSlotButton");
 			go.AddComponent<Button>();
 			CYESetupPhaseButtonsController slot = go.AddComponent<CYESetupPhaseButtonsController>();
-			HostClickCall.Wire(go, slot, "OnUISlotClick");
+			UiKit.OnClick(go.GetComponent<Button>(), slot, "OnUISlotClick");
 			AddSetupCategory(go, "Squads", "squads_category");
 			AddSetupCategory(go, "Buildings", "buildings_category");
 			return go;
@@ -442,7 +442,7 @@ namespace Host
 			Button b = BattleKit.ButtonChild(slotButton, name, name, new Vector2(0f, 50f));
 			CYESetupPhaseUISlot uiSlot = b.gameObject.AddComponent<CYESetupPhaseUISlot>();
 			uiSlot.ItemsCategoryToShow = category;
-			HostClickCall.Wire(b.gameObject, uiSlot, "OnClick");
+			UiKit.OnClick(b, uiSlot, "OnClick");
 		}
 
 		// One entry of the setup phase's choice box (named after the shop item when made).
@@ -455,7 +455,7 @@ namespace Host
 			CYEMySetupController box = go.AddComponent<CYEMySetupController>();
 			BattleKit.ImageChild(go, "Image");
 			BattleKit.TextChild(go, "Amount", "0");
-			HostClickCall.Wire(go, box, "OnClick");
+			UiKit.OnClick(go.GetComponent<Button>(), box, "OnClick");
 			return go;
 		}
 
@@ -475,7 +475,7 @@ namespace Host
 			CYESquadCountButtonController count = go.AddComponent<CYESquadCountButtonController>();
 			BattleKit.TextChild(go, "Text", "0");
 			go.AddComponent<BoxCollider2D>().size = new Vector2(40f, 40f);
-			HostClickCall.Wire(go, count, "OnClick");
+			UiKit.OnClick(go.GetComponent<Button>(), count, "OnClick");
 			go.AddComponent<HostNameByText>().Prefix = "SendCount_";
 		}
 
