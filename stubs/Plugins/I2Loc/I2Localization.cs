@@ -1,9 +1,9 @@
 // Stand-in for I2 Localization (namespace I2.Loc): LocalizationManager, ScriptLocalization and the
 // Localize component. A small working replacement:
 // - The terms and their texts per language are a table read from the languages CSV that ships inside
-//   this assembly (I2Loc/I2Languages.csv: the terms the code names, in English) and from whatever the
-//   host or a test adds. CSV form: a header "Key,<Language> [<code>],..." then one row per term; fields
-//   may be quoted ("" for a quote, newlines allowed inside quotes).
+//   this assembly (I2Loc/I2Languages.csv: the terms the code names, in English, Polish, French, German and
+//   Russian) and from whatever the host or a test adds. CSV form: a header "Key,<Language> [<code>],..."
+//   then one row per term; fields may be quoted ("" for a quote, newlines allowed inside quotes).
 // - GetTermTranslation / ScriptLocalization.Get give the current language's text, or string.Empty for a
 //   term with no entry (the game's callers test for the empty string); for a right-to-left language the
 //   text goes through ArabicSupport.ArabicFixer when FixForRTL is asked.
