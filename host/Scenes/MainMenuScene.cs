@@ -108,6 +108,15 @@ namespace Host
 			ui.LocalMultiBattleList = UiKit.Node(mode, "LocalMultiBattleList");
 			UiKit.Button(ui.LocalMultiBattleList.transform, "LocalMultiBattleButton", "BATTLE", null, null, false);
 			UiKit.Text(mode, "OnlineHeader", "ONLINE");
+			// one button per online battle, each opening OnlineMultiTypePanel through the UI swapper
+			ui.OnlineMultiBattleList = UiKit.Node(mode, "OnlineMultiBattleList");
+			UiKit.Button(ui.OnlineMultiBattleList.transform, "OnlineMultiBattleButton", "BATTLE", null, null, false);
+			GameObject type = UiKit.Panel(root, "OnlineMultiTypePanel", false);
+			UiKit.Button(type.transform, "CreatePublicGameButton", "CREATE A GAME", ui, "OnCreatePublicGame");
+			UiKit.Button(type.transform, "JoinRandomGameButton", "JOIN A RANDOM GAME", ui, "OnJoinRandomOnlineMultiGame");
+			UiKit.OnClick(UiKit.Button(type.transform, "CloseTypeButton", "BACK", null, null), type, "SetActive", false);
+			ui.UISwapper = root.gameObject.AddComponent<CYEUISwapper>();
+			ui.UISwapper.Panels = new GameObject[] { type };
 			UiKit.Button(mode, "QuickOneWithAStrangerButton", "QUICK ONE WITH A STRANGER", ui, "OnQuickOneWithAStrangerButtonClick");
 			UiKit.Button(mode, "CrushAnyoneButton", "CRUSH ANYONE", ui, "OnCrushAnyoneButtonClick");
 			ui.MCMP_CrushAFriendButton = UiKit.Button(mode, "CrushAFriendButton", "CRUSH A FRIEND", ui, "OnCrushAFriendButtonClick");
