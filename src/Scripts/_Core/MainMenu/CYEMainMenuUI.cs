@@ -642,6 +642,11 @@ public class CYEMainMenuUI : MonoBehaviour
 	public void OnOnlineMultiBattleClick(int index)
 	{
 		OnlineMultiBattleName = CampaignsListPrefab.OnlineMultiBattles[index].name;
+		if(CYEGameStateController.Get().IsFreeAccount() && !CampaignsListPrefab.OnlineMultiBattles[index].AvailableOnFreeAccountStatus)
+		{
+			ShowPremiumSummaryMessage();
+			return;
+		}
 
 		UISwapper.SetActivePanel("OnlineMultiTypePanel");
 	}
