@@ -7,7 +7,7 @@ namespace Host
 {
 	public static class Commands
 	{
-		public const string Help = "commands: click NAME | press X Y | drag X Y | release X Y | key KEYCODE | button A|B|X|Y|LB|RB | stick X Y [FRAMES] | frames N | show | scene | restart [pad] [LANGUAGE] | quit";
+		public const string Help = "commands: click NAME | press X Y | drag X Y | release X Y | key KEYCODE | button A|B|X|Y|LB|RB | stick X Y [FRAMES] | frames N | show | scene | restart [pad] [LANGUAGE] | quit | " + Opponent.Help;
 
 		public static bool QuitRequested { get; set; }
 
@@ -60,6 +60,8 @@ namespace Host
 					return "";
 				case "restart":
 					return Restart(arg);
+				case "opponent":
+					return Opponent.Run(arg);
 				case "frames":
 					int n;
 					if (!int.TryParse(arg, out n) || n < 0)

@@ -23,6 +23,7 @@ namespace Host
 			if (dataDir == null)
 				dataDir = Path.Combine(Path.GetTempPath(), "cye-host-" + Guid.NewGuid().ToString("N"));
 
+			PhotonNetwork.RPCSentToRemote += rpc => Console.WriteLine(Opponent.Describe(rpc));
 			Game.Boot(dataDir);
 			foreach (Exception e in EngineLoop.Exceptions)
 				Console.WriteLine("script exception: " + e.GetType().Name + ": " + e.Message);

@@ -20,9 +20,9 @@ namespace Host
 
 			EngineLoop.RegisterScene(AIBattle, () => BattleScene.Build(AIBattle, BattleKind.AI));
 			EngineLoop.RegisterScene(LocalBattle, () => BattleScene.Build(LocalBattle, BattleKind.Local));
-			EngineLoop.RegisterScene(OnlineBattle, () => BattleScene.Build(OnlineBattle, BattleKind.Online));
+			EngineLoop.RegisterScene(OnlineBattle, () => { BattleScene.Build(OnlineBattle, BattleKind.Online); Opponent.BattleLoaded(); });
 			EngineLoop.RegisterScene(DragonBattle, () => BattleScene.Build(DragonBattle, BattleKind.AI, true));
-			EngineLoop.RegisterScene(PremiumOnlineBattle, () => BattleScene.Build(PremiumOnlineBattle, BattleKind.Online));
+			EngineLoop.RegisterScene(PremiumOnlineBattle, () => { BattleScene.Build(PremiumOnlineBattle, BattleKind.Online); Opponent.BattleLoaded(); });
 
 			if (GameLists.CampaignsList)
 			{

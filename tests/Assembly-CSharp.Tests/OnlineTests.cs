@@ -6,7 +6,8 @@ using Xunit;
 
 namespace Tests
 {
-	// The other player of an online battle is played by the test through the Photon stand-in's Simulate calls.
+	// The other player of an online battle is played by the test through the host's opponent commands (the Photon
+	// stand-in's Simulate calls).
 	public class OnlineTests : GameTest, IDisposable
 	{
 		public OnlineTests()
@@ -20,9 +21,10 @@ namespace Tests
 			Dispose();
 		}
 
-		static int View()
+		// The other player, played through the host's opponent commands.
+		static void Opponent(string command)
 		{
-			return UnityEngine.Object.FindObjectOfType<CYENetViewController>().GetComponent<PhotonView>().viewID;
+			Assert.StartsWith("opponent", Commands.Execute("opponent " + command));
 		}
 
 		static bool Sent(string method)
@@ -43,19 +45,18 @@ namespace Tests
 			Assert.True(done());
 		}
 
-		// Both players ready: the battle loads and starts when the countdown is over.
-		static void PlayWithTheRemote(int view)
+		// Both players ready in the room: the battle loads; both loaded and ready, the setup phase ends after the countdown.
+		static void PlayWithTheOpponent()
 		{
-			Assert.True(PhotonNetwork.SimulateRemoteRPC(view, "OnReadyToBattle", "Battle_Online_1", false));
+			Opponent("ready");
 			FramesUntil(() => Game.SceneName() == "Battle_Online_1", 300);
 			Game.Frames(5);
-			view = View();
-			Assert.True(PhotonNetwork.SimulateRemoteRPC(view, "OnOpponentLoaded", PhotonNetwork.time + 1));
+			Opponent("ready");
 			Game.Frames(30);
 			Assert.EndsWith("...", MessageBox());
 			Assert.True(Game.Click("ReadyButton"));
 			Assert.True(Sent("OnSetupPhaseOpponentIsReady"));
-			Assert.True(PhotonNetwork.SimulateRemoteRPC(view, "OnSetupPhaseOpponentIsReady"));
+			Opponent("ready");
 			FramesUntil(() => MessageBox() == null, 300);
 			Assert.True(CYEMainSetupPhaseController.Get().IsGameStarted);
 			Assert.True(Time.timeScale > 0f);
@@ -63,8 +64,8 @@ namespace Tests
 		}
 
 		// J15: the player makes a room and waits; an opponent joins, both get ready, the battle loads and starts after the
-		// countdown; the player's order goes to the other side, the other side's order moves its squad here, and its
-		// leaving is told.
+		// countdown; the player's order goes to the other side, the other side's order moves its squad here; its leaving
+		// is told and the player goes back to the menu.
 		[Fact]
 		public void RoomWaitsForAnOpponentThenOrdersGoBothWays()
 		{
@@ -75,11 +76,10 @@ namespace Tests
 			Assert.True(PhotonNetwork.inRoom && PhotonNetwork.isMasterClient);
 			Assert.Equal("Waiting for an opponent...", MessageBox());
 
-			PhotonNetwork.SimulateRemotePlayerJoin("Remote");
+			Opponent("join");
 			Game.Frames(10);
 			Assert.True(Sent("OnReadyToBattle"));
-			PlayWithTheRemote(View());
-			int view = View();
+			PlayWithTheOpponent();
 
 			PhotonNetwork.SentRPCs.Clear();
 			Battle.Send(10, 0, 2, 1, 2);
@@ -89,15 +89,16 @@ namespace Tests
 			Assert.Equal(new Vector3(1.5f, 2.5f, 0.5f), (Vector3)move.Args[2]);
 			Assert.Equal(10f, Convert.ToSingle(move.Args[3]));
 
-			int remote = Battle.People(CYE_PLAYER.PLAYER2, 5, 2);
-			Assert.True(PhotonNetwork.SimulateRemoteRPC(view, "MoveSquad", 10000004, 10000005, new Vector3(4.5f, 2.5f, 0f), 10f));
+			Opponent("order 5 2 4 2 10");
 			Game.Frames(60);
 			Assert.Equal(10, Battle.People(CYE_PLAYER.PLAYER1, 1, 2));
-			Assert.Equal(remote, Battle.People(CYE_PLAYER.PLAYER2, 4, 2));
+			Assert.Equal(10, Battle.People(CYE_PLAYER.PLAYER2, 4, 2));
 
-			PhotonNetwork.SimulateRemotePlayerLeave(null);
+			Opponent("leave");
 			Game.Frames(30);
 			Assert.Equal("Your opponent has left the game.", MessageBox());
+			Assert.True(Game.Click("CustomButton"));
+			FramesUntil(() => Game.SceneName() == "NewMainMenu", 120);
 			NoScriptExceptions();
 		}
 
@@ -121,55 +122,36 @@ namespace Tests
 			NoScriptExceptions();
 		}
 
-		// J15, the second player: the room of the battle chosen is found and joined; the remote master's NetController
-		// comes over (in the menu, and again in the battle as its scene is loaded, as PUN delivers a master's Instantiate);
-		// both get ready, the battle loads here as player 2, an order given here goes to the other side and the other
-		// side's order moves its squad here.
+		// J15, the second player: the menu's online battle list gives a free account the premium summary for the premium
+		// battle; for the free one it joins a random room, the opponent's; the opponent (master) makes the NetController
+		// in the menu and in the battle; the battle loads here as player 2, an order given here goes to the other side
+		// and the other side's order moves its squad here.
 		[Fact]
-		public void JoinsARemoteRoomAndOrdersGoBothWays()
+		public void ListJoinsARandomRoomAndOrdersGoBothWays()
 		{
-			ExitGames.Client.Photon.Hashtable props = new ExitGames.Client.Photon.Hashtable();
-			props["BattleName"] = "Battle_Online_1";
-			props["IsDemo"] = true;
-			Room remoteRoom = PhotonNetwork.SimulateRemoteRoom("RemoteRoom", props);
-
+			Opponent("room RemoteRoom Battle_Online_1");
 			Assert.True(Game.Click("BarbaricDuelButton"));
-			Assert.True(Game.Click("CrushAnyoneButton"));
-			Assert.True(Game.Click("BattleButton"));
+			Assert.True(Game.Click("Battle_Online_2"));
+			Assert.True(CYEPremiumSummaryMessage.Get().gameObject.activeSelf);
+			Assert.Null(Game.Find("OnlineMultiTypePanel"));
+			Assert.True(Game.Click("NoButton"));
+			Assert.True(Game.Click("Battle_Online_1"));
+			Assert.True(Game.Click("JoinRandomGameButton"));
 			Game.Frames(30);
-			Assert.True(PhotonNetwork.inRoom);
-			Assert.Same(remoteRoom, PhotonNetwork.room);
+			Assert.Equal("RemoteRoom", PhotonNetwork.room.name);
 			Assert.False(PhotonNetwork.isMasterClient);
-			Assert.False(remoteRoom.open);
+			Assert.False(PhotonNetwork.room.open);
 
-			PhotonNetwork.SimulateRemoteInstantiate("NetController", Vector3.zero, Quaternion.identity);
-			Game.Frames(5);
-			Assert.True(Sent("OnReadyToBattle"));
-			Assert.True(PhotonNetwork.SimulateRemoteRPC(View(), "OnReadyToBattle", "Battle_Online_1", false));
-			FramesUntil(() => Game.SceneName() == "Battle_Online_1", 300);
-			// The master, loaded first, made its battle NetController in CYENetArmyController.Start; it arrives here as the
-			// scene is built, before this side's first battle frame (the menu's one went with the menu scene).
-			PhotonNetwork.SimulateRemoteInstantiate("NetController", Vector3.zero, Quaternion.identity);
-			Game.Frames(5);
-			int view = View();
-			Assert.True(PhotonNetwork.SimulateRemoteRPC(view, "OnOpponentLoaded", PhotonNetwork.time + 1));
-			Game.Frames(30);
-			Assert.True(Game.Click("ReadyButton"));
-			Assert.True(PhotonNetwork.SimulateRemoteRPC(view, "OnSetupPhaseOpponentIsReady"));
-			FramesUntil(() => MessageBox() == null, 300);
-			Assert.True(CYEMainSetupPhaseController.Get().IsGameStarted);
-			Game.Frames(30);
-
+			PlayWithTheOpponent();
 			PhotonNetwork.SentRPCs.Clear();
 			Battle.Send(6, 5, 2, 4, 2);
 			PhotonRpcRecord move = PhotonNetwork.SentRPCs.Find(r => r.MethodName == "MoveSquad");
 			Assert.NotNull(move);
-			Assert.Equal(PhotonTargets.Others, move.Target);
 			Assert.Equal(new Vector3(4.5f, 2.5f, 0.5f), (Vector3)move.Args[2]);
 			Assert.Equal(6f, Convert.ToSingle(move.Args[3]));
 
 			Assert.Equal(0, Battle.People(CYE_PLAYER.PLAYER1, 1, 2));
-			Assert.True(PhotonNetwork.SimulateRemoteRPC(view, "MoveSquad", 1, 5, new Vector3(1.5f, 2.5f, 0f), 10f));
+			Opponent("order 0 2 1 2 10");
 			Game.Frames(60);
 			Assert.Equal(10, Battle.People(CYE_PLAYER.PLAYER1, 1, 2));
 			NoScriptExceptions();

@@ -70,6 +70,9 @@ namespace Host
 			Button exit = BattleKit.ButtonChild(setup.SetupPhasePanel, "ExitButton", "Exit", new Vector2(0f, -360f));
 			exit.onClick.AddListener(ui.OnBackToMap);
 			ui.ExitButton = exit.gameObject;
+			// an online battle goes back to the menu through it (CYENetArmyController)
+			if (kind == BattleKind.Online)
+				UiKit.LoadingScreen(canvasObject.transform);
 			return ui;
 		}
 
