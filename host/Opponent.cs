@@ -64,7 +64,7 @@ namespace Host
 			if (!view)
 				return "no NetController yet";
 			if (UnityEngine.Object.FindObjectOfType<CYEMainMenuUI>())
-				return Send(view, "OnReadyToBattle", BattleName(), false);
+				return Send(view, "OnReadyToBattle", BattleName(), false) + " in room " + PhotonNetwork.room.name;
 			if (!view.GetOpponentAlreadyLoaded())
 				return Send(view, "OnOpponentLoaded", PhotonNetwork.time + 5);
 			return Send(view, "OnSetupPhaseOpponentIsReady");
