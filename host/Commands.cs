@@ -22,8 +22,6 @@ namespace Host
 			string arg = space < 0 ? "" : trimmed.Substring(space + 1).Trim();
 			int errors = EngineLoop.Exceptions.Count;
 			string result = Run(cmd, arg);
-			if (EngineLoop.Exceptions.Count < errors)
-				errors = 0; // restart cleared the list
 			for (int i = errors; i < EngineLoop.Exceptions.Count; i++)
 				result += (result.Length > 0 ? "\n" : "") + "script exception: " + EngineLoop.Exceptions[i].GetType().Name + ": " + EngineLoop.Exceptions[i].Message;
 			return result;
@@ -72,13 +70,14 @@ namespace Host
 					return Game.SceneName();
 				case "quit":
 					QuitRequested = true;
+					EngineLoop.CloseWindow();
 					return "bye";
 				default:
 					return Help;
 			}
 		}
 
-		// Starts the game again on the same save, optionally with a gamepad and in another system language.
+		// Closes the game and starts it again on the same save, optionally with a gamepad and in another system language.
 		static string Restart(string arg)
 		{
 			bool pad = false;

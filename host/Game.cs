@@ -16,12 +16,17 @@ namespace Host
 		public static string DataDir { get; private set; }
 
 		// Starts the game from nothing: config prefab, singleton prefabs, scenes, then the main menu.
+		// A game still running is closed first as its window closing does; what its scripts throw then stays in EngineLoop.Exceptions.
 		// language: the system's language (the platform controller picks the game's language from it);
 		// gamepad: a pad is connected and no mouse, so the menus' human army controller takes a CYEPadController;
 		// touch: a touch screen and no mouse, so the human armies take a CYETouchInputController.
 		public static void Boot(string dataDir, SystemLanguage language = SystemLanguage.English, bool gamepad = false, bool touch = false)
 		{
+			EngineLoop.CloseWindow();
+			System.Exception[] closing = EngineLoop.Exceptions.ToArray();
 			EngineLoop.Reset();
+			EngineLoop.Exceptions.AddRange(closing);
+			ProcessStatics.Reset();
 			Directory.CreateDirectory(dataDir);
 			DataDir = dataDir;
 			Application.persistentDataPath = dataDir;

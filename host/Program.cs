@@ -1,5 +1,5 @@
 // The host program: boots the game to the main menu, then runs the commands read from stdin, one a line,
-// until quit, the game's own exit, or the end of input.
+// until quit, the game's own exit, or the end of input; each way the game's window closes as with quit.
 // Arguments: [data folder for the save (default: a new temp folder)] [--log: show the game's Debug.Log lines]
 using System;
 using System.IO;
@@ -47,6 +47,8 @@ namespace Host
 					break;
 				}
 			}
+			if (!Commands.QuitRequested)
+				Console.WriteLine(Commands.Execute("quit"));
 			return 0;
 		}
 	}

@@ -7,7 +7,7 @@ namespace Tests
 {
 	public class SaveTests : GameTest
 	{
-		// J11: settings changed in the menu, then the game quit, come back on the next start.
+		// J11: settings changed in the menu, then the game quit (by its exit button, then by the host's quit), come back on the next start.
 		[Fact]
 		public void SettingsChangedInPlayAreLoadedOnTheNextStart()
 		{
@@ -32,6 +32,13 @@ namespace Tests
 			foreach (Button toggle in new[] { ui.SoundEffectsButton, ui.MusicButton, ui.HintsButton })
 				Assert.Equal("OFF", toggle.GetComponentInChildren<Text>().text);
 			NoScriptExceptions();
+
+			// The host's quit closes the game as its window closing does, so the hints turned on again are saved then.
+			Game.Click("HintsButton");
+			Assert.Equal("bye", Commands.Execute("quit"));
+			EngineLoop.Reset(); // nothing left to close: the next start reads what the quit saved
+			Restart();
+			Assert.True(CYEGameStateController.Get().GameState.ShowHints);
 		}
 
 		// The nested progress (campaign, battle, goals, items, shop, statistics) survives a save and a start;
@@ -65,6 +72,7 @@ namespace Tests
 			Game.Click("ConquerButton");
 			Assert.Equal("2 / 2", CYEMainMenuUI.Get().CampaignButton.transform.Find("Respect").GetComponent<Text>().text);
 
+			EngineLoop.CloseWindow(); // the save is damaged while the game is closed
 			PlayerPrefs.SetString(CYEGameStateController.SaveKey, "<CYEGameState><VisitedCampaigns>");
 			PlayerPrefs.Save();
 			Restart();

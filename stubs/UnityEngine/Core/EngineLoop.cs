@@ -2,6 +2,8 @@
 //
 // Host hooks (all static):
 //   EngineLoop.Reset()                                   forget every object, scene, prefab, timer and input state (between tests)
+//   EngineLoop.CloseWindow()                             the player's window closes: OnApplicationQuit to every object (once), then
+//                                                        every object destroyed (OnDisable, OnDestroy), PlayerPrefs written
 //   EngineLoop.RegisterScene(string name, Action build)  a scene = code creating its objects; build index = registration order
 //   EngineLoop.LoadScene(string name)                    load a scene at once (startup); in-game loads go through
 //                                                        Application.LoadLevel / SceneManager.LoadScene and happen at frame end
@@ -57,13 +59,7 @@ namespace UnityEngine
 		public static void Reset()
 		{
 			s_DeferDepth = 0;
-			foreach (GameObject go in s_Objects.ToArray())
-			{
-				if (!go.m_Destroyed && go.m_Transform.m_Parent == null)
-				{
-					DestroyGameObject(go);
-				}
-			}
+			DestroyAll();
 			foreach (GameObject go in s_Objects)
 			{
 				MarkDestroyed(go);
@@ -98,6 +94,28 @@ namespace UnityEngine
 			PlayerPrefs.Reset();
 			Application.Reset();
 			Screen.Reset();
+		}
+
+		public static void CloseWindow()
+		{
+			if (!s_QuitSent)
+			{
+				s_QuitSent = true;
+				SendToAll("OnApplicationQuit", null);
+			}
+			DestroyAll();
+			PlayerPrefs.Flush();
+		}
+
+		static void DestroyAll()
+		{
+			foreach (GameObject go in s_Objects.ToArray())
+			{
+				if (!go.m_Destroyed && go.m_Transform.m_Parent == null)
+				{
+					DestroyGameObject(go);
+				}
+			}
 		}
 
 		static void MarkDestroyed(GameObject go)
