@@ -7,7 +7,7 @@ namespace Host
 {
 	public static class Commands
 	{
-		public const string Help = "commands: click NAME | press X Y | drag X Y | release X Y | key KEYCODE | button A|B|X|Y|LB|RB | stick X Y [FRAMES] | frames N | show | scene | restart [pad] [LANGUAGE] | quit";
+		public const string Help = "commands: click NAME | press X Y | drag X Y | release X Y | key KEYCODE | button A|B|X|Y|LB|RB | stick X Y [FRAMES] | frames N | show | scene | restart [pad|touch] [LANGUAGE] | quit";
 
 		public static bool QuitRequested { get; set; }
 
@@ -77,20 +77,22 @@ namespace Host
 			}
 		}
 
-		// Closes the game and starts it again on the same save, optionally with a gamepad and in another system language.
+		// Closes the game and starts it again on the same save, optionally with a gamepad or a touch screen and in another system language.
 		static string Restart(string arg)
 		{
-			bool pad = false;
+			bool pad = false, touch = false;
 			SystemLanguage language = SystemLanguage.English;
 			foreach (string word in arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
 			{
 				if (word.ToLowerInvariant() == "pad")
 					pad = true;
+				else if (word.ToLowerInvariant() == "touch")
+					touch = true;
 				else if (!Enum.TryParse(word, true, out language))
 					return "no language " + word;
 			}
-			Game.Boot(Game.DataDir, language, pad);
-			return "restarted: " + Game.SceneName() + (pad ? " (gamepad)" : "") + " " + language;
+			Game.Boot(Game.DataDir, language, pad, touch);
+			return "restarted: " + Game.SceneName() + (pad ? " (gamepad)" : "") + (touch ? " (touch)" : "") + " " + language;
 		}
 
 		static Vector3 ParseVector(string arg)

@@ -74,8 +74,14 @@ namespace Host
 			return true;
 		}
 
+		// On a touch screen (Boot with touch) press / drag / release are a finger instead of the mouse.
 		public static void MouseDown(Vector3 world)
 		{
+			if (Input.touchSupported)
+			{
+				Finger(TouchPhase.Began, world);
+				return;
+			}
 			Input.SetMousePosition(ToScreen(world));
 			Input.SetMouseButton(0, true);
 			Frames(1);
@@ -83,15 +89,40 @@ namespace Host
 
 		public static void MouseMove(Vector3 world)
 		{
+			if (Input.touchSupported)
+			{
+				Finger(TouchPhase.Moved, world);
+				return;
+			}
 			Input.SetMousePosition(ToScreen(world));
 			Frames(1);
 		}
 
 		public static void MouseUp(Vector3 world)
 		{
+			if (Input.touchSupported)
+			{
+				Finger(TouchPhase.Ended, world);
+				return;
+			}
 			Input.SetMousePosition(ToScreen(world));
 			Input.SetMouseButton(0, false);
 			Frames(1);
+		}
+
+		// One finger (id 0) in that phase at the world position for one frame; then it rests there, or is gone after Ended.
+		static void Finger(TouchPhase phase, Vector3 world)
+		{
+			Touch touch = new Touch();
+			touch.phase = phase;
+			touch.position = ToScreen(world);
+			Input.SetTouches(touch);
+			Frames(1);
+			touch.phase = TouchPhase.Stationary;
+			if (phase == TouchPhase.Ended)
+				Input.SetTouches();
+			else
+				Input.SetTouches(touch);
 		}
 
 		// Presses the key for one frame, then releases it for one frame.
