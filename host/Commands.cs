@@ -7,7 +7,7 @@ namespace Host
 {
 	public static class Commands
 	{
-		public const string Help = "commands: click NAME | press X Y | drag X Y | release X Y | key KEYCODE | button A|B|X|Y|LB|RB | stick X Y [FRAMES] | frames N | show | scene | restart [pad|touch] [LANGUAGE] | quit";
+		public const string Help = "commands: click NAME | press X Y | drag X Y | release X Y | key KEYCODE | button A|B|X|Y|LB|RB | stick X Y [FRAMES] | focus off|on | frames N | show | scene | restart [pad|touch] [LANGUAGE] | quit";
 
 		public static bool QuitRequested { get; set; }
 
@@ -58,6 +58,11 @@ namespace Host
 					return "";
 				case "restart":
 					return Restart(arg);
+				case "focus":
+					if (arg != "off" && arg != "on")
+						return "focus off|on";
+					Game.Focus(arg == "on");
+					return "";
 				case "frames":
 					int n;
 					if (!int.TryParse(arg, out n) || n < 0)

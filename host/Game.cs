@@ -125,6 +125,13 @@ namespace Host
 				Input.SetTouches(touch);
 		}
 
+		// The game's window loses or gets back the focus, then a frame runs.
+		public static void Focus(bool focused)
+		{
+			EngineLoop.SendApplicationFocus(focused);
+			Frames(1);
+		}
+
 		// Presses the key for one frame, then releases it for one frame.
 		public static void Key(KeyCode k)
 		{
