@@ -1,5 +1,6 @@
 using Host;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Tests
@@ -75,7 +76,8 @@ namespace Tests
 			NoScriptExceptions();
 		}
 
-		// The pause menu stops the clock and offers the way back; back to the battle, the clock runs again.
+		// The pause menu stops the clock and offers the way back; back to the battle (picked on the keyboard: the arrow
+		// keys move the menu's selection, Enter clicks it), the clock runs again.
 		[Fact]
 		public void PauseStopsTheBattleUntilBackToBattle()
 		{
@@ -90,7 +92,10 @@ namespace Tests
 			Assert.Equal(played, CYEWorldController.Get().TimeOfGameplay);
 			Assert.Null(Game.Find("SendCount_1"));
 
-			Assert.True(Game.Click("BackToBattleButton"));
+			Game.Key(KeyCode.DownArrow);
+			Assert.Equal("CampaignMapButton", EventSystem.current.currentSelectedGameObject.name);
+			Game.Key(KeyCode.UpArrow);
+			Game.Key(KeyCode.Return);
 			Assert.Null(Game.Find("PausePanel"));
 			Game.Frames(30);
 			Assert.True(CYEWorldController.Get().TimeOfGameplay > played);

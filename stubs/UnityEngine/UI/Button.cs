@@ -1,10 +1,10 @@
-// Stand-in for UnityEngine.UI.Button: a selectable whose onClick listeners run when it is clicked while active and interactable.
+// Stand-in for UnityEngine.UI.Button: a selectable whose onClick listeners run when it is clicked or submitted while active and interactable.
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-	public class Button : Selectable, IPointerClickHandler
+	public class Button : Selectable, IPointerClickHandler, ISubmitHandler
 	{
 		public class ButtonClickedEvent : UnityEvent
 		{
@@ -19,6 +19,16 @@ namespace UnityEngine.UI
 		}
 
 		public virtual void OnPointerClick(PointerEventData eventData)
+		{
+			Press();
+		}
+
+		public virtual void OnSubmit(BaseEventData eventData)
+		{
+			Press();
+		}
+
+		private void Press()
 		{
 			if (!IsActive() || !IsInteractable())
 				return;

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.EventSystems.EventSystem: the current selection and whether the pointer is over UI (set by the host, false by default).
+// Stand-in for UnityEngine.EventSystems.EventSystem: the current selection, whether the pointer is over UI (set by the host, false by default),
+// and the keyboard part of Unity's standalone input module.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -51,6 +52,25 @@ namespace UnityEngine.EventSystems
 		public bool IsPointerOverGameObject(int pointerId)
 		{
 			return pointerOverGameObject;
+		}
+
+		// The standalone input module's keyboard part: an arrow key moves the selection to the next selectable in that
+		// direction (Selectable.FindSelectable, as its navigation mode allows), Enter or Space submits the selected object.
+		protected virtual void Update()
+		{
+			if (current != this || m_CurrentSelected == null || !m_CurrentSelected.activeInHierarchy)
+				return;
+			Vector3 dir = Input.GetKeyDown(KeyCode.LeftArrow) ? Vector3.left : Input.GetKeyDown(KeyCode.RightArrow) ? Vector3.right
+				: Input.GetKeyDown(KeyCode.UpArrow) ? Vector3.up : Input.GetKeyDown(KeyCode.DownArrow) ? Vector3.down : Vector3.zero;
+			UI.Selectable selected = m_CurrentSelected.GetComponent<UI.Selectable>();
+			if (dir != Vector3.zero && selected != null && ((int)selected.navigation.mode & (dir.x != 0f ? 1 : 2)) != 0)
+			{
+				UI.Selectable next = selected.FindSelectable(dir);
+				if (next != null)
+					next.Select();
+			}
+			else if (dir == Vector3.zero && (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.Space)))
+				ExecuteEvents.Execute(m_CurrentSelected, new BaseEventData(this), ExecuteEvents.submitHandler);
 		}
 
 		protected override void OnEnable()

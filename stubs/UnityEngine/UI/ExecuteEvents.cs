@@ -12,6 +12,11 @@ namespace UnityEngine.EventSystems
 		void OnPointerClick(PointerEventData eventData);
 	}
 
+	public interface ISubmitHandler : IEventSystemHandler
+	{
+		void OnSubmit(BaseEventData eventData);
+	}
+
 	public static class ExecuteEvents
 	{
 		public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
@@ -22,6 +27,13 @@ namespace UnityEngine.EventSystems
 		public static EventFunction<IPointerClickHandler> pointerClickHandler
 		{
 			get { return s_PointerClickHandler; }
+		}
+
+		private static readonly EventFunction<ISubmitHandler> s_SubmitHandler = (handler, eventData) => handler.OnSubmit(eventData);
+
+		public static EventFunction<ISubmitHandler> submitHandler
+		{
+			get { return s_SubmitHandler; }
 		}
 
 		// Calls the functor on each active and enabled component of the target that implements T; true when one was called.

@@ -71,6 +71,31 @@ namespace UnityEngine.UI
 			return m_Interactable;
 		}
 
+		// The enabled, interactable selectable with navigation nearest in that direction, as Unity scores it (how far
+		// along the direction over the squared distance), from this one's position; null when none lies that way.
+		public Selectable FindSelectable(Vector3 dir)
+		{
+			dir = dir.normalized;
+			Selectable best = null;
+			float bestScore = float.NegativeInfinity;
+			foreach (Selectable sel in s_List)
+			{
+				if (sel == this || sel == null || !sel.IsInteractable() || sel.navigation.mode == Navigation.Mode.None)
+					continue;
+				Vector3 to = sel.transform.position - transform.position;
+				float along = Vector3.Dot(dir, to);
+				if (along <= 0f)
+					continue;
+				float score = along / to.sqrMagnitude;
+				if (score > bestScore)
+				{
+					bestScore = score;
+					best = sel;
+				}
+			}
+			return best;
+		}
+
 		public virtual void Select()
 		{
 			if (EventSystem.current == null || EventSystem.current.alreadySelecting)
