@@ -7,7 +7,7 @@ namespace Host
 {
 	public static class Commands
 	{
-		public const string Help = "commands: click NAME | press X Y | drag X Y | release X Y | key KEYCODE | button A|B|X|Y|LB|RB | stick X Y [FRAMES] | frames N | show | scene | restart [pad] [LANGUAGE] | quit | " + Opponent.Help;
+		public const string Help = "commands: click NAME | press X Y | drag X Y | release X Y | key KEYCODE | button A|B|X|Y|LB|RB | stick X Y [FRAMES] | focus off|on | frames N | show | scene | restart [pad|touch] [LANGUAGE] | quit | " + Opponent.Help;
 
 		public static bool QuitRequested { get; set; }
 
@@ -22,8 +22,6 @@ namespace Host
 			string arg = space < 0 ? "" : trimmed.Substring(space + 1).Trim();
 			int errors = EngineLoop.Exceptions.Count;
 			string result = Run(cmd, arg);
-			if (EngineLoop.Exceptions.Count < errors)
-				errors = 0; // restart cleared the list
 			for (int i = errors; i < EngineLoop.Exceptions.Count; i++)
 				result += (result.Length > 0 ? "\n" : "") + "script exception: " + EngineLoop.Exceptions[i].GetType().Name + ": " + EngineLoop.Exceptions[i].Message;
 			return result;
@@ -62,6 +60,11 @@ namespace Host
 					return Restart(arg);
 				case "opponent":
 					return Opponent.Run(arg);
+				case "focus":
+					if (arg != "off" && arg != "on")
+						return "focus off|on";
+					Game.Focus(arg == "on");
+					return "";
 				case "frames":
 					int n;
 					if (!int.TryParse(arg, out n) || n < 0)
@@ -74,26 +77,29 @@ namespace Host
 					return Game.SceneName();
 				case "quit":
 					QuitRequested = true;
+					EngineLoop.CloseWindow();
 					return "bye";
 				default:
 					return Help;
 			}
 		}
 
-		// Starts the game again on the same save, optionally with a gamepad and in another system language.
+		// Closes the game and starts it again on the same save, optionally with a gamepad or a touch screen and in another system language.
 		static string Restart(string arg)
 		{
-			bool pad = false;
+			bool pad = false, touch = false;
 			SystemLanguage language = SystemLanguage.English;
 			foreach (string word in arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
 			{
 				if (word.ToLowerInvariant() == "pad")
 					pad = true;
+				else if (word.ToLowerInvariant() == "touch")
+					touch = true;
 				else if (!Enum.TryParse(word, true, out language))
 					return "no language " + word;
 			}
-			Game.Boot(Game.DataDir, language, pad);
-			return "restarted: " + Game.SceneName() + (pad ? " (gamepad)" : "") + " " + language;
+			Game.Boot(Game.DataDir, language, pad, touch);
+			return "restarted: " + Game.SceneName() + (pad ? " (gamepad)" : "") + (touch ? " (touch)" : "") + " " + language;
 		}
 
 		static Vector3 ParseVector(string arg)

@@ -16,12 +16,17 @@ namespace Host
 		public static string DataDir { get; private set; }
 
 		// Starts the game from nothing: config prefab, singleton prefabs, scenes, then the main menu.
+		// A game still running is closed first as its window closing does; what its scripts throw then stays in EngineLoop.Exceptions.
 		// language: the system's language (the platform controller picks the game's language from it);
 		// gamepad: a pad is connected and no mouse, so the menus' human army controller takes a CYEPadController;
 		// touch: a touch screen and no mouse, so the human armies take a CYETouchInputController.
 		public static void Boot(string dataDir, SystemLanguage language = SystemLanguage.English, bool gamepad = false, bool touch = false)
 		{
+			EngineLoop.CloseWindow();
+			System.Exception[] closing = EngineLoop.Exceptions.ToArray();
 			EngineLoop.Reset();
+			EngineLoop.Exceptions.AddRange(closing);
+			ProcessStatics.Reset();
 			Directory.CreateDirectory(dataDir);
 			DataDir = dataDir;
 			Application.persistentDataPath = dataDir;
@@ -69,8 +74,14 @@ namespace Host
 			return true;
 		}
 
+		// On a touch screen (Boot with touch) press / drag / release are a finger instead of the mouse.
 		public static void MouseDown(Vector3 world)
 		{
+			if (Input.touchSupported)
+			{
+				Finger(TouchPhase.Began, world);
+				return;
+			}
 			Input.SetMousePosition(ToScreen(world));
 			Input.SetMouseButton(0, true);
 			Frames(1);
@@ -78,14 +89,46 @@ namespace Host
 
 		public static void MouseMove(Vector3 world)
 		{
+			if (Input.touchSupported)
+			{
+				Finger(TouchPhase.Moved, world);
+				return;
+			}
 			Input.SetMousePosition(ToScreen(world));
 			Frames(1);
 		}
 
 		public static void MouseUp(Vector3 world)
 		{
+			if (Input.touchSupported)
+			{
+				Finger(TouchPhase.Ended, world);
+				return;
+			}
 			Input.SetMousePosition(ToScreen(world));
 			Input.SetMouseButton(0, false);
+			Frames(1);
+		}
+
+		// One finger (id 0) in that phase at the world position for one frame; then it rests there, or is gone after Ended.
+		static void Finger(TouchPhase phase, Vector3 world)
+		{
+			Touch touch = new Touch();
+			touch.phase = phase;
+			touch.position = ToScreen(world);
+			Input.SetTouches(touch);
+			Frames(1);
+			touch.phase = TouchPhase.Stationary;
+			if (phase == TouchPhase.Ended)
+				Input.SetTouches();
+			else
+				Input.SetTouches(touch);
+		}
+
+		// The game's window loses or gets back the focus, then a frame runs.
+		public static void Focus(bool focused)
+		{
+			EngineLoop.SendApplicationFocus(focused);
 			Frames(1);
 		}
 
