@@ -28,7 +28,7 @@ namespace Host
 			List<string> buttons = new List<string>();
 			foreach (Button b in Object.FindObjectsOfType<Button>())
 			{
-				if (b.gameObject.activeInHierarchy && b.enabled && b.interactable && !buttons.Contains(b.name))
+				if (b.gameObject.activeInHierarchy && b.enabled && b.interactable && !HiddenByAnimation(b.transform) && !buttons.Contains(b.name))
 					buttons.Add(b.name);
 			}
 			buttons.Sort();
@@ -53,11 +53,23 @@ namespace Host
 			for (int i = 0; i < parent.childCount; i++)
 			{
 				Transform child = parent.GetChild(i);
-				if (!child.gameObject.activeSelf || IsLabel(child))
+				if (!child.gameObject.activeSelf || IsLabel(child) || HiddenByAnimation(child))
 					continue;
 				sb.Append(' ', depth * 2).AppendLine(Describe(child));
 				AppendTree(sb, child, depth + 1);
 			}
+		}
+
+		// A panel hidden by its activation animation (CYEActivationAnimation) stays in the hierarchy but is not seen.
+		static bool HiddenByAnimation(Transform t)
+		{
+			for (; t != null; t = t.parent)
+			{
+				CYEActivationAnimation anim = t.GetComponent<CYEActivationAnimation>();
+				if (anim != null && anim.LastState == CYEActivationAnimation.ACTIVE_STATE.ON_DEACTIVE)
+					return true;
+			}
+			return false;
 		}
 
 		// A button's own label text is shown on the button's line.

@@ -75,7 +75,8 @@ namespace Tests
 		}
 
 		// J13: entries met on the map are new in the almanach (marked); reading one shows its page and hint and takes its
-		// mark away; the entries are kept as seen in the state saved when the game is left, so no mark after a new start.
+		// mark away; with every entry read, the button's mark is gone once the almanach is closed; the entries are kept as
+		// seen in the state saved when the game is left, so no mark after a new start.
 		[Fact]
 		public void AlmanachEntryReadWithItsHintIsSavedAsSeen()
 		{
@@ -90,6 +91,7 @@ namespace Tests
 			Assert.Equal("Villages", Map.Text("StandardHint(Clone)/Header"));
 			Assert.Contains("Hint: tap the beer", Map.Text("StandardHint(Clone)/Text"));
 			Assert.True(Game.Click("CloseAlmanachButton"));
+			Assert.False(Map.Shown("AlmanachButton/ExclamationMark"));
 			Assert.True(Game.Click("MenuButton"));
 			Assert.True(Game.Click("MainMenuButton"));
 			Game.Frames(30);

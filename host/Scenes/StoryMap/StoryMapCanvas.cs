@@ -50,6 +50,9 @@ namespace Host
 		static void BuildGamePanel(CYEStoryMapUI ui, CYEShopUI shop, CYEAlmanachUI almanach, Transform root)
 		{
 			ui.GamePanel = UiKit.Node(root, "GamePanel");
+			// as the game's panels: its animator shows and hides it (CYEActivationAnimation), so it stays in the hierarchy
+			ui.GamePanel.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController();
+			ui.GamePanel.AddComponent<CYEActivationAnimation>();
 			Transform game = ui.GamePanel.transform;
 			ui.StatisticsPanel = UiKit.Node(game, "StatisticsPanel");
 			Transform stats = ui.StatisticsPanel.transform;
