@@ -1,5 +1,5 @@
 // Writes what the screen shows as text: the scene, the active UI under each root canvas (buttons and texts marked),
-// the clickable buttons, the selected UI object, and on a battle map the tiles and squads.
+// the clickable buttons, the sounds playing, the selected UI object, and on a battle map the tiles and squads.
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
@@ -33,6 +33,11 @@ namespace Host
 			}
 			buttons.Sort();
 			sb.AppendLine("buttons: " + string.Join(", ", buttons.ToArray()));
+			List<string> sounds = new List<string>();
+			foreach (CYESoundObject sound in Object.FindObjectsOfType<CYESoundObject>())
+				sounds.Add(sound.name);
+			if (sounds.Count > 0)
+				sb.AppendLine("sounds: " + string.Join(", ", sounds.ToArray()));
 			EventSystem es = EventSystem.current;
 			if (es != null && es.currentSelectedGameObject != null)
 				sb.AppendLine("selected: " + es.currentSelectedGameObject.name);

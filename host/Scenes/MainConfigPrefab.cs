@@ -28,7 +28,8 @@ namespace Host
 			config.BuildDate = "-";
 			config.BuildAuthor = "host";
 			config.MainMenuSceneName = MainMenuScene.Name;
-			go.AddComponent<CYESoundPlayer>();
+			// the sounds the game plays by name through the config (CYEMainConfig.PlaySound), and those other players lack
+			go.AddComponent<CYESoundPlayer>().SoundsLists.AddRange(new[] { Sounds("checkbox_positive"), Sounds("beer_tribute_pick") });
 
 			config.InputSettings = new CYEInputSettings();
 			config.InputSettings.ToggleGraphicCursor = false;
@@ -51,6 +52,7 @@ namespace Host
 			config.GraphicsSettings.RespectUnachievedSprite = UiKit.Blank();
 
 			config.AudioSettings = new CYEAudioSettings();
+			config.AudioSettings.BeerTributePickSounds = new[] { new AudioClip("BeerTributePick", 1f) };
 
 			GameObject platform = new GameObject("PlatformControllerInstantiator");
 			platform.transform.SetParent(go.transform, false);
@@ -58,6 +60,16 @@ namespace Host
 			instantiator.ObjectPrefab = SingletonPrefabs.PlatformController();
 			instantiator.RequiredType = "CYEPlatformController";
 			return go;
+		}
+
+		// A sound player's list of the given name, with one blank clip of that name (missing sound is a blank placeholder).
+		public static CYESoundPlayer.SoundsListData Sounds(string type, string group = "")
+		{
+			CYESoundPlayer.SoundsListData list = new CYESoundPlayer.SoundsListData();
+			list.Type = type;
+			list.SoundGroup = group;
+			list.SoundsList = new[] { new AudioClip(type, 1f) };
+			return list;
 		}
 
 		static CYEInputSettings.ButtonSpriteStateSet SpriteSet()

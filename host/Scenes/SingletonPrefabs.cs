@@ -20,7 +20,8 @@ namespace Host
 			{
 				GameObject go = new GameObject("CYESOUNDMANAGER");
 				go.AddComponent<AudioSource>();
-				go.AddComponent<CYESoundPlayer>();
+				// the sounds the game plays by name through the manager (CYESoundManager.PlaySoundType)
+				go.AddComponent<CYESoundPlayer>().SoundsLists.AddRange(new[] { MainConfigPrefab.Sounds("window_toggle"), MainConfigPrefab.Sounds("checkbox_positive") });
 				go.AddComponent<CYESoundManager>();
 				return go;
 			}));

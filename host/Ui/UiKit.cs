@@ -110,10 +110,12 @@ namespace Host
 			return call;
 		}
 
-		// An on/off toggle button as the settings panel has it: a Text child and the ImageYes / ImageNo images.
+		// An on/off toggle button as the settings panel has it: a Text child and the ImageYes / ImageNo images; its sound
+		// player plays the checkbox sound on click (from the config's lists).
 		public static Button Toggle(Transform parent, string name, Object target, string method)
 		{
 			Button b = Button(parent, name, "ON", target, method);
+			OnClick(b, b.gameObject.AddComponent<CYESoundPlayer>(), "PlaySoundFromList", "checkbox_positive");
 			Image(b.transform, "ImageYes");
 			Image(b.transform, "ImageNo", false);
 			return b;

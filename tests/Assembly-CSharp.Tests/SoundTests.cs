@@ -7,15 +7,16 @@ namespace Tests
 {
 	public class SoundTests : GameTest
 	{
-		// J20: with the sound effects turned off in the settings and the music on, a battle's take-over sounds and its
-		// squad's voice are spawned through the sound manager but silent, its ambience is silent, and its music plays
-		// at the music volume.
+		// J20: the settings toggle plays its sound by name (its own player has no lists: the config's has it); with the
+		// sound effects turned off and the music on, a battle's take-over sounds and its squad's voice are spawned
+		// through the sound manager but silent, its ambience is silent, and its music plays at the music volume.
 		[Fact]
 		public void BattleSoundsPlayAtTheVolumesSavedInTheSettings()
 		{
 			Assert.True(Game.Click("SettingsButton"));
 			Game.Frames(5);
 			Assert.True(Game.Click("SoundEffectsButton"));
+			Assert.NotNull(Game.Find("Sound_checkbox_positive"));
 			Assert.True(Game.Click("BackButton"));
 			Duel.Start();
 			AudioSource music = CYESoundManager.Get().MyAudioSource;

@@ -92,7 +92,10 @@ namespace Host
 		static GameObject BuildDialogueActors()
 		{
 			GameObject go = new GameObject("DialogueActors");
-			go.AddComponent<CYESoundPlayer>();
+			// the actors' voices, played by the name each actor gives (VoiceOver)
+			CYESoundPlayer voices = go.AddComponent<CYESoundPlayer>();
+			voices.SoundsLists.Add(MainConfigPrefab.Sounds("chief_voice", CYESoundManager.VoiceGroup));
+			voices.SoundsLists.Add(MainConfigPrefab.Sounds("enemy_voice", CYESoundManager.VoiceGroup));
 			CYEDialogueActors actors = go.AddComponent<CYEDialogueActors>();
 			actors.Actors.Add(Actor("chief", "Barbarian Chief", CYEDialogueActorSet.E_SIDE.LEFT, CYEDialogueActor.LabelColor.RED));
 			actors.Actors.Add(Actor("enemy", "River Chieftain", CYEDialogueActorSet.E_SIDE.RIGHT, CYEDialogueActor.LabelColor.BLUE));
@@ -107,7 +110,7 @@ namespace Host
 			actor.ActorSprite = BattleKit.Blank(id + "Portrait");
 			actor.DefaultSide = side;
 			actor.Label = label;
-			actor.VoiceOver = string.Empty;
+			actor.VoiceOver = id + "_voice";
 			return actor;
 		}
 
