@@ -60,7 +60,7 @@ namespace Host
 		public static bool Click(string objectName)
 		{
 			Button button = FindButton(objectName);
-			if (button == null || !button.IsInteractable())
+			if (button == null || !Clickable(button))
 				return false;
 			PointerEventData data = new PointerEventData(EventSystem.current);
 			data.position = Camera.main ? (Vector2)Camera.main.WorldToScreenPoint(button.transform.position) : Vector2.zero;
@@ -153,11 +153,22 @@ namespace Host
 						continue;
 					Text label = pass == 1 ? b.GetComponentInChildren<Text>() : null;
 					bool match = pass == 0 ? b.name == name : label != null && label.text == name;
-					if (match && (found == null || (!found.IsInteractable() && b.IsInteractable())))
+					if (match && (found == null || (!Clickable(found) && Clickable(b))))
 						found = b;
 				}
 			}
 			return found;
+		}
+
+		// Interactable, and no raycast filter on it (as CYEGraphicIgnoreRaycast) turns the pointer away: a player can click it.
+		public static bool Clickable(Button b)
+		{
+			foreach (ICanvasRaycastFilter filter in b.GetComponents<ICanvasRaycastFilter>())
+			{
+				if (!filter.IsRaycastLocationValid(Vector2.zero, null))
+					return false;
+			}
+			return b.IsInteractable();
 		}
 
 		// What the screen shows, as text.

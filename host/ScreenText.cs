@@ -1,5 +1,6 @@
 // Writes what the screen shows as text: the scene, the active UI under each root canvas (buttons and texts marked),
-// the clickable buttons, the sounds playing, the selected UI object, and on a battle map the tiles and squads.
+// the clickable buttons, the sounds playing, the selected UI object, and on a battle map the tiles, squads and a
+// tutorial's finger.
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
@@ -28,7 +29,7 @@ namespace Host
 			List<string> buttons = new List<string>();
 			foreach (Button b in Object.FindObjectsOfType<Button>())
 			{
-				if (b.gameObject.activeInHierarchy && b.enabled && b.interactable && !HiddenByAnimation(b.transform) && !buttons.Contains(b.name))
+				if (b.gameObject.activeInHierarchy && b.enabled && Game.Clickable(b) && !HiddenByAnimation(b.transform) && !buttons.Contains(b.name))
 					buttons.Add(b.name);
 			}
 			buttons.Sort();
@@ -89,7 +90,7 @@ namespace Host
 			string line = t.name;
 			Button b = t.GetComponent<Button>();
 			if (b != null && b.enabled)
-				line += b.interactable ? " [button]" : " [button, off]";
+				line += Game.Clickable(b) ? " [button]" : " [button, off]";
 			InputField field = t.GetComponent<InputField>();
 			if (field != null)
 				line += " [input \"" + field.text + "\"]";
@@ -125,6 +126,17 @@ namespace Host
 				CYETileController tile = world.GetTileAt(squad.transform.position);
 				string at = tile ? (int)tile.TileIndex.x + "," + (int)tile.TileIndex.y : "-";
 				sb.AppendLine("squad " + squad.name + ": " + squad.Player + " at " + at + " people " + squad.People.Count);
+			}
+			// a tutorial's finger: the tiles of the path it draws, and how many of them its line covers so far
+			foreach (CYEFingerDrawPath finger in Object.FindObjectsOfType<CYEFingerDrawPath>())
+			{
+				List<string> tiles = new List<string>();
+				foreach (CYETileController tile in finger.TilesList)
+					tiles.Add((int)tile.TileIndex.x + "," + (int)tile.TileIndex.y);
+				CYELineDrawer line = finger.GetComponentInChildren<CYELineDrawer>();
+				Vector3 p = finger.transform.position;
+				sb.AppendLine("finger at " + p.x.ToString("0.##", CultureInfo.InvariantCulture) + " " + p.y.ToString("0.##", CultureInfo.InvariantCulture) + " draws "
+					+ string.Join(" > ", tiles.ToArray()) + ", its line over " + (line ? line.transform.childCount : 0) + " tiles so far");
 			}
 		}
 	}

@@ -1,7 +1,7 @@
 // Registers the campaign's story map scene (StoryMap_1): its campaign description in the campaigns list, the story-map-only
-// settings of CYEMAINCONFIG (only where still empty), the scene built in code from StoryMap/ (world, camera, UI canvas,
-// dialogue canvas, event system), and the map's bonus battle scene (Battle_Bonus_1: an AI battle as the battle helper
-// builds them, opening with a tutorial).
+// settings of CYEMAINCONFIG (only where still empty), the scene built in code from StoryMap/ (world, the hint its
+// conditions show, camera, UI canvas, dialogue canvas, event system), and the map's bonus battle scene (Battle_Bonus_1:
+// an AI battle as the battle helper builds them, opening with a tutorial).
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -55,6 +55,7 @@ namespace Host
 		static void Build()
 		{
 			StoryMapWorld.Build();
+			StoryMapTutorial.BuildMapHint();
 			CYEStoryMapUI ui = StoryMapCanvas.Build();
 			CYEDialogueUI dialogue = StoryMapCanvas.BuildDialogue(ui.GamePanel);
 			EventSystem eventSystem = UiKit.EventSystem();

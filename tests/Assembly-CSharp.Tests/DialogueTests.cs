@@ -82,9 +82,12 @@ namespace Tests
 			NoScriptExceptions();
 		}
 
-		// The bonus battle opens with its two-page tutorial in place of the battle's panel, shown again on OK.
+		// The bonus battle opens with its two-page tutorial in place of the battle's panel, shown again on OK; then pages come
+		// by their conditions: the setup slot's while it is empty; once the battle runs, "pick your squad", the drag locked
+		// until one is picked; then the finger's path, with only the whole squad to send: another path is stopped by its
+		// page, the finger's path goes; with the finger's tile taken, the last page frees the drag and the counts.
 		[Fact]
-		public void BonusBattleOpensWithItsTutorial()
+		public void BonusBattleTutorialPagesComeByTheirConditions()
 		{
 			Map.Open();
 			Map.WinStoryBattle();
@@ -98,14 +101,34 @@ namespace Tests
 
 			Assert.True(Map.Shown("TutorialPanel"));
 			Assert.False(Map.Shown("IngameUI/GamePanel"));
-			Assert.Equal("Bonus battle", Map.Text("HeaderText"));
 			Assert.StartsWith("Drag from your squad", Map.Text("ContentText"));
-			Assert.False(Map.Shown("OKButton"));
 			Assert.True(Game.Click("NextButton"));
-			Assert.StartsWith("Take the enemy's squads out", Map.Text("ContentText"));
 			Assert.True(Game.Click("OKButton"));
-			Assert.False(Map.Shown("TutorialPanel"));
-			Assert.True(Map.Shown("IngameUI/GamePanel"));
+			Assert.StartsWith("Pick what goes into your setup slot", Map.Text("ContentText"));
+			Assert.True(Game.Click("OKButton"));
+			Assert.True(Game.Click("ReadyButton"));
+			Game.Frames(2);
+			Assert.StartsWith("Tap your squad", Map.Text("ContentText"));
+			Assert.True(Game.Click("OKButton"));
+			Battle.Drag(0, 2, 1, 2);
+			Assert.Null(Game.Find("SendCount_1"));
+
+			Battle.Tap(0.5f, 2.5f);
+			Game.Frames(2);
+			Assert.StartsWith("Now drag it along the path the finger shows", Map.Text("ContentText"));
+			Assert.True(Game.Click("OKButton"));
+			Battle.Drag(0, 2, 1, 1);
+			Assert.False(Game.Click("SendCount_5"));
+			Assert.True(Game.Click("SendCount_10"));
+			Game.Frames(2);
+			Assert.StartsWith("Not that way", Map.Text("ContentText"));
+			Assert.True(Game.Click("OKButton"));
+			Battle.Send(10, 0, 2, 1, 2, 2, 2);
+			Game.Frames(60);
+			Assert.Equal(10, Battle.People(CYE_PLAYER.PLAYER1, 1, 2));
+			Assert.StartsWith("Well done", Map.Text("ContentText"));
+			Assert.True(Game.Click("OKButton"));
+			Battle.Send(1, 0, 1, 1, 1);
 			NoScriptExceptions();
 		}
 	}

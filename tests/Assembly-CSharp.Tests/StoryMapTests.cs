@@ -136,14 +136,18 @@ namespace Tests
 			NoScriptExceptions();
 		}
 
-		// The locked area beyond the story battle refuses the squad and the bonus battle refuses to start without
-		// respect; winning the story battle unlocks the area and gives the respect.
+		// The locked area beyond the story battle refuses the squad (the map's hint says why, shown by its conditions) and
+		// the bonus battle refuses to start without respect; winning the story battle unlocks the area and gives the respect.
 		[Fact]
 		public void LockedAreaAndBonusBattleOpenOnlyAfterTheStoryBattleIsWon()
 		{
 			Map.Open();
 			Map.Tap(5, 1, 120);
 			Assert.Equal(new Vector3(0f, 1f), (Vector3)(Vector2)Map.SquadAt());
+			Assert.StartsWith("The road east", Map.Text("InstructionContent"));
+			Assert.True(Game.Click("DialoguePanelButton"));
+			Game.Frames(10);
+			Assert.True(Game.Click("IUnderstandButton"));
 			Map.Tap(2, 0, 120);
 			Assert.Equal("Battle_Bonus_1", Map.Text("BattlePanel/SimplePanel/BattleName"));
 			Assert.True(Map.Shown("NotEnoughRespect"));
