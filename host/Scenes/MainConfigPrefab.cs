@@ -28,7 +28,7 @@ namespace Host
 			config.BuildDate = "-";
 			config.BuildAuthor = "host";
 			config.MainMenuSceneName = MainMenuScene.Name;
-			// the sounds the game plays by name through the config (CYEMainConfig.PlaySound), and those other players lack
+			// the sounds the game plays by name through the config (CYEMainConfig.PlaySound), and for sound players without them
 			go.AddComponent<CYESoundPlayer>().SoundsLists.AddRange(new[] { Sounds("checkbox_positive"), Sounds("beer_tribute_pick") });
 
 			config.InputSettings = new CYEInputSettings();
