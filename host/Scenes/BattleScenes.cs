@@ -131,24 +131,6 @@ namespace Host
 		// Resources the battle code loads by name, unless another part of the host registered them.
 		static void RegisterResources()
 		{
-			if (!Resources.Load("ACHIEVETHAT"))
-			{
-				GameObject sarver = EngineLoop.BuildPrefab(() =>
-				{
-					GameObject go = new GameObject("ATFakeSarver");
-					go.AddComponent<ATFakeSarver>();
-					return go;
-				});
-				GameObject achieveThat = EngineLoop.BuildPrefab(() =>
-				{
-					GameObject go = new GameObject("ACHIEVETHAT");
-					AchieveThat at = go.AddComponent<AchieveThat>();
-					at.FakeMode = true;
-					at.FakeSarverPrefab = sarver;
-					return go;
-				});
-				Resources.Register("ACHIEVETHAT", achieveThat);
-			}
 			if (!Resources.Load("NetController"))
 			{
 				// PhotonNetwork.Instantiate("NetController"): the view the two sides of an online battle talk through
