@@ -80,7 +80,8 @@ namespace Tests
 			NoScriptExceptions();
 		}
 
-		// The locker on tile (2,0) keeps squads off it: a path there offers no people to send, one to the next tile does.
+		// The rock on tile (2,0), a tile not enterable, keeps squads off it: a path there offers no people to send, one to the
+		// next tile does.
 		[Fact]
 		public void LockedTileTakesNoSquad()
 		{

@@ -1,5 +1,6 @@
 // The item prefabs of the battles (landmine, portal, smokescreen, tent, booze, dummy): CYEItem with its placement rules,
-// the item's controller and a placeholder sprite and text. The prefab's name is how CYEItemsController spawns it.
+// the AI's helper, the item's controller and a placeholder sprite and text. The prefab's name is how CYEItemsController
+// spawns it.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -27,6 +28,8 @@ namespace Host
 				mine.WaitingSprite = BattleKit.Blank("LandmineWaiting");
 				CYEItem item = go.GetComponent<CYEItem>();
 				item.CanBePlacedOnSquad = false;
+				// the AI's squads keep off a mined tile
+				go.GetComponent<CYEAIItemHelper>().CanEnter = false;
 				return go;
 			});
 			Portal = BattlePrefabs.Prefab(() =>
@@ -115,6 +118,8 @@ namespace Host
 				BattleKit.SpriteChild(go, "Sprite");
 			}
 			CYEItem item = go.AddComponent<CYEItem>();
+			// how the AI weighs the item on a tile and its paths through it (CYEAIInfluenceMaps, CYEAIPathCostEvaluator)
+			go.AddComponent<CYEAIItemHelper>();
 			item.NameID = nameID;
 			item.ItemSprite = BattleKit.Blank(name + "Icon");
 			item.MaxQuantityToUsePerBattle = 5;

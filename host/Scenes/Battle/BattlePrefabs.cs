@@ -341,6 +341,7 @@ namespace Host
 			CYEBuildingController building = go.AddComponent<CYEBuildingController>();
 			building.Incomplete = true;
 			building.Symbol = BattleKit.Blank(name + "Symbol");
+			go.AddComponent<CYEAIBuildingHelper>().BasicInfluence = 0.2f;
 			GameObject visual = BattleKit.Child(go, "VisualParts");
 			BattleKit.SpriteChild(visual, "Ruin");
 			BattleKit.TextMeshChild(visual, "Cost", "");
@@ -355,6 +356,9 @@ namespace Host
 			CYEBuildingController building = go.AddComponent<CYEBuildingController>();
 			building.IncompleteBuildingPrefab = ruin;
 			building.Symbol = BattleKit.Blank(name + "Symbol");
+			// what the building weighs in the AI's influence map on its owner's side: as much as the AI's own pull of a ruin
+			// (CYEAIArmyController.AdditionalInfluenceForIncompleteBuilding)
+			go.AddComponent<CYEAIBuildingHelper>().BasicInfluence = 0.2f;
 			GameObject visual = BattleKit.Child(go, "VisualParts");
 			BattleKit.SpriteChild(visual, "Building");
 			if (watchtower)

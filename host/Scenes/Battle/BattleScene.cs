@@ -86,14 +86,10 @@ namespace Host
 				for (int j = 0; j < SizeY; j++)
 				{
 					CYE_PLAYER owner = i == 0 ? CYE_PLAYER.PLAYER1 : (i == SizeX - 1 ? CYE_PLAYER.PLAYER2 : CYE_PLAYER.NONE);
-					Tile(tiles.transform, i + 0.5f, j + 0.5f, owner);
+					// a rock on tile (2,0): a tile no squad enters (the walking graph leaves it out)
+					Tile(tiles.transform, i + 0.5f, j + 0.5f, owner).Enterable = i != 2 || j != 0;
 				}
 			}
-
-			// a rock on tile (2,0): its locker keeps every squad off the tile (CYEWorldController updates it each frame)
-			GameObject locker = BattleKit.SpriteChild(world, "TileLocker").gameObject;
-			locker.transform.position = TilePos(2, 0);
-			locker.AddComponent<CYETileLocker>();
 
 			GameObject buildings = world.transform.FindChild("Buildings").gameObject;
 			Place(BattlePrefabs.SpawnHut, buildings, 0, 1);
