@@ -1,5 +1,6 @@
 // Registers the battle scenes (against the AI, two players on this machine, online), the prefabs they instantiate,
-// the battle-only parts of the config prefab still empty, and the battles' entries in the campaigns list.
+// the battle-only parts of the config prefab still empty, the battles' entries in the campaigns list and the main menu's
+// list of battles against the AI.
 using UnityEngine;
 
 namespace Host
@@ -30,6 +31,9 @@ namespace Host
 				GameLists.CampaignsList.OnlineMultiBattles.Add(Description(OnlineBattle));
 				GameLists.CampaignsList.OnlineMultiBattles.Add(Description(PremiumOnlineBattle, false));
 			}
+			GameLists.BattlesList = EngineLoop.BuildPrefab(() => new GameObject("BattlesList")).AddComponent<CYEBattlesList>();
+			GameLists.BattlesList.Battles.Add(Description(AIBattle));
+			GameLists.BattlesList.Battles.Add(Description(DragonBattle));
 		}
 
 		static CYEBattleDescription Description(string name, bool free = true)

@@ -1,6 +1,7 @@
 // The campaigns list prefab (CYECampaignsList) shared by the main menu and the game state controller.
 // Boot builds it empty before the scenes register; StoryMapScenes.Register adds campaign descriptions to
-// GameLists.CampaignsList.Campaigns, BattleScenes.Register adds battle descriptions to LocalMultiBattles / OnlineMultiBattles.
+// GameLists.CampaignsList.Campaigns, BattleScenes.Register adds battle descriptions to LocalMultiBattles / OnlineMultiBattles
+// and builds BattlesList, the battles against the AI that the main menu lists (CYEMainMenuUI.BattlesListPrefab).
 using UnityEngine;
 
 namespace Host
@@ -8,6 +9,7 @@ namespace Host
 	public static class GameLists
 	{
 		public static CYECampaignsList CampaignsList;
+		public static CYEBattlesList BattlesList;
 
 		public static CYECampaignsList Build()
 		{

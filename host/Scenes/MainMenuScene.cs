@@ -77,6 +77,11 @@ namespace Host
 			toggle.InverseIfWrongStatus = true;
 			toggle.ObjectsToActivate.Add(premium.gameObject);
 
+			// the battles against the AI: in its Start the menu makes a button for each of BattlesListPrefab from the one in Content
+			ui.BattlesListPrefab = GameLists.BattlesList;
+			ui.BattlesPanelObject = UiKit.Node(buttons, "BattlesPanel");
+			UiKit.Button(UiKit.Node(ui.BattlesPanelObject.transform, "Content").transform, "AIBattleButton", "BATTLE", null, null);
+
 			ui.ResetGameButton = UiKit.Term(UiKit.Button(lower, "ResetGameButton", "RESET PROGRESS", ui, "OnResetClick"), "GUI/menu_reset").gameObject;
 			ui.UnlockAllButton = UiKit.Button(lower, "UnlockAllButton", "UNLOCK ALL", ui, "OnUnlockAllClick", false).gameObject;
 

@@ -42,10 +42,10 @@ namespace Tests
 			Assert.Equal("Battle_AI_1", Game.SceneName());
 		}
 
-		// A battle the menu's own code loads by name (as CYEMainMenuUI's scene buttons do).
+		// Main menu -> the button of a battle against the AI in the menu's list (labelled with the battle's name).
 		public static void OpenByMenu(string scene)
 		{
-			CYEMainMenuUI.Get().OnButtonClick(scene);
+			Assert.True(Game.Click(scene));
 			Game.Frames(60);
 			Assert.Equal(scene, Game.SceneName());
 		}
