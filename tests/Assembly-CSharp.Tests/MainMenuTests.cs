@@ -24,7 +24,7 @@ namespace Tests
 			Assert.True(Game.Click("ConquerButton"));
 			Assert.True(ui.SingleChooseCampaignPanel.activeSelf);
 			Assert.False(ui.ConquerButton.GetComponent<Button>().interactable);
-			Assert.Equal("0 / 2", ui.CampaignButton.transform.Find("Respect").GetComponent<Text>().text);
+			Assert.Equal("0 / 6", ui.CampaignButton.transform.Find("Respect").GetComponent<Text>().text);
 			Assert.True(Game.Click("StoryMap_1Button"));
 			Game.Frames(5);
 			Assert.True(CYELoadingScreenUI.Get().BackgroundImage.gameObject.activeSelf);

@@ -63,7 +63,7 @@ namespace Tests
 			Assert.Equal(1, battle.Statistics.Wins);
 			Assert.Equal(1, CYEGameStateController.Get().GameState.GlobalStatistics.Wins);
 			Game.Click("ConquerButton");
-			Assert.Equal("2 / 2", CYEMainMenuUI.Get().CampaignButton.transform.Find("Respect").GetComponent<Text>().text);
+			Assert.Equal("2 / 6", CYEMainMenuUI.Get().CampaignButton.transform.Find("Respect").GetComponent<Text>().text);
 
 			PlayerPrefs.SetString(CYEGameStateController.SaveKey, "<CYEGameState><VisitedCampaigns>");
 			PlayerPrefs.Save();

@@ -104,7 +104,7 @@ namespace Tests
 			Assert.Equal(ATAchievements.Achievement.STATE.UNLOCKED, AchieveThat.Get().Achievements.GetAchievementSavedState("FIRST_BEER").State);
 			Assert.True(CYEMainMenuUI.Get().LowerPanel.activeSelf);
 			Game.Click("ConquerButton");
-			Assert.Equal("0 / 2", CYEMainMenuUI.Get().CampaignButton.transform.Find("Respect").GetComponent<Text>().text);
+			Assert.Equal("0 / 6", CYEMainMenuUI.Get().CampaignButton.transform.Find("Respect").GetComponent<Text>().text);
 			NoScriptExceptions();
 		}
 	}

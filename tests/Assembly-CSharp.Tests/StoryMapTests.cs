@@ -187,7 +187,7 @@ namespace Tests
 			Restart();
 			Game.Click("ConquerButton");
 			Game.Frames(5);
-			Assert.Equal("1 / 2", Map.Text("StoryMap_1Button/Respect"));
+			Assert.Equal("1 / 6", Map.Text("StoryMap_1Button/Respect"));
 			Assert.True(Game.Click("StoryMap_1Button"));
 			Game.Frames(60);
 			Assert.Equal("1", Map.Text("RespectPoints"));

@@ -92,10 +92,10 @@ namespace Host
 			}
 
 			GameObject buildings = world.transform.FindChild("Buildings").gameObject;
-			Place(BattlePrefabs.SpawnHut, buildings, 0, 1);
+			GameObject hut = Place(BattlePrefabs.SpawnHut, buildings, 0, 1);
 			Place(BattlePrefabs.SpawnHut, buildings, 5, 2);
 			Place(BattlePrefabs.Watchtower, buildings, 2, 3);
-			Place(BattlePrefabs.ArcheryRange, buildings, 1, 0);
+			GameObject range = Place(BattlePrefabs.ArcheryRange, buildings, 1, 0);
 			Place(BattlePrefabs.Fort, buildings, 4, 0);
 
 
@@ -114,7 +114,8 @@ namespace Host
 				Squad(BattlePrefabs.Dragon, squads.transform, 3.5f, 3.5f, CYE_PLAYER.NONE, 5);
 			}
 
-			GameObject description = BuildDescription(sceneName, kind);
+			// the battle's description (its name is the battle's NameID) carries the mission goals
+			GameObject description = BattleDescriptions.Build(sceneName, hut.GetComponent<CYEBuildingController>(), range.GetComponent<CYEBuildingController>());
 			GameObject giver1 = GiveFreeItems(CYE_PLAYER.PLAYER1);
 			GameObject giver2 = kind != BattleKind.AI ? GiveFreeItems(CYE_PLAYER.PLAYER2) : null;
 
@@ -235,33 +236,6 @@ namespace Host
 			squad.Player = player;
 			squad.InitialPersonCount = people;
 			return squad;
-		}
-
-		// The battle's description (its name is the battle's NameID) carries the mission goals.
-		static GameObject BuildDescription(string sceneName, BattleKind kind)
-		{
-			GameObject go = new GameObject(sceneName);
-			CYEBattleDescription description = go.AddComponent<CYEBattleDescription>();
-			description.BattleName = sceneName;
-			description.Description = "Crush your enemies";
-			description.AvailableSquadTypesInBattle.Add("Peasant");
-			description.AvailableOnFreeAccountStatus = true;
-			CYECrushYourEnemiesGoal crush = go.AddComponent<CYECrushYourEnemiesGoal>();
-			crush.NameID = "crush";
-			crush.Name = "Crush your enemies";
-			crush.Description = "Destroy every enemy squad";
-			crush.IsMainGoal = true;
-			if (kind == BattleKind.AI)
-			{
-				CYEGatherResourceGoal gather = go.AddComponent<CYEGatherResourceGoal>();
-				gather.NameID = "gather_food";
-				gather.Name = "Gather food";
-				gather.Description = "Gather [RequiredTotalExtractedQuantity] [ResourceType]";
-				gather.ResourceType = "Food";
-				gather.RequiredTotalExtractedQuantity = 5f;
-				gather.SortID = 1;
-			}
-			return go;
 		}
 	}
 }

@@ -25,8 +25,8 @@ namespace Host
 
 		public static void Build(string campaignSceneName)
 		{
-			StoryBattle = EngineLoop.BuildPrefab(() => BattleDescription(StoryBattleName, "Crush the chieftain of the river", "crush", "Crush your enemies")).GetComponent<CYEBattleDescription>();
-			BonusBattle = EngineLoop.BuildPrefab(() => BattleDescription(BonusBattleName, "A bonus brawl by the swamp", "crush", "Win the brawl")).GetComponent<CYEBattleDescription>();
+			StoryBattle = EngineLoop.BuildPrefab(() => BattleDescriptions.Build(StoryBattleName, null, null)).GetComponent<CYEBattleDescription>();
+			BonusBattle = EngineLoop.BuildPrefab(() => BattleDescriptions.Build(BonusBattleName, null, null)).GetComponent<CYEBattleDescription>();
 			Campaign = EngineLoop.BuildPrefab(() => CampaignDescription(campaignSceneName)).GetComponent<CYECampaignDescription>();
 			DialogueActors = EngineLoop.BuildPrefab(BuildDialogueActors);
 			DialogueBefore = EngineLoop.BuildPrefab(() => Dialogue(DialogueBeforeName,
@@ -57,23 +57,6 @@ namespace Host
 			}
 		}
 
-		static GameObject BattleDescription(string name, string description, string goalID, string goalName)
-		{
-			GameObject go = new GameObject(name);
-			CYEBattleDescription desc = go.AddComponent<CYEBattleDescription>();
-			desc.BattleName = name;
-			desc.Description = description;
-			desc.AvailableOnFreeAccountStatus = true;
-			desc.AvailableSquadTypesInBattle.Add("Peasant");
-			CYECrushYourEnemiesGoal goal = go.AddComponent<CYECrushYourEnemiesGoal>();
-			goal.NameID = goalID;
-			goal.Name = goalName;
-			goal.Description = goalName;
-			goal.IsMainGoal = true;
-			goal.Rewards.Add(new CYEGoalReward());
-			return go;
-		}
-
 		static GameObject CampaignDescription(string sceneName)
 		{
 			GameObject go = new GameObject(sceneName);
@@ -82,7 +65,8 @@ namespace Host
 			campaign.Description = "March east, take tribute, crush the river chieftain.";
 			campaign.FirstBattleToPlay = StoryBattle;
 			campaign.RequiredWinBattleToFinish = StoryBattle;
-			campaign.TotalRespectCount = 2;
+			// a respect for each goal of its battles
+			campaign.TotalRespectCount = 6;
 			CYEBattlesList battles = go.AddComponent<CYEBattlesList>();
 			battles.Battles.Add(StoryBattle);
 			battles.Battles.Add(BonusBattle);
