@@ -15,6 +15,7 @@ namespace Tests
 			Assert.False(Map.Shown("ShopButton"));
 			Map.Tap(2, 2, 90);
 			Assert.True(Game.Click("ShopButton"));
+			Assert.True(Game.Click("items_category"));
 			Assert.True(Game.Click("smokescreen"));
 			Assert.Equal("smokescreen", Map.Text("ItemName"));
 			Assert.False(Game.Click("BuyButton"));
@@ -22,6 +23,7 @@ namespace Tests
 
 			Map.Tap(2, 2, 30);
 			Assert.True(Game.Click("ShopButton"));
+			Assert.True(Game.Click("items_category"));
 			Assert.True(Game.Click("smokescreen"));
 			Assert.True(Game.Click("BuyButton"));
 			Assert.False(Map.Shown("ShopItems/smokescreen"));
@@ -34,6 +36,7 @@ namespace Tests
 			Assert.Equal("2", Map.Text("BeerCount"));
 			Assert.Equal(1, Map.Campaign.MyItems.Find(i => i.NameID == "smokescreen").Quantity);
 			Assert.True(Game.Click("ShopButton"));
+			Assert.True(Game.Click("items_category"));
 			Assert.False(Map.Shown("ShopItems/smokescreen"));
 			Assert.True(Map.Shown("ShopItems/landmine"));
 			Assert.True(Game.Click("CloseShopButton"));

@@ -158,6 +158,7 @@ namespace Host
 			village.BeerTributeQuantity = 3;
 			battle.NewShopAssortmentAfterWin.Add(Assortment("landmine", 2));
 			battle.NewShopAssortmentAfterWin.Add(Assortment("smokescreen", 1));
+			battle.NewShopAssortmentAfterWin.Add(Assortment("booster", 3));
 			GameObject visual = BattleKit.Child(go, "VisualParts");
 			BattleKit.SpriteChild(visual, "Houses");
 			GameObject tribute = BattleKit.Child(go, "BeerTribute");
