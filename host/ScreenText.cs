@@ -1,5 +1,5 @@
 // Writes what the screen shows as text: the scene, the active UI under each root canvas (buttons and texts marked),
-// the clickable buttons, the selected UI object, and on a battle map the tiles and squads.
+// the clickable buttons, the selected UI object, and on a battle map the tiles and squads (with a fight, boost or talk cloud).
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
@@ -107,8 +107,19 @@ namespace Host
 					continue;
 				CYETileController tile = world.GetTileAt(squad.transform.position);
 				string at = tile ? (int)tile.TileIndex.x + "," + (int)tile.TileIndex.y : "-";
-				sb.AppendLine("squad " + squad.name + ": " + squad.Player + " at " + at + " people " + squad.People.Count);
+				sb.AppendLine("squad " + squad.name + ": " + squad.Player + " at " + at + " people " + squad.People.Count + Looks(squad));
 			}
+		}
+
+		// What is seen on a squad besides its people: a fight, a booster's boost on its attack, a talk cloud over it.
+		static string Looks(CYESquadController squad)
+		{
+			string looks = squad.IsDuringCombat ? " fighting" : "";
+			if (squad.AttackBoostMultByNeighbors > 1f)
+				looks += " boosted x" + squad.AttackBoostMultByNeighbors.ToString("0.##", CultureInfo.InvariantCulture);
+			if (squad.TalkCloud)
+				looks += " talk cloud " + squad.TalkCloud.CurrentType;
+			return looks;
 		}
 	}
 }

@@ -30,7 +30,7 @@ namespace Host
 			Build(sceneName, kind, false);
 		}
 
-		// withDragon: a dragon boss nobody owns waits on tile (3,3).
+		// withDragon: a dragon boss nobody owns waits on tile (3,3), with a neutral squad and villagers nearby.
 		public static void Build(string sceneName, BattleKind kind, bool withDragon)
 		{
 			GameObject eventSystem = new GameObject("EventSystem");
@@ -112,6 +112,10 @@ namespace Host
 			if (withDragon)
 			{
 				Squad(BattlePrefabs.Dragon, squads.transform, 3.5f, 3.5f, CYE_PLAYER.NONE, 5);
+				// a neutral squad on (3,0) fights whoever comes to its tile; the villagers nobody leads on (1,1) talk with
+				// the squad that comes to them and are won over (CYETileController.UpdateTile)
+				Squad(squads.transform, 3.5f, 0.5f, CYE_PLAYER.NEUTRAL, 4);
+				Squad(squads.transform, 1.5f, 1.5f, CYE_PLAYER.NONE, 4);
 			}
 
 			// the battle's description (its name is the battle's NameID) carries the mission goals
