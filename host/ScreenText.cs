@@ -1,6 +1,6 @@
 // Writes what the screen shows as text: the scene, the active UI under each root canvas (buttons and texts marked),
-// the clickable buttons, the sounds playing, the selected UI object, and on a battle map the tiles, squads and a
-// tutorial's finger.
+// the clickable buttons, the sounds playing, the selected UI object, and on a battle map the tiles, squads (with a fight,
+// boost or talk cloud) and a tutorial's finger.
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
@@ -125,7 +125,7 @@ namespace Host
 					continue;
 				CYETileController tile = world.GetTileAt(squad.transform.position);
 				string at = tile ? (int)tile.TileIndex.x + "," + (int)tile.TileIndex.y : "-";
-				sb.AppendLine("squad " + squad.name + ": " + squad.Player + " at " + at + " people " + squad.People.Count);
+				sb.AppendLine("squad " + squad.name + ": " + squad.Player + " at " + at + " people " + squad.People.Count + Looks(squad));
 			}
 			// a tutorial's finger: the tiles of the path it draws, and how many of them its line covers so far
 			foreach (CYEFingerDrawPath finger in Object.FindObjectsOfType<CYEFingerDrawPath>())
@@ -138,6 +138,17 @@ namespace Host
 				sb.AppendLine("finger at " + p.x.ToString("0.##", CultureInfo.InvariantCulture) + " " + p.y.ToString("0.##", CultureInfo.InvariantCulture) + " draws "
 					+ string.Join(" > ", tiles.ToArray()) + ", its line over " + (line ? line.transform.childCount : 0) + " tiles so far");
 			}
+		}
+
+		// What is seen on a squad besides its people: a fight, a booster's boost on its attack, a talk cloud over it.
+		static string Looks(CYESquadController squad)
+		{
+			string looks = squad.IsDuringCombat ? " fighting" : "";
+			if (squad.AttackBoostMultByNeighbors > 1f)
+				looks += " boosted x" + squad.AttackBoostMultByNeighbors.ToString("0.##", CultureInfo.InvariantCulture);
+			if (squad.TalkCloud)
+				looks += " talk cloud " + squad.TalkCloud.CurrentType;
+			return looks;
 		}
 	}
 }

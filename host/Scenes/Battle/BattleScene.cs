@@ -30,7 +30,7 @@ namespace Host
 			Build(sceneName, kind, false);
 		}
 
-		// withDragon: a dragon boss nobody owns waits on tile (3,3).
+		// withDragon: a dragon boss nobody owns waits on tile (3,3), with a neutral squad and villagers nearby.
 		public static void Build(string sceneName, BattleKind kind, bool withDragon)
 		{
 			GameObject eventSystem = new GameObject("EventSystem");
@@ -86,20 +86,16 @@ namespace Host
 				for (int j = 0; j < SizeY; j++)
 				{
 					CYE_PLAYER owner = i == 0 ? CYE_PLAYER.PLAYER1 : (i == SizeX - 1 ? CYE_PLAYER.PLAYER2 : CYE_PLAYER.NONE);
-					Tile(tiles.transform, i + 0.5f, j + 0.5f, owner);
+					// a rock on tile (2,0): a tile no squad enters (the walking graph leaves it out)
+					Tile(tiles.transform, i + 0.5f, j + 0.5f, owner).Enterable = i != 2 || j != 0;
 				}
 			}
 
-			// a rock on tile (2,0): its locker keeps every squad off the tile (CYEWorldController updates it each frame)
-			GameObject locker = BattleKit.SpriteChild(world, "TileLocker").gameObject;
-			locker.transform.position = TilePos(2, 0);
-			locker.AddComponent<CYETileLocker>();
-
 			GameObject buildings = world.transform.FindChild("Buildings").gameObject;
-			Place(BattlePrefabs.SpawnHut, buildings, 0, 1);
+			GameObject hut = Place(BattlePrefabs.SpawnHut, buildings, 0, 1);
 			Place(BattlePrefabs.SpawnHut, buildings, 5, 2);
 			Place(BattlePrefabs.Watchtower, buildings, 2, 3);
-			Place(BattlePrefabs.ArcheryRange, buildings, 1, 0);
+			GameObject range = Place(BattlePrefabs.ArcheryRange, buildings, 1, 0);
 			Place(BattlePrefabs.Fort, buildings, 4, 0);
 
 
@@ -116,9 +112,14 @@ namespace Host
 			if (withDragon)
 			{
 				Squad(BattlePrefabs.Dragon, squads.transform, 3.5f, 3.5f, CYE_PLAYER.NONE, 5);
+				// a neutral squad on (3,0) fights whoever comes to its tile; the villagers nobody leads on (1,1) talk with
+				// the squad that comes to them and are won over (CYETileController.UpdateTile)
+				Squad(squads.transform, 3.5f, 0.5f, CYE_PLAYER.NEUTRAL, 4);
+				Squad(squads.transform, 1.5f, 1.5f, CYE_PLAYER.NONE, 4);
 			}
 
-			GameObject description = BuildDescription(sceneName, kind);
+			// the battle's description (its name is the battle's NameID) carries the mission goals
+			GameObject description = BattleDescriptions.Build(sceneName, hut.GetComponent<CYEBuildingController>(), range.GetComponent<CYEBuildingController>());
 			GameObject giver1 = GiveFreeItems(CYE_PLAYER.PLAYER1);
 			GameObject giver2 = kind != BattleKind.AI ? GiveFreeItems(CYE_PLAYER.PLAYER2) : null;
 
@@ -239,33 +240,6 @@ namespace Host
 			squad.Player = player;
 			squad.InitialPersonCount = people;
 			return squad;
-		}
-
-		// The battle's description (its name is the battle's NameID) carries the mission goals.
-		static GameObject BuildDescription(string sceneName, BattleKind kind)
-		{
-			GameObject go = new GameObject(sceneName);
-			CYEBattleDescription description = go.AddComponent<CYEBattleDescription>();
-			description.BattleName = sceneName;
-			description.Description = "Crush your enemies";
-			description.AvailableSquadTypesInBattle.Add("Peasant");
-			description.AvailableOnFreeAccountStatus = true;
-			CYECrushYourEnemiesGoal crush = go.AddComponent<CYECrushYourEnemiesGoal>();
-			crush.NameID = "crush";
-			crush.Name = "Crush your enemies";
-			crush.Description = "Destroy every enemy squad";
-			crush.IsMainGoal = true;
-			if (kind == BattleKind.AI)
-			{
-				CYEGatherResourceGoal gather = go.AddComponent<CYEGatherResourceGoal>();
-				gather.NameID = "gather_food";
-				gather.Name = "Gather food";
-				gather.Description = "Gather [RequiredTotalExtractedQuantity] [ResourceType]";
-				gather.ResourceType = "Food";
-				gather.RequiredTotalExtractedQuantity = 5f;
-				gather.SortID = 1;
-			}
-			return go;
 		}
 	}
 }
