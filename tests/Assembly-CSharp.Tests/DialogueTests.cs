@@ -117,6 +117,8 @@ namespace Tests
 			Game.Frames(2);
 			Assert.StartsWith("Now drag it along the path the finger shows", Map.Text("ContentText"));
 			Assert.True(Game.Click("OKButton"));
+			Battle.Drag(0, 3, 1, 3);
+			Assert.Null(Game.Find("SendCount_1"));
 			Battle.Drag(0, 2, 1, 1);
 			Assert.False(Game.Click("SendCount_5"));
 			Assert.True(Game.Click("SendCount_10"));

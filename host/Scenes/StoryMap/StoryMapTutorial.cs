@@ -3,8 +3,9 @@
 // two pages) that the battle's world shows before the battle (CYEWorldController.StuffToShowBeforeMainWin), and the pages
 // that show by their conditions (CYEStuffToShow): in the setup phase while the slot is empty (UI conditions); once the
 // battle runs, "pick your squad" with the drag locked (standard conditions); once a squad is picked, the finger drawing
-// its path (CYEFingerDrawPath) with the counts locked but the whole squad, and a page that stops any other order (interrupt
-// action conditions); once the finger's tile is taken, the last page, which takes the finger and the locks away.
+// its path (CYEFingerDrawPath) with the counts locked but the whole squad, the tile (1,3) off its path locked
+// (CYETileLocker), and a page that stops any other order (interrupt action conditions); once the finger's tile is
+// taken, the last page, which takes the finger and the locks away.
 // CYETutorialUI runs in battles only (it hides and shows the in-game UI's game panel), so it is built into the battle scene,
 // before the battle's own objects. On the story map, a hint (a dialogue set) shows when a locked tile is tapped
 // (campaign map conditions).
@@ -77,6 +78,12 @@ namespace Host
 			finger.TilesList.Add(tiles.FindChild("Tile_1_2").GetComponent<CYETileController>());
 			finger.TilesList.Add(tiles.FindChild("Tile_2_2").GetComponent<CYETileController>());
 
+			// a tile off the finger's path, locked while the finger shows (CYEWorldController updates the locker each frame)
+			GameObject tileLocker = BattleKit.SpriteChild(root, "TileLocker").gameObject;
+			tileLocker.SetActive(false);
+			tileLocker.transform.position = BattleScene.TilePos(1, 3);
+			tileLocker.AddComponent<CYETileLocker>();
+
 			GameObject follow = PageSet(root, "Tutorial_Bonus_Follow", "Not that way: draw the path the finger shows.");
 			follow.SetActive(false);
 			follow.GetComponent<CYETutorialSet>().ShowAlways = true;
@@ -95,14 +102,14 @@ namespace Host
 
 			GameObject draw = PageSet(root, "Tutorial_Bonus_Draw", "Now drag it along the path the finger shows, and send them all.");
 			draw.AddComponent<CYEStandardConditionSet>().CheckIsAnySelectedSquad = true;
-			Shows(draw, fingerObject, follow, countLocker);
+			Shows(draw, fingerObject, follow, countLocker, tileLocker);
 			Hides(draw, dragLocker);
 
 			GameObject taken = PageSet(root, "Tutorial_Bonus_Taken", "Well done. Your squads are free: crush the enemy.");
 			CYEStandardConditionSet owned = taken.AddComponent<CYEStandardConditionSet>();
 			owned.Cell = new Vector2(1f, 2f);
 			owned.TileOwner = CYE_PLAYER.PLAYER1;
-			Hides(taken, fingerObject, follow, countLocker);
+			Hides(taken, fingerObject, follow, countLocker, tileLocker);
 
 			UnityDefaults.Apply(root);
 			root.SetActive(true);
