@@ -27,12 +27,14 @@ namespace Tests
 			return n;
 		}
 
-		// J10: left alone against the AI, the player sees it spread out: it sends squads to take tiles, holds the food
-		// field and gathers from it, and keeps recruiting in its hut.
+		// J10: left alone against the AI (the player looks at the map a moment, starts the story battle and gives no order),
+		// the player sees it spread out: it sends squads to take tiles, holds the food field and gathers from it, keeps
+		// recruiting in its hut, takes the archery range, makes archers and attacks the player's squads; no squad of it
+		// ever stands on a tile not enterable.
 		[Fact]
 		public void AITakesTilesAndTheFoodFieldGathersAndRecruits()
 		{
-			Battle.OpenStory();
+			Battle.OpenStory(() => Game.Frames(15));
 			Battle.Start();
 			Assert.Equal(4, Tiles(P2));
 			Assert.Equal(16, People(P2));
@@ -45,6 +47,23 @@ namespace Tests
 			Assert.True(food.TotalExtractedQuantity >= 3f, "AI gathered " + food.TotalExtractedQuantity);
 			Assert.True(People(P2) > 20, "AI people " + People(P2));
 			Assert.Equal(4, Tiles(CYE_PLAYER.PLAYER1));
+
+			bool archers = false, attacks = false;
+			for (int f = 0; f < 1200 && !attacks; f++)
+			{
+				Game.Frames(1);
+				foreach (CYESquadController s in CYEWorldController.Get().AllSquads)
+				{
+					if (!s || s.Player != P2)
+						continue;
+					Assert.True(s.SquadTile.Enterable, s.name + " on a tile not enterable");
+					archers |= s.SquadType == "Archer";
+					attacks |= s.HelperDistantAttacks && s.HelperDistantAttacks.IsDuringDistantAttack() || s.IsDuringCombat && s.SquadTile.SquadsList.Exists(o => o.Player == CYE_PLAYER.PLAYER1);
+				}
+			}
+			Assert.Equal(P2, Battle.Owner(1, 0));
+			Assert.True(archers, "no AI archers");
+			Assert.True(attacks, "no AI attack");
 			NoScriptExceptions();
 		}
 	}

@@ -80,21 +80,21 @@ namespace Tests
 			NoScriptExceptions();
 		}
 
-		// The rock on tile (2,0), a tile not enterable, keeps squads off it: a path there offers no people to send, one to the
+		// The rock on tile (5,3), a tile not enterable, keeps squads off it: a path there offers no people to send, one to the
 		// next tile does.
 		[Fact]
 		public void LockedTileTakesNoSquad()
 		{
 			Battle.OpenLocal();
 			Battle.Start();
-			Battle.Send(0, 0, 2, 1, 1);
+			Battle.Send(0, 5, 1, 4, 2);
 			Game.Frames(60);
-			Battle.Drag(1, 1, 2, 0);
-			Assert.Null(Game.Find("SendCount_10"));
-			Battle.Send(0, 1, 1, 2, 1);
+			Battle.Drag(4, 2, 5, 3);
+			Assert.Null(Game.Find("SendCount_6"));
+			Battle.Send(0, 4, 2, 4, 3);
 			Game.Frames(60);
-			Assert.Equal(10, Battle.People(CYE_PLAYER.PLAYER1, 2, 1));
-			Assert.Empty(Battle.Squads(CYE_PLAYER.PLAYER1, 2, 0));
+			Assert.Equal(6, Battle.People(P2, 4, 3));
+			Assert.Empty(Battle.Squads(P2, 5, 3));
 			NoScriptExceptions();
 		}
 

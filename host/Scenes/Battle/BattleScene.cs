@@ -86,8 +86,9 @@ namespace Host
 				for (int j = 0; j < SizeY; j++)
 				{
 					CYE_PLAYER owner = i == 0 ? CYE_PLAYER.PLAYER1 : (i == SizeX - 1 ? CYE_PLAYER.PLAYER2 : CYE_PLAYER.NONE);
-					// a rock on tile (2,0): a tile no squad enters (the walking graph leaves it out)
-					Tile(tiles.transform, i + 0.5f, j + 0.5f, owner).Enterable = i != 2 || j != 0;
+					// a rock on tile (5,3), in PLAYER2's corner off every way across the map: a tile no squad enters (the
+					// walking graph leaves it out)
+					Tile(tiles.transform, i + 0.5f, j + 0.5f, owner).Enterable = i != 5 || j != 3;
 				}
 			}
 
