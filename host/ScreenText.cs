@@ -1,6 +1,6 @@
 // Writes what the screen shows as text: the scene, the active UI under each root canvas (buttons and texts marked),
-// the clickable buttons, the sounds playing, the selected UI object, and on a battle map the tiles, squads (with a fight,
-// boost or talk cloud) and a tutorial's finger.
+// the clickable buttons, the sounds playing, the selected UI object, and on a battle map the tiles (with the story map's
+// fog over one), squads (with a fight, boost or talk cloud) and a tutorial's finger.
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
@@ -115,8 +115,9 @@ namespace Host
 						continue;
 					Vector3 p = tile.transform.position;
 					string building = tile.BuildingOnTile ? " building " + tile.BuildingOnTile.name : "";
+					string fog = tile.FadeOutTile ? " fog " + tile.FadeOutTile.GetOpacity().ToString("0.##", CultureInfo.InvariantCulture) : "";
 					sb.AppendLine("tile " + (int)tile.TileIndex.x + "," + (int)tile.TileIndex.y + " at (" + p.x.ToString("0.##", CultureInfo.InvariantCulture)
-						+ " " + p.y.ToString("0.##", CultureInfo.InvariantCulture) + "): " + tile.Player + building);
+						+ " " + p.y.ToString("0.##", CultureInfo.InvariantCulture) + "): " + tile.Player + building + fog);
 				}
 			}
 			foreach (CYESquadController squad in world.AllSquads)

@@ -6,7 +6,8 @@ using Xunit;
 namespace Tests
 {
 	// The campaign's story map played as a player does (host scene StoryMap_1: squad at 0,1, village at 2,2, bonus battle
-	// at 2,0 asking 1 respect, story battle Battle_AI_1 at 4,1 guarding the locked area x 4..6); shared by the map's tests.
+	// at 2,0 asking 1 respect, story battle Battle_AI_1 at 4,1 guarding the locked area x 4..6, the locked area x 7 beyond
+	// it); shared by the map's tests.
 	static class Map
 	{
 		public static void Open()
@@ -100,6 +101,13 @@ namespace Tests
 			return squad ? squad.transform.position : new Vector3(-1f, -1f);
 		}
 
+		// The opacity of the fog over a tile (0 with none).
+		public static float Fog(int x, int y)
+		{
+			CYEFadeOutTile fog = CYEWorldController.Get().GetTileAt(new Vector3(x, y, 0f)).FadeOutTile;
+			return fog ? fog.GetOpacity() : 0f;
+		}
+
 		public static CYECampaignState Campaign
 		{
 			get { return CYEGameStateController.Get().CurrentCampaign; }
@@ -136,12 +144,15 @@ namespace Tests
 			NoScriptExceptions();
 		}
 
-		// The locked area beyond the story battle refuses the squad (the map's hint says why, shown by its conditions) and
-		// the bonus battle refuses to start without respect; winning the story battle unlocks the area and gives the respect.
+		// The locked area beyond the story battle refuses the squad (the map's hint says why, shown by its conditions), the
+		// area beyond it is under the fog, and the bonus battle refuses to start without respect; winning the story battle
+		// unlocks the area (the fog fades out) and gives the respect.
 		[Fact]
 		public void LockedAreaAndBonusBattleOpenOnlyAfterTheStoryBattleIsWon()
 		{
 			Map.Open();
+			for (int y = 0; y < 3; y++)
+				Assert.Equal(0.8f, Map.Fog(7, y));
 			Map.Tap(5, 1, 120);
 			Assert.Equal(new Vector3(0f, 1f), (Vector3)(Vector2)Map.SquadAt());
 			Assert.StartsWith("The road east", Map.Text("InstructionContent"));
@@ -162,6 +173,8 @@ namespace Tests
 			Assert.Equal("1", Map.Text("RespectPoints"));
 			for (int x = 4; x < 7; x++)
 				Assert.Equal(CYE_PLAYER.PLAYER1, Map.Owner(x, 0));
+			for (int y = 0; y < 3; y++)
+				Assert.Equal(0f, Map.Fog(7, y));
 			Map.Tap(6, 1, 120);
 			Assert.Equal(new Vector3(6f, 1f), (Vector3)(Vector2)Map.SquadAt());
 			Map.Tap(3, 1, 120);

@@ -1,22 +1,23 @@
 // The story map's world: the object with CYEWorldController + CYEStoryMapController (and the water, the tiles manager, the
 // squad upgrades, the human army), its children Tiles (areas with their StoryTiles), Squads (the player's squad), Buildings,
 // StoryPath (the path nodes, the battle ones in order) and StoryBattles (the story battle icons in the same order), the
-// village and the bonus battle, and the camera. Map: 7 x 3 tiles, x 0..6, y 0..2 (tile centres on whole numbers).
+// village and the bonus battle, and the camera. Map: 8 x 3 tiles, x 0..7, y 0..2 (tile centres on whole numbers).
 //   area 0 (unlocked): x 0..3 — the squad starts at (0,1), the village (unguarded, pays beer) at (2,2), the bonus battle at (2,0)
 //                      (it asks for 1 respect: the story battle's)
 //   area 1 (locked):   x 4..6 — the story battle Battle_AI_1 at (4,1); winning it unlocks the area and brings archers to the shop
+//   area 2 (locked):   x 7 — no battle; under the fog (FadeTilePrefab, 0.8 beside area 1) until area 1 is unlocked, then it fades out
 //   path: (0,1) .. (6,1) along y = 1
-// Its look (BattleDecor): margins and clouds around the map, a windmill, the fog over areas beyond the next locked one
-// (FadeTilePrefab; none on this two-area map), the camera's position fixer and ambient sound.
+// Its look (BattleDecor): margins and clouds around the map, a windmill, the camera's position fixer and ambient sound.
 using UnityEngine;
 
 namespace Host
 {
 	public static class StoryMapWorld
 	{
-		public const int Width = 7;
+		public const int Width = 8;
 		public const int Height = 3;
 		public const int FirstLockedX = 4;
+		public const int FarAreaX = 7;
 		public static readonly Vector3 SquadStart = new Vector3(0f, 1f, 0f);
 		public static readonly Vector3 VillagePos = new Vector3(2f, 2f, 0f);
 		public static readonly Vector3 BonusBattlePos = new Vector3(2f, 0f, 0f);
@@ -45,11 +46,12 @@ namespace Host
 			GameObject tiles = BattleKit.Child(world, "Tiles");
 			GameObject unlocked = Area(tiles, "Area0", true);
 			GameObject locked = Area(tiles, "Area1", false);
+			GameObject far = Area(tiles, "Area2", false);
 			for (int x = 0; x < Width; x++)
 			{
 				for (int y = 0; y < Height; y++)
 				{
-					GameObject area = x < FirstLockedX ? unlocked : locked;
+					GameObject area = x < FirstLockedX ? unlocked : x < FarAreaX ? locked : far;
 					BattleScene.Tile(area.transform.Find("StoryTiles"), x, y, x < FirstLockedX ? CYE_PLAYER.PLAYER1 : CYE_PLAYER.PLAYER2);
 				}
 			}
@@ -58,7 +60,7 @@ namespace Host
 			BattleKit.Child(world, "Buildings");
 
 			GameObject path = BattleKit.Child(world, "StoryPath");
-			for (int x = 0; x < Width; x++)
+			for (int x = 0; x < FarAreaX; x++)
 			{
 				GameObject node = BattleKit.Child(path, "P" + x);
 				node.transform.position = new Vector3(x, 1f, 0f);
@@ -89,7 +91,8 @@ namespace Host
 			return world;
 		}
 
-		// The fog over a locked area's tiles: it fades out when the area is unlocked.
+		// The fog over a locked area's tiles (and the margins beside them), made by CYEStoryMapController for each area beyond
+		// the next locked one: its sprite's alpha is the fog's opacity; it fades out when the area before it is unlocked.
 		static GameObject FadeTilePrefab()
 		{
 			return BattlePrefabs.Prefab(() =>
