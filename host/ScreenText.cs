@@ -1,6 +1,6 @@
 // Writes what the screen shows as text: the scene, the active UI under each root canvas (buttons and texts marked),
 // the clickable buttons, the sounds playing, the selected UI object, and on a battle map the tiles (with the story map's
-// fog over one), squads (with a fight, boost or talk cloud) and a tutorial's finger.
+// fog over one), squads (with a fight, boost or talk cloud), a tutorial's finger and the player a story map village's banner shows.
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
@@ -138,6 +138,13 @@ namespace Host
 				Vector3 p = finger.transform.position;
 				sb.AppendLine("finger at " + p.x.ToString("0.##", CultureInfo.InvariantCulture) + " " + p.y.ToString("0.##", CultureInfo.InvariantCulture) + " draws "
 					+ string.Join(" > ", tiles.ToArray()) + ", its line over " + (line ? line.transform.childCount : 0) + " tiles so far");
+			}
+			// a story map village's banner: the player its animator is set to show
+			foreach (CYEStoryMapVillage village in Object.FindObjectsOfType<CYEStoryMapVillage>())
+			{
+				CYEAnimationSwapper banner = village.GetComponentInChildren<CYEAnimationSwapper>();
+				if (banner && banner.gameObject.activeInHierarchy)
+					sb.AppendLine("village " + village.name + ": banner " + (CYE_PLAYER)banner.GetComponent<Animator>().GetInteger("Player"));
 			}
 		}
 

@@ -42,6 +42,10 @@ namespace Host
 			{
 				config.GraphicsSettings.ExplosionPrefab = StoryMapPrefabs.Explosion;
 			}
+			if (!config.GameplaySettings.StoryMapBannerPrefab)
+			{
+				config.GameplaySettings.StoryMapBannerPrefab = StoryMapPrefabs.Banner;
+			}
 			if (!config.GameplaySettings.BeerTributeIconPrefab)
 			{
 				config.GameplaySettings.BeerTributeIconPrefab = StoryMapPrefabs.TributeIcon;

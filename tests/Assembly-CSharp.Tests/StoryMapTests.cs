@@ -108,6 +108,12 @@ namespace Tests
 			return fog ? fog.GetOpacity() : 0f;
 		}
 
+		// The player the village's banner shows.
+		public static CYE_PLAYER Banner()
+		{
+			return (CYE_PLAYER)Object.FindObjectOfType<CYEStoryMapVillage>().GetComponentInChildren<CYEAnimationSwapper>().GetComponent<Animator>().GetInteger("Player");
+		}
+
 		public static CYECampaignState Campaign
 		{
 			get { return CYEGameStateController.Get().CurrentCampaign; }
@@ -116,8 +122,8 @@ namespace Tests
 
 	public class StoryMapTests : GameTest
 	{
-		// J3: the chosen campaign opens its map; the squad takes the village, its beer tribute is collected,
-		// and the story battle is picked and started.
+		// J3: the chosen campaign opens its map; the squad takes the village (its banner turns from unguarded to the
+		// player's), its beer tribute is collected, and the story battle is picked and started.
 		[Fact]
 		public void CampaignMapTakesAVillageAndItsBeerThenStartsTheStoryBattle()
 		{
@@ -125,10 +131,12 @@ namespace Tests
 			Assert.Equal("StoryMap_1", Game.SceneName());
 			Assert.Equal("StoryMap_1", Map.Campaign.NameID);
 			Assert.Equal(CYE_PLAYER.PLAYER2, Map.Owner(2, 2));
+			Assert.Equal(CYE_PLAYER.NEUTRAL, Map.Banner());
 
 			Map.Tap(2, 2, 90);
 			Assert.Equal(new Vector3(2f, 2f), (Vector3)(Vector2)Map.SquadAt());
 			Assert.Equal(CYE_PLAYER.PLAYER1, Map.Owner(2, 2));
+			Assert.Equal(CYE_PLAYER.PLAYER1, Map.Banner());
 			Assert.Equal("0", Map.Text("BeerCount"));
 			Map.Tap(2, 2, 30);
 			Assert.Equal("3", Map.Text("BeerCount"));

@@ -1,6 +1,7 @@
 // The campaign's data prefabs: the campaign description with its battles list, the story battles' descriptions (with their
 // mission goals), the dialogues shown before and after the story battle, the dialogue actors, the beer tribute icon, the
-// exclamation mark of unvisited battles, the explosion over a won battle and the almanach (categories and entries). Missing art is a blank placeholder.
+// exclamation mark of unvisited battles, the explosion over a won battle, a village's banner and the almanach (categories and
+// entries). Missing art is a blank placeholder.
 using UnityEngine;
 
 namespace Host
@@ -22,6 +23,7 @@ namespace Host
 		public static GameObject ExclamationMark;
 		public static GameObject Almanach;
 		public static GameObject Explosion;
+		public static GameObject Banner;
 
 		public static void Build(string campaignSceneName)
 		{
@@ -47,11 +49,12 @@ namespace Host
 			});
 			Almanach = EngineLoop.BuildPrefab(BuildAlmanach);
 			Explosion = EngineLoop.BuildPrefab(BuildExplosion);
+			Banner = EngineLoop.BuildPrefab(BuildBanner);
 			foreach (Component c in new Component[] { StoryBattle, BonusBattle, Campaign, DialogueBefore, DialogueAfter })
 			{
 				UnityDefaults.Apply(c.gameObject);
 			}
-			foreach (GameObject go in new[] { DialogueActors, TributeIcon, ExclamationMark, Almanach, Explosion })
+			foreach (GameObject go in new[] { DialogueActors, TributeIcon, ExclamationMark, Almanach, Explosion, Banner })
 			{
 				UnityDefaults.Apply(go);
 			}
@@ -135,6 +138,17 @@ namespace Host
 			icon.MySpriteRenderer = BattleKit.SpriteChild(visual, "Beer");
 			icon.MyShadowRenderer = BattleKit.SpriteChild(go, "Shadow");
 			BattleKit.TextMeshChild(go, "Count", "1");
+			return go;
+		}
+
+		// A village's banner: its animator shows the player the swapper sets (neutral unguarded, the enemy's guarded, the
+		// player's once won).
+		static GameObject BuildBanner()
+		{
+			GameObject go = new GameObject("VillageBanner");
+			go.AddComponent<SpriteRenderer>().sprite = BattleKit.Blank("VillageBanner");
+			go.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController(new AnimationClip("VillageBanner", 1f));
+			go.AddComponent<CYEAnimationSwapper>();
 			return go;
 		}
 

@@ -65,6 +65,9 @@ public class CYEStoryMapVillage : MonoBehaviour {
 			GuardPostObject=gameObject.transform.FindChild("GuardPost").gameObject;
 		}
 
+		Banner=Instantiate(BannerPrefab?BannerPrefab:CYEMainConfig.Get().GameplaySettings.StoryMapBannerPrefab,transform.position,transform.rotation) as GameObject;
+		Banner.transform.parent=transform;
+
 		UpdateVillageState();
 
 	}
