@@ -194,7 +194,7 @@ namespace Host
 			// people and flying arrows are sorted by their height on the map; an arrow settles on the ground when it lands
 			personAnim.AddComponent<CYESpriteSorter>().SnapToGround = false;
 			// CYEParabolicMove's arc is shaped for about a second of flight: shorter, the arrow stops in mid-air before its
-			// target (asked of BattlePrefabs in requests/host-config.md; until then set here)
+			// target, so the flight of BattlePrefabs' arrow (0.6 s) is made a second long here
 			CYEParabolicMove arrowFlight = BattlePrefabs.Arrow.GetComponent<CYEParabolicMove>();
 			arrowFlight.MinTimeOfLife = arrowFlight.MaxTimeOfLife = Mathf.Max(arrowFlight.MaxTimeOfLife, 1f);
 			CYESpriteSorter arrowSorter = BattlePrefabs.Arrow.AddComponent<CYESpriteSorter>();

@@ -38,7 +38,8 @@ namespace Host
 			DialogueAfter = EngineLoop.BuildPrefab(() => Dialogue(DialogueAfterName,
 				Chunk("enemy", CYEDialogueActorSet.E_SIDE.RIGHT, "We yield! The road east is yours."),
 				Chunk("chief", CYEDialogueActorSet.E_SIDE.LEFT, "And the beer too."))).GetComponent<CYEDialogueSet>();
-			// The last battle of the campaign: its closing dialogue brings the epilogue (shown once the dialogue is closed).
+			// The last battle of the campaign: its closing dialogue brings the epilogue (shown as the dialogue is added: the
+			// dialogue's copy enables its ShowEpilogue child).
 			EngineLoop.BuildPrefab(() => BattleKit.Child(DialogueAfter.gameObject, "ShowEpilogue")).AddComponent<CYEShowEpilogueScreen>();
 			TributeIcon = EngineLoop.BuildPrefab(BuildTributeIcon);
 			ExclamationMark = EngineLoop.BuildPrefab(() =>
