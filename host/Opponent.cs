@@ -1,6 +1,7 @@
 // The other player of an online game, played from the host's input through the Photon stand-in's Simulate calls
-// (the game's server and the other machine are not rebuilt): its room, its joining and leaving, its ready RPCs and
-// its orders. Describe writes an RPC the game sends toward it (PhotonNetwork.RPCSentToRemote), as the host prints it.
+// (the game's server and the other machine are not rebuilt): its room, its joining and leaving, its ready RPCs, its
+// orders, its rematch request and its answer to the player's. Describe writes an RPC the game sends toward it
+// (PhotonNetwork.RPCSentToRemote), as the host prints it.
 using System;
 using System.Globalization;
 using System.Linq;
@@ -10,7 +11,7 @@ namespace Host
 {
 	public static class Opponent
 	{
-		public const string Help = "opponent room NAME [BATTLE] | opponent join | opponent ready | opponent order X1 Y1 X2 Y2 N | opponent leave";
+		public const string Help = "opponent room NAME [BATTLE] | opponent join | opponent ready | opponent order X1 Y1 X2 Y2 N | opponent rematch | opponent accept | opponent leave";
 
 		// Runs one "opponent ..." command at once; the game answers in the next frames.
 		public static string Run(string arg)
@@ -38,6 +39,10 @@ namespace Host
 					return Ready();
 				case "order":
 					return words.Length == 6 ? Order(words) : Help;
+				case "rematch":
+					return Rematch();
+				case "accept":
+					return Accept();
 				default:
 					return Help;
 			}
@@ -51,9 +56,13 @@ namespace Host
 				PhotonNetwork.SimulateRemoteInstantiate("NetController", Vector3.zero, Quaternion.identity);
 		}
 
+		// The battle's NetController the opponent's OnSetupPhaseOpponentIsReady went to.
+		static CYENetViewController setupReadyView;
+
 		// The opponent's next ready RPC, in the order the game's own side sends them: in the main menu's room
-		// OnReadyToBattle; in the battle OnOpponentLoaded, then OnSetupPhaseOpponentIsReady. A master opponent makes the
-		// menu's NetController (PhotonNetwork.Instantiate) with its first one; its battle one comes with the scene.
+		// OnReadyToBattle; in the battle OnOpponentLoaded, then OnSetupPhaseOpponentIsReady, then, once a side is crushed,
+		// OnReadyToSummary. A master opponent makes the menu's NetController (PhotonNetwork.Instantiate) with its first
+		// one; its battle one comes with the scene.
 		static string Ready()
 		{
 			if (PhotonNetwork.otherPlayers.Length == 0)
@@ -67,7 +76,41 @@ namespace Host
 				return Send(view, "OnReadyToBattle", BattleName(), false) + " in room " + PhotonNetwork.room.name;
 			if (!view.GetOpponentAlreadyLoaded())
 				return Send(view, "OnOpponentLoaded", PhotonNetwork.time + 5);
-			return Send(view, "OnSetupPhaseOpponentIsReady");
+			if (setupReadyView != view)
+			{
+				setupReadyView = view;
+				return Send(view, "OnSetupPhaseOpponentIsReady");
+			}
+			// the battle has ended when this side has told the opponent so (CYEWorldController's OnReadyToSummary)
+			CYEWorldController world = CYEWorldController.Get();
+			if (!world || !world.IsReadyToSummary)
+				return "the battle has not ended";
+			return Send(view, "OnReadyToSummary");
+		}
+
+		// The opponent's TRY AGAIN in its summary of the battle (reached after its OnReadyToSummary): its OnRequestRematch,
+		// as its CYEIngameUI.OnTryAgain sends it.
+		static string Rematch()
+		{
+			CYENetViewController view = UnityEngine.Object.FindObjectOfType<CYENetViewController>();
+			CYEWorldController world = UnityEngine.Object.FindObjectOfType<CYEWorldController>();
+			if (!view || !world || PhotonNetwork.otherPlayers.Length == 0)
+				return "not in an online battle";
+			if (!world.OpponentIsReadyToSummary)
+				return "the opponent is not in the battle's summary";
+			return Send(view, "OnRequestRematch", false, Application.loadedLevelName);
+		}
+
+		// The opponent's YES to the player's rematch request: its OnAcceptRematch with the battle the request named.
+		static string Accept()
+		{
+			CYENetViewController view = UnityEngine.Object.FindObjectOfType<CYENetViewController>();
+			PhotonRpcRecord request = PhotonNetwork.SentRPCs.FindLast(r => r.MethodName == "OnRequestRematch");
+			if (!view || !UnityEngine.Object.FindObjectOfType<CYEWorldController>() || PhotonNetwork.otherPlayers.Length == 0)
+				return "not in an online battle";
+			if (request == null)
+				return "no rematch request from the player";
+			return Send(view, "OnAcceptRematch", request.Args);
 		}
 
 		// The room's battle; in a RANDOM room a free player picks a battle open to a free account.

@@ -50,6 +50,11 @@ namespace Tests
 		{
 			Opponent("ready");
 			FramesUntil(() => Game.SceneName() == "Battle_Online_1", 300);
+			StartTheBattle();
+		}
+
+		static void StartTheBattle()
+		{
 			Game.Frames(5);
 			Opponent("ready");
 			Game.Frames(30);
@@ -64,8 +69,9 @@ namespace Tests
 		}
 
 		// J15: the player makes a room and waits; an opponent joins, both get ready, the battle loads and starts after the
-		// countdown; the player's order goes to the other side, the other side's order moves its squad here; its leaving
-		// is told and the player goes back to the menu.
+		// countdown; the player's order goes to the other side, the other side's order moves its squad here; its squads
+		// are crushed and the summary waits for its ready; TRY AGAIN and its accept load the battle again; its leaving is
+		// told and the player goes back to the menu.
 		[Fact]
 		public void RoomWaitsForAnOpponentThenOrdersGoBothWays()
 		{
@@ -93,6 +99,28 @@ namespace Tests
 			Game.Frames(60);
 			Assert.Equal(10, Battle.People(CYE_PLAYER.PLAYER1, 1, 2));
 			Assert.Equal(10, Battle.People(CYE_PLAYER.PLAYER2, 4, 2));
+
+			Opponent("order 4 2 1 2 10");
+			Opponent("order 5 1 0 1 6");
+			FramesUntil(() => Sent("OnReadyToSummary"), 300);
+			Game.Frames(150);
+			Assert.False(CYEWorldController.Get().FinishedGame);
+			Opponent("ready");
+			FramesUntil(() => CYEIngameUI.Get().IsSuccessSplashActive(), 300);
+			Assert.Equal(CYE_GAMERESULTTYPE.PLAYER1WINS, CYEWorldController.Get().GameResult);
+			Assert.True(Game.Click("SuccessContinueButton"));
+			Assert.NotNull(Game.Find("WinTitle"));
+
+			PhotonNetwork.SentRPCs.Clear();
+			Assert.True(Game.Click("TryAgainButton"));
+			Assert.True(Sent("OnRequestRematch"));
+			Assert.Equal("Waiting for an opponent...", MessageBox());
+			Opponent("accept");
+			FramesUntil(() => Sent("OnOpponentLoaded"), 120);
+			Assert.Equal("Battle_Online_1", Game.SceneName());
+			Assert.False(CYEWorldController.Get().FinishedGame);
+			Assert.Equal(1, PhotonNetwork.otherPlayers.Length);
+			StartTheBattle();
 
 			Opponent("leave");
 			Game.Frames(30);
