@@ -125,11 +125,21 @@ namespace Host
 				Input.SetTouches(touch);
 		}
 
-		// The game's window loses or gets back the focus, then a frame runs.
+		// The game's window loses or gets back the focus, then a frame runs. Without Run In Background the desktop player
+		// also pauses while its window is out of focus: OnApplicationPause(true) at the end of the frame the focus is lost
+		// in (then one more frame), OnApplicationPause(false) before OnApplicationFocus(true) when it comes back.
 		public static void Focus(bool focused)
 		{
+			bool pauses = !Application.runInBackground;
+			if (focused && pauses)
+				EngineLoop.SendApplicationPause(false);
 			EngineLoop.SendApplicationFocus(focused);
 			Frames(1);
+			if (!focused && pauses)
+			{
+				EngineLoop.SendApplicationPause(true);
+				Frames(1);
+			}
 		}
 
 		// Presses the key for one frame, then releases it for one frame.
