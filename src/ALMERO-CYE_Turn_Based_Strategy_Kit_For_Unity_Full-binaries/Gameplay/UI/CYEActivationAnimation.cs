@@ -161,7 +161,7 @@ public class CYEActivationAnimation : MonoBehaviour
         }
 
         //play sounds
-        if (CanUpdate && RequiredActiveObjectToPlaySounds == null || RequiredActiveObjectToPlaySounds.GetActive())
+        if (CanUpdate && (RequiredActiveObjectToPlaySounds == null || RequiredActiveObjectToPlaySounds.GetActive()))
         {
             if (new_is_active && LastState != ACTIVE_STATE.ON_ACTIVE && OnActiveSoundType != string.Empty)
             {
