@@ -47,6 +47,7 @@ public class CYERichTextPresets : MonoBehaviour {
 
 			for (int i = 0; i < NC_1.Count; ++i)
 			{
+				if (string.IsNullOrEmpty(NC_2[i])) continue;
 				NewString = NewString.Replace(NC_2[i], NC_1[i]);
 			}
 
