@@ -85,7 +85,7 @@ public class CYESquatterGoal : CYEMissionGoal
 				}
 			}
 
-			if (this.PreviousSquadsOnEnemyTilesCount < enemy_tiles_count) {
+			if (this.PreviousSquadsOnEnemyTilesCount < enemy_tiles_count || curCountSquadsOnEnemyTiles < enemy_tiles_count) {
 				retBool = false;
 			}
 
@@ -103,7 +103,7 @@ public class CYESquatterGoal : CYEMissionGoal
 
 		var BuildingsOnAreaTileList = new List<CYEBuildingController> ();
 		var ThisBuildingWasChecked = new List<bool> ();
-		foreach (CYETileController curAreaTile in CYEWorldController.Get ().AllTiles) {
+		foreach (CYETileController curAreaTile in this.AreaTiles) {
 			if (curAreaTile) {
 				if (curAreaTile.BuildingOnTile) {
 					BuildingsOnAreaTileList.Add (curAreaTile.BuildingOnTile);
