@@ -847,7 +847,7 @@ public class CYESquadSmoothCountController : MonoBehaviour
 						{
 							flag3 = true;
 						}
-						break;
+						continue;
 					}
 					flag = true;
 				}
@@ -1055,7 +1055,7 @@ public class CYESquadSmoothCountController : MonoBehaviour
 				worldPos = this.CurrentPressedButton.transform.position;
 			}
 			Vector3 vector2 = new Vector3(0f, 0f, 0f);
-			if (this.TimeFromLastSmooth >= this.DragTimeToStartSmooth)
+			if (this.TimeFromLastSmooth >= this.DragTimeToStartSmooth && this.listOfButtons.Count > 3)
 			{
 				Vector3 position = this.listOfButtons[3].transform.position;
 				Vector3 position2 = this.listOfButtons[1].transform.position;
