@@ -129,12 +129,12 @@ public class CYEAIArcherDivideTactic : CYEAITactic {
 					{					
 						if (goodDiv == 0)
 						{
-							MyController.Move(squad, destCell, Mathf.Floor(rest * 0.50f), CYEAISquadHelper.TASK.FIGHT, 0.0f, true);
+							MyController.Move(squad, b, Mathf.Floor(rest * 0.50f), CYEAISquadHelper.TASK.FIGHT, 0.0f, true);
 							rest = rest - (Mathf.Floor(rest * 0.50f));
 						}
 						else
 						{
-							MyController.Move(squad, destCell, rest, CYEAISquadHelper.TASK.FIGHT, 0.0f, true);
+							MyController.Move(squad, b, rest, CYEAISquadHelper.TASK.FIGHT, 0.0f, true);
 						}
 
 						goodDiv++;
