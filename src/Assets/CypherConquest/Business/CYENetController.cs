@@ -160,6 +160,7 @@ public class CYENetController : MonoBehaviour {
 	}
 
 	public void JoinRandomRoom() {
+		Disconnect();
 		Debug.Log("JoinRandomRoom");
 		CurrentMode = NETMODE.JOINRANDOMROOM;
 		LastJoinMode = CurrentMode;
@@ -201,6 +202,7 @@ public class CYENetController : MonoBehaviour {
 	}
 
 	public void CreatePublicRoom(string battleName) {
+		Disconnect();
 		BattleName = battleName;
 		CurrentMode = NETMODE.CREATEPUBLICROOM;
 		ConnectToPhoton();
@@ -497,9 +499,11 @@ public class CYENetController : MonoBehaviour {
 			break;
 
 		case NETMODE.JOINRANDOMROOM:
-			PhotonNetwork.room.open = false;
-			PhotonNetwork.room.visible = false;
-			BattleName = (string)PhotonNetwork.room.customProperties ["BattleName"];
+			if (PhotonNetwork.room.playerCount == 2) {
+				PhotonNetwork.room.open = false;
+				PhotonNetwork.room.visible = false;
+				BattleName = (string)PhotonNetwork.room.customProperties ["BattleName"];
+			}
 			CanLoadScene = true;
 			break;
 
