@@ -113,10 +113,10 @@ public class CYEBuildingMorphBuilding : CYEStaticObjectController {
 		bool HasMainResourcesController = CYEMainResourcesController.Get() && CYEMainResourcesController.Get().isActiveAndEnabled;
 		bool BuildTimerAdded = false;
 
-		if(MyTile.Player == CYE_PLAYER.NEUTRAL || MyTile.Player == ActiveSquad.Player){
+		if(ActiveSquad && (MyTile.Player == CYE_PLAYER.NEUTRAL || MyTile.Player == ActiveSquad.Player)){
 
 			List<CYEResourcesInfoData> ResourcesList = (ActiveSquad.Player==CYE_PLAYER.PLAYER1 ? 
-				CYEMainResourcesController.Get().ResourcesQuantityForPlayer1 : CYEMainResourcesController.Get().ResourcesQuantityForPlayer2);
+				(CYEMainResourcesController.Get() ? CYEMainResourcesController.Get().ResourcesQuantityForPlayer1 : null) : (CYEMainResourcesController.Get() ? CYEMainResourcesController.Get().ResourcesQuantityForPlayer2 : null));
 
 			bool WasSomeResourcesChange = false;
 			if(JustBegan){
@@ -130,7 +130,7 @@ public class CYEBuildingMorphBuilding : CYEStaticObjectController {
 				bool CanBuild = true;
 
 				//Are there any other limitation, to begin building ?
-				if(CYEMainResourcesController.Get().BuildingOnlyIfHasASetOfResources){
+				if(CYEMainResourcesController.Get() && CYEMainResourcesController.Get().BuildingOnlyIfHasASetOfResources){
 					if(ForceEnding){
 						CanBuild = false;
 					}else{
@@ -196,7 +196,7 @@ public class CYEBuildingMorphBuilding : CYEStaticObjectController {
 
 							}else{
 								//Use resources
-								bool HasThisResource = CYEMainResourcesController.Get().IsResourceInScene(ResourcesCost[i].Type);
+								bool HasThisResource = CYEMainResourcesController.Get() && CYEMainResourcesController.Get().IsResourceInScene(ResourcesCost[i].Type);
 
 								if(HasThisResource && HasMainResourcesController){
 									foreach(CYEResourcesInfoData NextStored in ResourcesList){
