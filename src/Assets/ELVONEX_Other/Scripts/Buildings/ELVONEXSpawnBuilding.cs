@@ -60,7 +60,7 @@ public class CYESpawnBuilding : CYEStaticObjectController{
 			bool HasMainResourcesController = CYEMainResourcesController.Get() && CYEMainResourcesController.Get().isActiveAndEnabled;
 			List<CYEResourcesInfoData> ResourcesList = null;
 
-			bool IsFoodResource = CYEMainResourcesController.Get().IsResourceInScene("Food");
+			bool IsFoodResource = HasMainResourcesController && CYEMainResourcesController.Get().IsResourceInScene("Food");
 			if(IsFoodResource){
 				//Is here the food ?
 				if(HasMainResourcesController){
