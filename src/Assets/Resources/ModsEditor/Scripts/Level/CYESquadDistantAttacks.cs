@@ -1616,7 +1616,7 @@ public class CYESquadDistantAttacks : MonoBehaviour {
         }
         if (MyTile) {
             foreach (CYESquadDistantAttackEntry da in DistantAttacks) {
-                CYETileController thisDistantTargetTile = CYEWorldController.Get().GetTileControllerAt(MyTile.transform.position + new Vector3(da.Offset.x, da.Offset.y, 0f));
+                CYETileController thisDistantTargetTile = CYEWorldController.Get().GetTileControllerAt(MyTile.transform.position + new Vector3(da.Offset.x, da.Offset.y * (FlipDistantAttacksForPlayer2 && OwnerSquad.Player == CYE_PLAYER.PLAYER2 ? -1f : 1f), 0f));
                 if (thisDistantTargetTile) {
                     thisDistantTargetTile.OnSquadWithDistantAttackExit(OwnerSquad);
                 }
@@ -1629,7 +1629,7 @@ public class CYESquadDistantAttacks : MonoBehaviour {
     public void EnterTile(CYETileController tile) {
         MyTile = tile;
         foreach (CYESquadDistantAttackEntry da in DistantAttacks) {
-            CYETileController thisDistantTargetTile = CYEWorldController.Get().GetTileControllerAt(tile.transform.position + new Vector3(da.Offset.x, da.Offset.y, 0f));
+            CYETileController thisDistantTargetTile = CYEWorldController.Get().GetTileControllerAt(tile.transform.position + new Vector3(da.Offset.x, da.Offset.y * (FlipDistantAttacksForPlayer2 && OwnerSquad.Player == CYE_PLAYER.PLAYER2 ? -1f : 1f), 0f));
             if (thisDistantTargetTile) {
                 thisDistantTargetTile.OnSquadWithDistantAttackEnter(OwnerSquad);
             }
@@ -1641,7 +1641,7 @@ public class CYESquadDistantAttacks : MonoBehaviour {
             MyTile = null;
         }
         foreach (CYESquadDistantAttackEntry da in DistantAttacks) {
-            CYETileController thisDistantTargetTile = CYEWorldController.Get().GetTileControllerAt(tile.transform.position + new Vector3(da.Offset.x, da.Offset.y, 0f));
+            CYETileController thisDistantTargetTile = CYEWorldController.Get().GetTileControllerAt(tile.transform.position + new Vector3(da.Offset.x, da.Offset.y * (FlipDistantAttacksForPlayer2 && OwnerSquad.Player == CYE_PLAYER.PLAYER2 ? -1f : 1f), 0f));
             if (thisDistantTargetTile) {
                 thisDistantTargetTile.OnSquadWithDistantAttackExit(OwnerSquad);
             }
