@@ -1582,7 +1582,7 @@ public class CYEInputModeGame : CYEInputMode
 									}
 								}
 								CYESquadSmoothCountController smoothCountController = entry.SquadCountButtonsParentObject.GetComponentInChildren<CYESquadSmoothCountController>();
-								if (smoothCountController.PredefinedListOfButtons.Count > 0)
+								if (smoothCountController && smoothCountController.PredefinedListOfButtons.Count > 0)
 								{
 									for (int i = 0; i < smoothCountController.PredefinedListOfButtons.Count; ++i)
 									{
