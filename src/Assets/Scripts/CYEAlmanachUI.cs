@@ -181,6 +181,14 @@ public class CYEAlmanachUI : MonoBehaviour
 				if (hint.NameID == targetHintID) 
 				{
 					CurrentHint = hint;
+					foreach (var cat in CYEMainAlmanachController.Get().AlmanachHintsByCategory)
+					{
+						if (cat != null && cat.AlmanachHints.Contains(hint))
+						{
+							CurrentCategory = cat;
+							break;
+						}
+					}
 					break;
 				}
 			}
