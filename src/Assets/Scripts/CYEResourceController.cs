@@ -168,7 +168,7 @@ public class CYEResourceController : CYEStaticObjectController
         {
             for (int j = 0; j < MyTileControllerSquadsList.Count; j++)
             {
-                IsRealCombat = MyTileControllerSquadsList[j].IsThisRealCombat;
+                IsRealCombat = IsRealCombat || MyTileControllerSquadsList[j].IsThisRealCombat;
             }
         }
 
