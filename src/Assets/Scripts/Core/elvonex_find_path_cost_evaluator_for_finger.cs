@@ -41,7 +41,7 @@ public class CYEFindPathCostEvaluatorForFinger : CYEFindPathCostEvaluator {
 
 		#endregion
 
-		bool ret = CostEvaluatorForInput.IsEdgePossible(edge, from, to);
+		bool ret = CostEvaluatorForInput == null || CostEvaluatorForInput.IsEdgePossible(edge, from, to);
 		if (ret) {
 
 			#region Check For Already Pressed Tiles
@@ -71,6 +71,9 @@ public class CYEFindPathCostEvaluatorForFinger : CYEFindPathCostEvaluator {
 	/// <returns>边的开销</returns>
 	public override float CalculateEdgeCost (CYEWalkingEdge edge, CYEWalkingVertex from, CYEWalkingVertex to)
 	{
+		if (CostEvaluatorForInput == null) {
+			return 1f;
+		}
 		return CostEvaluatorForInput.CalculateEdgeCost (edge, from, to);
 	}
 }
