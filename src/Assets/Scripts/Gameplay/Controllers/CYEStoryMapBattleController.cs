@@ -869,7 +869,7 @@ public class CYEStoryMapBattleController : CYEStaticObjectController
                     }
                 }
 
-                if (prevInactivePeopleHPSumValue != this.BattleState.ObtainedRespectPoints || !WasFirstBattleWonRespectObjectsUpdate)
+                if ((this.BattleState != null && prevInactivePeopleHPSumValue != this.BattleState.ObtainedRespectPoints) || !WasFirstBattleWonRespectObjectsUpdate)
                 {
                     WasFirstBattleWonRespectObjectsUpdate = true;
 
