@@ -285,7 +285,7 @@ public class CYEItemsController : MonoBehaviour {
                     CYEAvailableItemInfoData newAvailableItem = new CYEAvailableItemInfoData ();
                     newAvailableItem.ItemPrefab = ShopItem.ObjectPrefab;
                     if (ShopItem.ObjectPrefab.GetComponent<CYEItem>()) {
-                        newAvailableItem.BeginQuantity = 0;
+                        newAvailableItem.BeginQuantity = Mathf.Min (TempQuantityCount, ShopItem.ObjectPrefab.GetComponent<CYEItem> ().MaxQuantityToUsePerBattle);
                     }
                     AvailableItemsInBattle.Add (newAvailableItem);
                 }
