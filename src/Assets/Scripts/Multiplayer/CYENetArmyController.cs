@@ -123,7 +123,10 @@ public class CYENetArmyController : CYEArmyController
 
 		if (PhotonNetwork.isMasterClient) {
 			if (!NetController) {
-				NetController = GameObject.FindObjectOfType (typeof(CYENetViewController)) as GameObject;
+				CYENetViewController existingNetViewController = (CYENetViewController)GameObject.FindObjectOfType (typeof(CYENetViewController));
+				if (existingNetViewController) {
+					NetController = existingNetViewController.gameObject;
+				}
 			}
 			if (!NetController) {
 				NetController = PhotonNetwork.Instantiate ("NetController", Vector3.zero, Quaternion.identity, 0);
