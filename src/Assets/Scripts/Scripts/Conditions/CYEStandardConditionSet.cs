@@ -411,7 +411,7 @@ public class CYEStandardConditionSet : CYEConditionBase
         {
             IsBuildingTypeMet = true;
         }
-        if ((SquadType == string.Empty && MinSquadPeopleCount <= 0) && (MaxSquadPeopleCount == -1 || (MaxSquadPeopleCount == 0 && InTilesPeopleCount == 0)))
+        if (MinSquadPeopleCount <= 0 && ((SquadType == string.Empty && MaxSquadPeopleCount == -1) || (MaxSquadPeopleCount == 0 && InTilesPeopleCount == 0)))
         {
             IsSquadsMet = true;
         }
