@@ -532,7 +532,7 @@ public class CYEDialogueUI : MonoBehaviour
         }
 
         // Update Arrow position
-        if (DialogueWrapperArrow)
+        if (DialogueWrapperArrow && CurrentTextContent)
         {
             if (CurrentTextContent.alignment == TextAnchor.UpperLeft)
             {
