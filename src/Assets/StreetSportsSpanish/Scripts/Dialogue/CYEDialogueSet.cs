@@ -41,14 +41,14 @@ public class CYEDialogueSet : CYEStuffToShow
 
         if (gameObject.name != null)
         {
-            string content = ScriptLocalization.Get(GetCategory() + name, false);
+            string content = ScriptLocalization.Get(GetCategory() + DialogueSetID, false);
             int i = 0;
             int content_index = 0;
             bool multipleLines = false;
             if (content == null || content == string.Empty)
             {
                 multipleLines = true;
-                content = ScriptLocalization.Get(GetCategory() + name + i.ToString(), false);
+                content = ScriptLocalization.Get(GetCategory() + DialogueSetID + i.ToString(), false);
             }
 
             while (content != null && content != string.Empty)
@@ -73,7 +73,7 @@ public class CYEDialogueSet : CYEStuffToShow
                 i++;
                 content_index++;
                 if (multipleLines)
-                    content = ScriptLocalization.Get(GetCategory() + name + i.ToString(), false);
+                    content = ScriptLocalization.Get(GetCategory() + DialogueSetID + i.ToString(), false);
                 else
                     break;
             }
