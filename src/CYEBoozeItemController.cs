@@ -64,7 +64,9 @@ public class CYEBoozeItemController : MonoBehaviour {
 		if (transform.parent && transform.parent.GetComponent<CYESquadController>()) {
 			SetNewConnectedSquad(transform.parent.GetComponent<CYESquadController>());
 		} else if (ConnectedSquad) {
-			Debug.Log(transform.parent.tag);
+			if (transform.parent) {
+				Debug.Log(transform.parent.tag);
+			}
 			Destroy(gameObject);
 			return;
 		} else {
