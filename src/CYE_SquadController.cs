@@ -38,7 +38,7 @@ public partial class CYESquadController : MonoBehaviour
         float MoveDuration = GlobalMovementCooldown;
         if (ThisIsDragon)
             MoveDuration /= 1f;
-        else
+        else if (data.FromSquad)
             MoveDuration /= data.FromSquad.MyTile.MovementSpeedMultiplier * 0.5f + MyTile.MovementSpeedMultiplier * 0.5f;
 
         if (data.FromSquad)
@@ -518,6 +518,7 @@ public partial class CYESquadController : MonoBehaviour
         }
 
         float PeopleToSend = Mathf.Min(amount, PeopleHPSum);
+        this.PeopleToSend = PeopleToSend;
         IsDuringControll = false;
         Path.Clear();
         for (int i = 0; i < tileIndexes.Length - 1; i++)
@@ -637,16 +638,17 @@ public partial class CYESquadController : MonoBehaviour
                 nearestVector *= 0.75f;
             }
 
-            if (nearestVector.x != 0 && nearestVector.y != 0)
-                nearestVector /= Mathf.Sqrt(2);
-            if (nearestVector.x != 0)
+            Vector3 offsetVector = nearestVector;
+            if (offsetVector.x != 0 && offsetVector.y != 0)
+                offsetVector /= Mathf.Sqrt(2);
+            if (offsetVector.x != 0)
             {
-                destinationForPerson.x = nearestVector.x + transform.position.x;
+                destinationForPerson.x = offsetVector.x + transform.position.x;
                 destinationForPerson.y += UnityEngine.Random.Range(-0.2f, 0.2f);
             }
-            if (nearestVector.y != 0)
+            if (offsetVector.y != 0)
             {
-                destinationForPerson.y = nearestVector.y + transform.position.y;
+                destinationForPerson.y = offsetVector.y + transform.position.y;
                 destinationForPerson.x += UnityEngine.Random.Range(-0.2f, 0.2f);
             }
 
