@@ -278,10 +278,13 @@ public class CYEWorldController : MonoBehaviour
         PossibleDirections[6] = new Vector3(0, 1, 0);
         PossibleDirections[7] = new Vector3(1, 1, 0);
 
-        MainCamera.transform.position = new Vector3(GlobalBounds.center.x, GlobalBounds.center.y, MainCamera.transform.position.z);
+        if (MainCamera)
+        {
+            MainCamera.transform.position = new Vector3(GlobalBounds.center.x, GlobalBounds.center.y, MainCamera.transform.position.z);
 
-        Vector3 vec = new Vector3(0, 0.22f, 0);
-        MainCamera.transform.position += vec;
+            Vector3 vec = new Vector3(0, 0.22f, 0);
+            MainCamera.transform.position += vec;
+        }
 
         HumanArmyControllers.Clear();
         HumanArmyControllers.AddRange(GetComponents<CYEHumanArmyController>());
@@ -1239,7 +1242,7 @@ public class CYEWorldController : MonoBehaviour
                     }
                 }
 
-                if (!IsMultiplayer() && FinishedGame)
+                if (!IsMultiplayer() && FinishedGame && CYEMissionController.Get())
                 {
                     CYEMissionController.Get().UpdateMissionGoalsState();
 
@@ -1512,13 +1515,13 @@ public class CYEWorldController : MonoBehaviour
         }
         else
         {
-            if ((target2.y < 0.5f * target2.y) || !GlobalBounds.Contains(startPos + new Vector3(target2.y * ((target.x < 0) ? -1 : 1), 0, 0)))
+            if ((target2.x < 0.5f * target2.y) || !GlobalBounds.Contains(startPos + new Vector3(target2.y * ((target.x < 0) ? -1 : 1), 0, 0)))
             {
-                target2.y = 0;
+                target2.x = 0;
             }
             else
             {
-                target2.y = target2.x; // Inverted!
+                target2.x = target2.y; // Inverted!
             }
         }
 
@@ -1684,7 +1687,7 @@ public class CYEWorldController : MonoBehaviour
                         Vector3 myClosestSquadPos = closestSquad.GetComponentInChildren<Collider2D>().transform.position;
                         cloestScPos = new Vector2(myClosestSquadPos.x, myClosestSquadPos.y);
                     }
-                    float dist = (scPos - cloestScPos).SqrMagnitude();
+                    float dist = (scPos - new Vector2(position.x, position.y)).SqrMagnitude();
                     if (dist < minDistance)
                     {
                         closestSquad = sc;
@@ -1879,7 +1882,7 @@ public class CYEWorldController : MonoBehaviour
 
     public void DamageSquad(DistantCombatDamage damage, bool forceNetKill = false)
     {
-        if (damage.DamagerDistantAttacksSquad)
+        if (damage.DamagerDistantAttacksSquad && damage.SquadToDamage)
         {
             damage.SquadToDamage.NotifyUnderDistantAttack(damage.DamagerDistantAttacksSquad);
         }
@@ -1959,7 +1962,7 @@ public class CYEWorldController : MonoBehaviour
             {
                 CYETileController tc = GetTileAtIndex(i, j);
 
-                if (!tc.Enterable)
+                if (!tc || !tc.Enterable)
                 {
                     continue;
                 }
