@@ -1128,7 +1128,7 @@ public class CYEMissionController : MonoBehaviour
 								{
 									CurrentBattleState.ObtainedRespectPoints += (int)goalReward.Quantity;
 									
-									CYEGameStateController.Get().CurrentCampaign.RespectPoints += (int)(goalReward.Quantity - CurrentBattleState.ObtainedRespectPoints);
+									CYEGameStateController.Get().CurrentCampaign.RespectPoints += (int)goalReward.Quantity;
 								}
 								else if (goalReward.Name == "Beer")
 								{
