@@ -1552,6 +1552,7 @@ public class CYEAIArmyController : CYEArmyController
 				{
 					BuildingDescriptor newDescriptor = new BuildingDescriptor();
 					newDescriptor.Building = tileController.BuildingOnTile;
+					newDescriptor.SpawningBuilding = tileController.BuildingOnTile.GetComponent<CYESpawnBuilding>() != null;
 
 					MyBuildings.Add(newDescriptor);
 				}
