@@ -151,9 +151,10 @@ public class CYEMySetupController : MonoBehaviour
             MySetupNameTextElement = null;
         }
 
+        MyName = new_name;
         if (MySetupNameTextElement)
         {
-            MySetupNameTextElement.text = MyName = new_name;
+            MySetupNameTextElement.text = MyName;
         }
     }
 
