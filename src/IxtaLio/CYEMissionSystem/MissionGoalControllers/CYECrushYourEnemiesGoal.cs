@@ -391,7 +391,7 @@ public class CYECrushYourEnemiesGoal : CYEMissionGoal {
 						{
 							if(this.RequiredRmainingPeopleSquadType != string.Empty)
 							{
-								if(dest_squad_component.SquadType.Contains(this.RequiredRmainingPeopleSquadType))
+								if(this.RequiredRmainingPeopleSquadType.Contains(dest_squad_component.SquadType))
 								{
 									red_people_call_was_found = true;
 									break;
