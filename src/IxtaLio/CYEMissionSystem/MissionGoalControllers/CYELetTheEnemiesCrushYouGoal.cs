@@ -64,7 +64,7 @@ public class CYELetTheEnemiesCrushYouGoal : CYEMissionGoal {
 				}
 			}
 			
-			if(this.PreviousSquadsOnMyTilesCount < my_tiles_count)
+			if(this.PreviousSquadsOnMyTilesCount < my_tiles_count || found_squads_on_my_tiles_count < my_tiles_count)
 			{
 				result = false;
 			}
