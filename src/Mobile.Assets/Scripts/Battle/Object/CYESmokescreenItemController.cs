@@ -10,6 +10,7 @@ public class CYESmokescreenItemController : MonoBehaviour
 
     CYETileController ConnectedTile;
     bool PrevIsEnterable = true;
+    bool IsDestroying;
     
     [HideInInspector]
     public bool wasFirstIni;
@@ -47,6 +48,19 @@ public class CYESmokescreenItemController : MonoBehaviour
             ConnectedTile = CYEWorldController.Get().GetTileControllerAt(gameObject.transform.position);
 
             PrevIsEnterable = ConnectedTile.Enterable;
+            List<CYEItem> TileItems = CYEWorldController.Get().GetItemsAt(gameObject.transform.position);
+            if (TileItems != null)
+            {
+                foreach (CYEItem TileItem in TileItems)
+                {
+                    CYESmokescreenItemController TileSmokescreenItem = TileItem.GetComponent<CYESmokescreenItemController>();
+                    if (TileSmokescreenItem != null && TileSmokescreenItem != this && TileSmokescreenItem.wasFirstIni && TileSmokescreenItem.ConnectedTile == ConnectedTile)
+                    {
+                        PrevIsEnterable = TileSmokescreenItem.PrevIsEnterable;
+                        break;
+                    }
+                }
+            }
             ConnectedTile.Enterable = false;
 
             transform.SetParent(ConnectedTile.gameObject.transform);
@@ -274,7 +288,7 @@ public class CYESmokescreenItemController : MonoBehaviour
                     foreach (CYEItem Item in NearItems)
                     {
                         CYESmokescreenItemController OtherSmokescreenItem = Item.GetComponent<CYESmokescreenItemController>();
-						if (OtherSmokescreenItem != null && OtherSmokescreenItem != this  && OtherSmokescreenItem.HelperItem.OwnerPlayer == HelperItem.OwnerPlayer && ConnectedTile == OtherSmokescreenItem.ConnectedTile)
+						if (OtherSmokescreenItem != null && OtherSmokescreenItem != this  && !OtherSmokescreenItem.IsDestroying && OtherSmokescreenItem.HelperItem.OwnerPlayer == HelperItem.OwnerPlayer && ConnectedTile == OtherSmokescreenItem.ConnectedTile)
                         {
                             if (OperatingTime > 0.0f)
                             {
@@ -308,6 +322,8 @@ public class CYESmokescreenItemController : MonoBehaviour
 
     public void DestroySmokescreenItem(bool byNet = false)
     {
+        IsDestroying = true;
+
         if (!byNet && CYENetArmyController.Get())
         {
             CYENetArmyController.Get().DestroySmokescreenItem(HelperItem.NetID);
