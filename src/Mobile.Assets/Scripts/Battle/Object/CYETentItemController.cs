@@ -28,6 +28,8 @@ public class CYETentItemController : MonoBehaviour
 
     TextMesh[] TextElements;
 
+    bool MergedAway;
+
     //---------------------------------------------------------------------
 
     void Awake()
@@ -153,8 +155,9 @@ public class CYETentItemController : MonoBehaviour
                         continue;
                     }
                     CYETentItemController MyOtherTent = MyOtherItem.GetComponent<CYETentItemController>();
-                    if (MyOtherTent)
+                    if (MyOtherTent && !MyOtherTent.MergedAway)
                     {
+                        MergedAway = true;
                         MyOtherTent.RecrutationSpeedMultiplier += RecrutationSpeedMultiplier;
                         MyOtherTent.OperatingCounter = Mathf.Min(MyOtherTent.OperatingCounter, OperatingCounter);
                         MyOtherTent.OperatingTime = Mathf.Max(MyOtherTent.OperatingTime, OperatingTime);
