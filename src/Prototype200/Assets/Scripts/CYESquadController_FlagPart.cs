@@ -234,8 +234,8 @@ public partial class CYESquadController : MonoBehaviour
                             flag.SetVisible (false);
                             if (flag.MySquad && flag.MySquad.Path.Count>0 && flag.MySquad.PeopleToSend > 0)
                             {
-                                SquadPlayers = (float) Mathf.Min (flag.MySquad.InactivePeopleHPSum + flag.MySquad.PeopleHPSum,
-                                                PeopleToSend);
+                                SquadPlayers += (float) Mathf.Min (flag.MySquad.InactivePeopleHPSum + flag.MySquad.PeopleHPSum,
+                                                flag.MySquad.PeopleToSend);
                             }
                             else
                             {
@@ -620,7 +620,7 @@ public partial class CYESquadController : MonoBehaviour
                 if ((CanOffsetFlagBecauseTimeSinceReachTile && Path.Count <= 0 && !in_action) ||
                     (MyTile == target_tile && (MyTile.Player == Player || MyTile.Player == CYE_PLAYER.NEUTRAL)) ||
                     squad_exists_and_other || squads_other_is_mine ||
-                    target_tile.BuildingOnTile || target_tile.ResourceOnTile)
+                    (target_tile && (target_tile.BuildingOnTile || target_tile.ResourceOnTile)))
                 {
                     TilePosition += CYEMainConfig.Get ().GraphicsSettings.GetDefaultFlagOffset ();
                 }
