@@ -36,9 +36,11 @@ public class CYESimpleMover : MonoBehaviour
                 IsDuringMovement = false;
                 RemainingTimeToMove = 0.0f;
                 Vector3 newPos = DestPos;
+                this.gameObject.transform.position = newPos;
             } else {
                 float leftMovementTime = TimeToMove - RemainingTimeToMove; //0->X
                 Vector3 newPos = StartPos + Dir * (BeginSpeed * leftMovementTime + Acceleration * leftMovementTime * leftMovementTime * 0.5f);
+                this.gameObject.transform.position = newPos;
             }
         }
     }
