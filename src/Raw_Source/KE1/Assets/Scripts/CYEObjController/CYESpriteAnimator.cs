@@ -139,8 +139,8 @@ public class CYESpriteAnimator : MonoBehaviour {
     public void SetNormalizedTime(float value) {
         if(this.Sprites.Length > 0) {
             value = Mathf.Clamp01(value);
-            float prevToNew = this.DelayBetweenFramesCounter * this.Sprites.Length;
-            this.FrameCount = (int)(value * this.DelayBetweenFramesCounter);
+            float prevToNew = value * this.Sprites.Length;
+            this.FrameCount = (int)prevToNew;
             this.DelayBetweenFramesCounter = 1.0f - (prevToNew - this.FrameCount);
             if(this.FrameCount >= 0 && this.FrameCount < this.Sprites.Length && this.Sprites[this.FrameCount]) {
                 if (this.SpriteRendererToAnimate) {
