@@ -93,7 +93,7 @@ public class CYESoundPlayer : MonoBehaviour
 				{
 					if(i == randomIndex)
 						listType = aSoundData.Type;
-					if(aSoundData.Type.Contains(listType))
+					if((!play_random || i == randomIndex) && aSoundData.Type.Contains(listType))
 					{
 						soundData = aSoundData;
 						break;
