@@ -276,7 +276,7 @@ public class CYELandmineItemController : MonoBehaviour {
 										if (_dummyItemController) {
 
 											if (_dummyItemController.MySquad) {
-												float _mineCivillianKillPower = TryKillSquad(_dummyItemController.MySquad);
+												float _mineCivillianKillPower = TryKillSquad(_dummyItemController.MySquad, false);
 												if (_mineCivillianKillPower > 0) {
 													_dummyItemController.TakeLifeInDummyItem(_mineCivillianKillPower*50);
 												}
