@@ -436,7 +436,7 @@ public partial class CYESquadController : MonoBehaviour
 					{
 						mixerSquad.AddPeople( Transfer , this , false , MovementSoundObject );
 
-						foreach ( Transform child in gameObject.transform )
+						foreach ( Transform child in gameObject.transform.Cast<Transform>().ToList() )
 						{
 							if ( child.tag.Equals( "Item" ) )
 							{
