@@ -583,6 +583,10 @@ public class CYESquadPersonController : MonoBehaviour
 		IsDie = isDie;
 		if (!isDie)
 		{
+			if (MyCorpseNode != null && MyCorpseNode.List == Corpses)
+			{
+				Corpses.Remove(MyCorpseNode);
+			}
 			enabled = false;
 			return;
 		}
