@@ -416,6 +416,7 @@ public class CYEMainMenuUI : MonoBehaviour
 		}
 		else
 		{
+			CreatePrivateGameButton.interactable = true;
 			MCBP_BattleButton.interactable = true;
 			if(!canShowBattle)
 			{
@@ -1202,7 +1203,7 @@ public class CYEMainMenuUI : MonoBehaviour
 					{
 						string s = CurrentSellectedBattle.AvailableResourceTypesInBattle[0];
 
-						if(s == string.Empty)
+						if(s == string.Empty || s != st.ResourceType)
 							continue;
 					
 							
