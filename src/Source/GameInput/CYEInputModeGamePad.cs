@@ -306,7 +306,7 @@ public class CYEInputModeGamePad : CYEInputModeGame
 
 		if (!bSomethingWasDownInsertSquad)
 		{
-			if (DragEntries.Count == 0 && CYEWorldController.Get().StoryMapController && CYEMainConfig.Get().InputSettings.AutomaticPath && CurrentMovedSquad && InputController.OwningPlayer == CurrentMovedSquad.Player)
+			if (DragEntries.Count == 0 && !CYEWorldController.Get().StoryMapController && CYEMainConfig.Get().InputSettings.AutomaticPath && CurrentMovedSquad && InputController.OwningPlayer == CurrentMovedSquad.Player)
 			{
 				Vector3 screenPoint = Camera.main.ScreenToWorldPoint(VirtualCursorPosition);
 				if (bWasSomethingPressed)
