@@ -9,7 +9,10 @@ public class CYEInputModeItemsMouseKeyboard : CYEInputModeItems
 	public override void Update()
 	{
 		base.Update();
-		MyItemsController.IsPointerOverGameObject = OwnerController.GlobalEventSystem && OwnerController.GlobalEventSystem.IsPointerOverGameObject();
+		if (MyItemsController)
+		{
+			MyItemsController.IsPointerOverGameObject = OwnerController.GlobalEventSystem && OwnerController.GlobalEventSystem.IsPointerOverGameObject();
+		}
 
 		if (Input.GetMouseButtonDown(0))
 		{
