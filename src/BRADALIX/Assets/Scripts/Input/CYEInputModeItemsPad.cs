@@ -39,7 +39,10 @@ public class CYEInputModeItemsPad : CYEInputModeItems
 		}
 
 		base.Update();
-		MyItemsController.IsPointerOverGameObject = false; // Pad / mouse / keyboard state.
+		if (MyItemsController)
+		{
+			MyItemsController.IsPointerOverGameObject = false; // Pad / mouse / keyboard state.
+		}
 
 		if (MyPadController)
 		{			

@@ -53,7 +53,10 @@ public class CYEInputModeItemsTouch : CYEInputModeItems
 			}
 		}
 
-		MyItemsController.IsPointerOverGameObject = overGUI;
+		if (MyItemsController)
+		{
+			MyItemsController.IsPointerOverGameObject = overGUI;
+		}
 		
 		// Proces each touches.
 		foreach (Touch eachTouch in myTouches)
