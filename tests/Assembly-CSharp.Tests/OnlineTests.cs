@@ -130,6 +130,24 @@ namespace Tests
 			NoScriptExceptions();
 		}
 
+		// JOIN A RANDOM GAME with no room to join: the room the game makes instead stays open to a stranger; one joins,
+		// names the battle, and it loads here.
+		[Fact]
+		public void RandomJoinWithNoRoomWaitsInAnOpenRoom()
+		{
+			Assert.True(Game.Click("BarbaricDuelButton"));
+			Assert.True(Game.Click("Battle_Online_1"));
+			Assert.True(Game.Click("JoinRandomGameButton"));
+			Game.Frames(30);
+			Assert.True(PhotonNetwork.inRoom && PhotonNetwork.isMasterClient);
+			Assert.True(PhotonNetwork.room.open && PhotonNetwork.room.visible);
+
+			Opponent("join");
+			Game.Frames(10);
+			PlayWithTheOpponent();
+			NoScriptExceptions();
+		}
+
 		// No server to reach: the connection failure is shown; cancel leaves it, disconnected, on the battle choice.
 		[Fact]
 		public void UnreachableServerIsToldAndCancelGoesBack()
