@@ -76,6 +76,21 @@ namespace Tests
 			NoScriptExceptions();
 		}
 
+		// A goal won in a campaign's battle: taking the archery range completes "take_range", and its respect reward goes
+		// to the campaign.
+		[Fact]
+		public void GoalWonInACampaignBattleAddsItsRespect()
+		{
+			Battle.OpenStory();
+			Battle.Start();
+			int respect = CYEGameStateController.Get().CurrentCampaign.RespectPoints;
+			Battle.Send(0, 0, 1, 1, 0);
+			Game.Frames(120);
+			Assert.Equal(new[] { "take_range" }, CYEWorldController.Get().BattleState.AchievedGoals.ConvertAll(g => g.NameID).ToArray());
+			Assert.Equal(respect + 1, CYEGameStateController.Get().CurrentCampaign.RespectPoints);
+			NoScriptExceptions();
+		}
+
 		// The pause menu stops the clock and offers the way back; back to the battle (picked on the keyboard: the arrow
 		// keys move the menu's selection, Enter clicks it), the clock runs again.
 		[Fact]
