@@ -27,7 +27,7 @@ namespace Tests
 			return n;
 		}
 
-		// J10: left alone against the AI (the player looks at the map a moment, starts the story battle and gives no order),
+		// Left alone against the AI (the player looks at the map a moment, starts the story battle and gives no order),
 		// the player sees it spread out: it sends squads to take tiles, holds the food field and gathers from it, keeps
 		// recruiting in its hut, takes the archery range, makes archers and attacks the player's squads; no squad of it
 		// ever stands on a tile not enterable.

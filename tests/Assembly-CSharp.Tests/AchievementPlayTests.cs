@@ -5,7 +5,7 @@ namespace Tests
 {
 	public class AchievementPlayTests : GameTest
 	{
-		// J17 during play: the first tribute beer collected on the campaign map unlocks FIRST_BEER: reported to the
+		// During play: the first tribute beer collected on the campaign map unlocks FIRST_BEER: reported to the
 		// platform (Steam methods, Steam not running), kept in the save and loaded on the next start.
 		[Fact]
 		public void FirstBeerOnTheMapUnlocksItsAchievementKeptAcrossARestart()

@@ -8,7 +8,7 @@ namespace Tests
 	{
 		const CYE_PLAYER P1 = CYE_PLAYER.PLAYER1;
 
-		// J5: a squad dragged along a path offers how many to send; the chosen part splits off, walks, and stops on the
+		// A squad dragged along a path offers how many to send; the chosen part splits off, walks, and stops on the
 		// first tile it does not own until it has taken it.
 		[Fact]
 		public void DraggedSquadSendsTheChosenPartWhichTakesTheFirstTileOnItsPath()
@@ -29,7 +29,7 @@ namespace Tests
 			NoScriptExceptions();
 		}
 
-		// J5 by gamepad: the stick moves the cursor onto the squad, A picks it, the stick draws the path, A ends it and
+		// By gamepad: the stick moves the cursor onto the squad, A picks it, the stick draws the path, A ends it and
 		// Y sends the half.
 		[Fact]
 		public void GamepadPicksASquadDrawsAPathAndSendsHalf()

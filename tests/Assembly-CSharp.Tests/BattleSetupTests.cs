@@ -193,7 +193,7 @@ namespace Tests
 			return Game.Find("ChoiceBoxPanel").transform.Find("Content/" + nameID + "/Amount").GetComponent<Text>().text;
 		}
 
-		// J4: the battle waits in its setup phase; the player swaps an item of the bar for another of the free ones, puts the
+		// The battle waits in its setup phase; the player swaps an item of the bar for another of the free ones, puts the
 		// campaign's peasants into the setup slot, says ready, and the battle starts with both.
 		[Fact]
 		public void SetupSwapsABarItemAndFillsTheSlotThenTheBattleStarts()

@@ -17,7 +17,7 @@ namespace Tests
 			Assert.True(Game.Find("SquadCountButtonsParentPLAYER1") && Battle.ClickIn("SquadCountButtonsParentPLAYER1", "SendCount_" + count), Game.Screen());
 		}
 
-		// J7: the player brings a booster of six from the campaign's stock through the setup slot and walks it beside his
+		// The player brings a booster of six from the campaign's stock through the setup slot and walks it beside his
 		// peasants; while they fight the AI's squad on the next tile, the booster (out of combat) raises their attack by
 		// 0.05 a person, shows its boosting effect towards them and puts sparks on them; they win the tile.
 		[Fact]

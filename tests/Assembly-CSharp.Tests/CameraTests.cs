@@ -6,7 +6,7 @@ namespace Tests
 {
 	public class CameraTests : GameTest
 	{
-		// J19: taking a building shakes the battle camera; when the shake is over the camera stands exactly where it stood.
+		// Taking a building shakes the battle camera; when the shake is over the camera stands exactly where it stood.
 		[Fact]
 		public void TakingABuildingShakesTheCameraThenItSettlesWhereItWas()
 		{

@@ -14,7 +14,7 @@ namespace Tests
 			get { return CYEWorldController.Get(); }
 		}
 
-		// J6: ten peasants attack six on the tile those hold (out of the archers' reach): people die on both sides, the six
+		// Ten peasants attack six on the tile those hold (out of the archers' reach): people die on both sides, the six
 		// are destroyed, and the survivors take the tile.
 		[Fact]
 		public void BiggerSquadDestroysTheSmallerOnItsTileAndTakesIt()

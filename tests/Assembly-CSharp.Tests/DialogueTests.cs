@@ -6,7 +6,7 @@ namespace Tests
 {
 	public class DialogueTests : GameTest
 	{
-		// J14: the dialogue before the story battle stops the map and is written out line by line; a click hurries the
+		// The dialogue before the story battle stops the map and is written out line by line; a click hurries the
 		// line being written, the next click brings the next speaker's line; after the last line the battle panel opens.
 		[Fact]
 		public void DialogueBeforeTheStoryBattleIsAdvancedByClicks()

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests
 {
-	// J7's parts beyond capture, recruiting, food and the fort's boost (EconomyTests), and J8's dummy.
+	// The economy's parts beyond capture, recruiting, food and the fort's boost (EconomyTests), and the dummy item.
 	public class EconomyPartsTests : GameTest
 	{
 		const CYE_PLAYER P2 = CYE_PLAYER.PLAYER2;
@@ -25,7 +25,7 @@ namespace Tests
 			return CYEWorldController.Get().GetTileAt(Host.BattleScene.TilePos(i, j)).transform.Find("Sprite").localPosition.y;
 		}
 
-		// J8: the dummy (swapped into the bar in the setup phase) stands on its tile as the player's own one-person squad;
+		// The dummy (swapped into the bar in the setup phase) stands on its tile as the player's own one-person squad;
 		// the enemy who comes is held there without taking the tile until the dummy's ten seconds are over.
 		[Fact]
 		public void DummyHoldsItsTileAgainstTheEnemyForItsTenSeconds()

@@ -21,7 +21,7 @@ namespace Tests
 			return Game.Find(player == P1 ? "ResourcesPlayer1" : "ResourcesPlayer2").transform.Find("Resource1/Quantity").GetComponent<Text>().text;
 		}
 
-		// J7: peasants take the archery range's tile; the building becomes the player's and turns them into archers.
+		// Peasants take the archery range's tile; the building becomes the player's and turns them into archers.
 		[Fact]
 		public void PeasantsTakingTheArcheryRangeBecomeArchers()
 		{

@@ -65,7 +65,7 @@ namespace Tests
 			return r.sprite ? r.sprite.name : "";
 		}
 
-		// J21: each frame the battle sorts its people by their height on the map (lower in front) and again as they walk,
+		// Each frame the battle sorts its people by their height on the map (lower in front) and again as they walk,
 		// the grass on the tiles waves frame by frame, the windmill's parts turn together and the clouds drift.
 		[Fact]
 		public void BattleMapIsSortedAndAnimatedEveryFrame()

@@ -9,7 +9,7 @@ namespace Tests
 		const CYE_PLAYER P1 = CYE_PLAYER.PLAYER1;
 		const CYE_PLAYER P2 = CYE_PLAYER.PLAYER2;
 
-		// J8: the bars start with the free items; a landmine taken from the bar lies on its tile, arms, and blows up the
+		// The bars start with the free items; a landmine taken from the bar lies on its tile, arms, and blows up the
 		// enemy who steps on it, hurting the squads next to it too.
 		[Fact]
 		public void LandmineFromTheBarBlowsUpTheEnemyWhoStepsOnIt()
@@ -96,7 +96,7 @@ namespace Tests
 			Assert.Equal(0, Battle.ItemsInWorld<CYEBoozeItemController>());
 			Assert.Equal(1f, squad.AttackMult);
 
-			// J17 in battle: the booze counts a step of its achievement, kept in the save.
+			// In battle: the booze counts a step of its achievement, kept in the save.
 			Restart();
 			ATAchievements.Achievement charlie = CYEGameStateController.Get().GameState.Achievements.Find(a => a.ID == "CHARLIE_SHEEN");
 			Assert.Equal(1, charlie.CurrentSteps);

@@ -13,7 +13,7 @@ namespace Tests
 			return Game.Find(buttonName).GetComponentInChildren<Text>().text;
 		}
 
-		// J23: started on a Polish system, the menu's terms and the game's own messages are in Polish.
+		// Started on a Polish system, the menu's terms and the game's own messages are in Polish.
 		[Fact]
 		public void PolishSystemShowsThePolishMenu()
 		{

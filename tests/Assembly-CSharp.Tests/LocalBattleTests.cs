@@ -6,7 +6,7 @@ namespace Tests
 {
 	public class LocalBattleTests : GameTest
 	{
-		// J16: from the main menu's local battle list, each player sets up in turn (the clock waits for both), then both
+		// From the main menu's local battle list, each player sets up in turn (the clock waits for both), then both
 		// give orders with the mouse and their squads fight for the middle tile until one side is gone.
 		[Fact]
 		public void TwoPlayersSetUpInTurnThenTheirSquadsFightForTheMiddle()

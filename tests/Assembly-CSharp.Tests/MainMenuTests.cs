@@ -7,7 +7,7 @@ namespace Tests
 {
 	public class MainMenuTests : GameTest
 	{
-		// J1: config from Resources, platform set up, progress loaded, menu panels shown; a chosen campaign fades in
+		// Config from Resources, platform set up, progress loaded, menu panels shown; a chosen campaign fades in
 		// the loading screen, then its story map loads with the platform controller still the only one.
 		[Fact]
 		public void StartShowsTheMainMenuAndAChosenCampaignLoadsBehindTheLoadingScreen()

@@ -9,7 +9,7 @@ namespace Tests
 	{
 		const CYE_PLAYER P1 = CYE_PLAYER.PLAYER1;
 
-		// J9: the last enemy squad destroyed completes the main goal "crush": the success splash, then the victory menu,
+		// The last enemy squad destroyed completes the main goal "crush": the success splash, then the victory menu,
 		// and back to the main menu; the win is kept in the statistics of the save.
 		[Fact]
 		public void CrushingEveryEnemyShowsSuccessThenVictoryAndTheWinIsSaved()

@@ -68,7 +68,7 @@ namespace Tests
 			Game.Frames(30);
 		}
 
-		// J15: the player makes a room and waits; an opponent joins, both get ready, the battle loads and starts after the
+		// The player makes a room and waits; an opponent joins, both get ready, the battle loads and starts after the
 		// countdown; the player's order goes to the other side, the other side's order moves its squad here; its squads
 		// are crushed and the summary waits for its ready; TRY AGAIN and its accept load the battle again; its leaving is
 		// told and the player goes back to the menu.
@@ -168,7 +168,7 @@ namespace Tests
 			NoScriptExceptions();
 		}
 
-		// J15, the second player: the menu's online battle list gives a free account the premium summary for the premium
+		// The second player: the menu's online battle list gives a free account the premium summary for the premium
 		// battle; for the free one it joins a random room, the opponent's; the opponent (master) makes the NetController
 		// in the menu and in the battle; the battle loads here as player 2, an order given here goes to the other side
 		// and the other side's order moves its squad here.

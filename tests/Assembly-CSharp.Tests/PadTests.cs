@@ -13,7 +13,7 @@ namespace Tests
 			return go ? go.name : null;
 		}
 
-		// J22: with a gamepad the stick moves the menu selection (once per push, however long held) and A clicks it.
+		// With a gamepad the stick moves the menu selection (once per push, however long held) and A clicks it.
 		[Fact]
 		public void StickMovesTheMenuSelectionAndAClicksIt()
 		{
@@ -46,7 +46,7 @@ namespace Tests
 			NoScriptExceptions();
 		}
 
-		// J22: on the keyboard, Escape closes the open panel, then asks to exit, and in the question answers no.
+		// On the keyboard, Escape closes the open panel, then asks to exit, and in the question answers no.
 		[Fact]
 		public void EscapeGoesBackThenAsksToExitAndEscapeAnswersNo()
 		{

@@ -9,7 +9,7 @@ namespace Tests
 	{
 		const string PremiumItem = "premium_status_ID";
 
-		// J18: a plain start is free: the full-version button shows the premium summary; buying from the store (which
+		// A plain start is free: the full-version button shows the premium summary; buying from the store (which
 		// answers unpaid) leaves the account free; a friend battle shows the premium summary instead;
 		// a premium online battle shows it too and opens no room;
 		// only a premium balance in the store, found by the next check, makes the account premium.
@@ -61,7 +61,7 @@ namespace Tests
 			NoScriptExceptions();
 		}
 
-		// J17: back in the main menu from the story map, the beer and respect of all campaigns become the steps of their
+		// Back in the main menu from the story map, the beer and respect of all campaigns become the steps of their
 		// achievements: reported to the platform (Steam methods, Steam not running), kept in the save, loaded on the next start.
 		[Fact]
 		public void AchievementStepsFromCampaignsAreReportedSavedAndLoaded()

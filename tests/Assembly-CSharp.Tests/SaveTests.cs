@@ -7,7 +7,7 @@ namespace Tests
 {
 	public class SaveTests : GameTest
 	{
-		// J11: settings changed in the menu, then the game quit (by its exit button, then by the host's quit), come back on the next start.
+		// Settings changed in the menu, then the game quit (by its exit button, then by the host's quit), come back on the next start.
 		[Fact]
 		public void SettingsChangedInPlayAreLoadedOnTheNextStart()
 		{

@@ -12,7 +12,7 @@ namespace Tests
 			return button.GetComponentInChildren<Text>().text;
 		}
 
-		// J2: the settings panel's toggles change the settings and their labels, controls and credits open, back closes.
+		// The settings panel's toggles change the settings and their labels, controls and credits open, back closes.
 		[Fact]
 		public void SettingsTogglesControlsCreditsAndBack()
 		{
@@ -61,7 +61,7 @@ namespace Tests
 			NoScriptExceptions();
 		}
 
-		// J2: exit asks first; No keeps the game running, Yes quits.
+		// Exit asks first; No keeps the game running, Yes quits.
 		[Fact]
 		public void ExitAsksAndQuitsOnlyOnYes()
 		{
@@ -82,7 +82,7 @@ namespace Tests
 			NoScriptExceptions();
 		}
 
-		// J2: reset forgets the progress and reloads the menu, keeping the settings and the achievements.
+		// Reset forgets the progress and reloads the menu, keeping the settings and the achievements.
 		[Fact]
 		public void ResetForgetsProgressButKeepsSettingsAndAchievements()
 		{

@@ -6,7 +6,7 @@ namespace Tests
 {
 	public class ShopAlmanachTests : GameTest
 	{
-		// J12: the taken village's goods are bought with its beer; nothing is sold without the beer to pay; the bought
+		// The taken village's goods are bought with its beer; nothing is sold without the beer to pay; the bought
 		// item and what is left in the shop are kept for the next start and the item is brought into the battle.
 		[Fact]
 		public void ShopSellsTheVillagesGoodsForBeerOnly()
@@ -45,7 +45,7 @@ namespace Tests
 			NoScriptExceptions();
 		}
 
-		// J12, squad upgrades: the player's peasants are at upgrade level 1 (x1.5 speed), so the map squad's people
+		// Squad upgrades: the player's peasants are at upgrade level 1 (x1.5 speed), so the map squad's people
 		// march 1.5 times as fast as at level 0 (a squad reads its level when it is formed: the march after the change
 		// is its last at level 1).
 		[Fact]
@@ -77,7 +77,7 @@ namespace Tests
 			return frames;
 		}
 
-		// J13: entries met on the map are new in the almanach (marked); reading one shows its page and hint and takes its
+		// Entries met on the map are new in the almanach (marked); reading one shows its page and hint and takes its
 		// mark away; with every entry read, the button's mark is gone once the almanach is closed; the entries are kept as
 		// seen in the state saved when the game is left, so no mark after a new start.
 		[Fact]

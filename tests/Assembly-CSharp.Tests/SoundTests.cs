@@ -7,7 +7,7 @@ namespace Tests
 {
 	public class SoundTests : GameTest
 	{
-		// J20: the settings toggle plays its sound by name (its own player has no lists: the config's has it); with the
+		// The settings toggle plays its sound by name (its own player has no lists: the config's has it); with the
 		// sound effects turned off and the music on, a battle's take-over sounds and its squad's voice are spawned
 		// through the sound manager but silent, its ambience is silent, and its music plays at the music volume.
 		[Fact]

@@ -122,7 +122,7 @@ namespace Tests
 
 	public class StoryMapTests : GameTest
 	{
-		// J3: the chosen campaign opens its map; the squad takes the village (its banner turns from unguarded to the
+		// The chosen campaign opens its map; the squad takes the village (its banner turns from unguarded to the
 		// player's), its beer tribute is collected, and the story battle is picked and started.
 		[Fact]
 		public void CampaignMapTakesAVillageAndItsBeerThenStartsTheStoryBattle()
@@ -195,7 +195,7 @@ namespace Tests
 			NoScriptExceptions();
 		}
 
-		// J11, the campaign: a won story battle shows won on the map, and again after a new start on the same save,
+		// The campaign: a won story battle shows won on the map, and again after a new start on the same save,
 		// with the village, the beer and the squad's place kept.
 		[Fact]
 		public void WonStoryBattleStaysWonAfterANewStart()

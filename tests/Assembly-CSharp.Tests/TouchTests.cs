@@ -6,7 +6,7 @@ namespace Tests
 {
 	public class TouchTests : GameTest
 	{
-		// J5 by touch: on a touch screen with no mouse the player's army takes a touch input controller; a finger dragged
+		// By touch: on a touch screen with no mouse the player's army takes a touch input controller; a finger dragged
 		// (the host's press / drag / release) from the squad to the next tile offers how many to send, and the tapped part
 		// walks there and takes the tile. (Boot sets mousePresent / touchSupported, and the next Boot or the test's end resets them.)
 		[Fact]
