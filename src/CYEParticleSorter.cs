@@ -28,7 +28,7 @@ public class CYEParticleSorter : MonoBehaviour {
 
 	void Awake() {
 		this.Rend = this.gameObject.GetComponent<ParticleSystemRenderer>();
-		if ((bool)this.Rend) {
+		if (this.Rend) {
 			this.IsRend = true;
 			this.Rend.sortingOrder = -(int)((this.transform.position.y + this.AddZToSorting)*1000.0f)-1000000;
 			this.Rend.sortingOrder += -(int)this.transform.position.x;
@@ -53,7 +53,7 @@ public class CYEParticleSorter : MonoBehaviour {
                 parentTransform = parentTransform.parent;
             }
             CYETileController tileController = CYEWorldController.Get ().GetTileControllerAt (TargetPosition);
-			if((bool)tileController) {
+			if(tileController) {
 				this.MyTileUnder = tileController;
 			}
 		}
@@ -63,7 +63,7 @@ public class CYEParticleSorter : MonoBehaviour {
 
 	private float GetOffsetByEdge(CYESpriteSorter sorter) {
 		float offsetEdge = 0.0f;
-		if ((bool)sorter && sorter.isActiveAndEnabled) {
+		if (sorter && sorter.isActiveAndEnabled) {
 			if(sorter.PointsOfResortingEdges.Count > 1) {
 				for (int e = 1; e < sorter.PointsOfResortingEdges.Count; ++e) {
 					Vector3 p1 = sorter.transform.position + sorter.PointsOfResortingEdges[e - 1];
@@ -98,17 +98,17 @@ public class CYEParticleSorter : MonoBehaviour {
 			float offsetBottom = 0.0f;
 			float offsetEdge = 0.0f;
 
-			if (this.SnapToGround && (bool)this.MyTileUnder && (bool)this.MyTileUnder.TileSpriteRender) {
+			if (this.SnapToGround && this.MyTileUnder && this.MyTileUnder.TileSpriteRender) {
 				this.CurrentSortingOrder = -(int)(((0.5f + (this.MyTileUnder.Position.y - this.MyTileUnder.TileSpriteRender.transform.localPosition.y)) + this.AddZToSorting) * 1000.0f) - 1000000;
 				this.CurrentSortingOrder += -(int)this.MyTileUnder.TileSpriteRender.transform.position.x;
 			} else {
 				float tileOffset = 0.0f;
 				float visualOffset = 0.0f;
-				if ((bool)this.MyTileUnder && (bool)this.MyTileUnder.TileSpriteRender) { 
+				if (this.MyTileUnder && this.MyTileUnder.TileSpriteRender) { 
 					tileOffset = -this.MyTileUnder.TileSpriteRender.transform.localPosition.y;
 				}
 
-				if((bool)this.VisualParentObject) {
+				if(this.VisualParentObject) {
 					visualOffset = -this.VisualParentObject.transform.localPosition.y;
 				}
 

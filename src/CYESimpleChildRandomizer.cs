@@ -62,9 +62,9 @@ public class CYESimpleChildRandomizer : MonoBehaviour {
             } else {
                 child.gameObject.SetActive(true);
                 I2.Loc.Localize locc = child.gameObject.GetComponent<I2.Loc.Localize>();
-                if ((bool)locc) {
+                if (locc) {
                     Text textObj = locc.GetComponent<Text> ();
-                    if ((bool)textObj) {
+                    if (textObj) {
                         textObj.text = I2.Loc.ScriptLocalization.Get (locc.Term, false);
                     }
                 }

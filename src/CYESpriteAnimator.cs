@@ -43,7 +43,7 @@ public class CYESpriteAnimator : MonoBehaviour {
             if (this.SourceAnimator == null) {
                 this.SourceAnimator = this.GetComponent<Animator>();
             }
-            if ((bool)this.SourceAnimator) {
+            if (this.SourceAnimator) {
                 foreach (AnimationClip clip in SourceAnimator.runtimeAnimatorController.animationClips) {
                     LoadFromClip(clip);
                     break;

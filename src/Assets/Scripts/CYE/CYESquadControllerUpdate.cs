@@ -129,7 +129,7 @@ using UnityEngine;
                                     IsDuringControll = false;
                                     Path.Clear();
                                     DrawPath.Clear();
-                                    if ((bool)LineDrawer)
+                                    if (LineDrawer)
                                     { LineDrawer.SetPath(DrawPath); }
                                     RemoveTargetFlag();
                                     DuringMovement = false;
@@ -542,7 +542,7 @@ using UnityEngine;
                     if (!MovedOnSide && movedOnSide || ReorganizeSquad)
                     {
                         MovedOnSide = true;
-                        if ((bool)SquadFlag)
+                        if (SquadFlag)
                         {
                             CYESimpleMover squadFlagSimpleMover = SquadFlag.GetComponent<CYESimpleMover>();
 
@@ -594,7 +594,7 @@ using UnityEngine;
                     {
                         SetCombatForAllPeople(false);
                         SetDigForAllPeople(false);
-                        if ((bool)SquadFlag)
+                        if (SquadFlag)
                         {                            
                             CYESimpleMover squadFlagSimpleMover = SquadFlag.GetComponent<CYESimpleMover>();
 
@@ -676,7 +676,7 @@ using UnityEngine;
                 }
             }
 
-            if ((bool)squadController &&
+            if (squadController &&
                 Player != CYEGlobal.PlayerNone &&
                 MyTile.Player != Player && MyTile.PrevMorphProgress < MyTile.MorphProgress && !IsDuringCombat && !IsBlocked && !IsUnderBlockingDistantAttack())
             {

@@ -39,15 +39,15 @@ public class CYEDayNightController : MonoBehaviour
 		CurrentState = newState;
 		if (CurrentState == DayNightState.NIGHT)
 		{
-			if ((bool)NightSet)
+			if (NightSet)
 			{
 				NightSet.SetActive(true);
 			}
-			if ((bool)MorningSet)
+			if (MorningSet)
 			{
 				MorningSet.SetActive(false);
 			}
-			if ((bool)EveningSet)
+			if (EveningSet)
 			{
 				EveningSet.SetActive(false);
 			}
@@ -55,15 +55,15 @@ public class CYEDayNightController : MonoBehaviour
 		}
 		if (CurrentState == DayNightState.MORNING)
 		{
-			if ((bool)NightSet)
+			if (NightSet)
 			{
 				NightSet.SetActive(false);
 			}
-			if ((bool)MorningSet)
+			if (MorningSet)
 			{
 				MorningSet.SetActive(true);
 			}
-			if ((bool)EveningSet)
+			if (EveningSet)
 			{
 				EveningSet.SetActive(false);
 			}
@@ -71,29 +71,29 @@ public class CYEDayNightController : MonoBehaviour
 		}
 		if (CurrentState == DayNightState.EVENING)
 		{
-			if ((bool)NightSet)
+			if (NightSet)
 			{
 				NightSet.SetActive(false);
 			}
-			if ((bool)MorningSet)
+			if (MorningSet)
 			{
 				MorningSet.SetActive(false);
 			}
-			if ((bool)EveningSet)
+			if (EveningSet)
 			{
 				EveningSet.SetActive(true);
 			}
 			return;
 		}
-		if ((bool)NightSet)
+		if (NightSet)
 		{
 			NightSet.SetActive(false);
 		}
-		if ((bool)MorningSet)
+		if (MorningSet)
 		{
 			MorningSet.SetActive(false);
 		}
-		if ((bool)EveningSet)
+		if (EveningSet)
 		{
 			EveningSet.SetActive(false);
 		}

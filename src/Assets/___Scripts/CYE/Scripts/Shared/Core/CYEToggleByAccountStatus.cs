@@ -96,7 +96,7 @@ public class CYEToggleByAccountStatus : MonoBehaviour
 			if (ToggleInteractableInsteadActivate)
 			{
 				Selectable component = gameObject.GetComponent<Selectable>();
-				if ((bool)component)
+				if (component)
 				{
 					component.interactable = flag;
 				}
@@ -117,7 +117,7 @@ public class CYEToggleByAccountStatus : MonoBehaviour
 			else if (ToggleInteractableInsteadActivate)
 			{
 				Selectable component2 = gameObject2.GetComponent<Selectable>();
-				if ((bool)component2)
+				if (component2)
 				{
 					component2.interactable = !flag;
 				}

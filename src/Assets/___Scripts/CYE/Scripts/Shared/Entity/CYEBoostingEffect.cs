@@ -26,7 +26,7 @@ public class CYEBoostingEffect : MonoBehaviour
 
 	private void Awake()
 	{
-		if ((bool)ParentForNewSparks)
+		if (ParentForNewSparks)
 		{
 			this.CenterPosition = ParentForNewSparks.transform.position;
 		}
@@ -98,7 +98,7 @@ public class CYEBoostingEffect : MonoBehaviour
 			for (int i = 0; i < this.SpriteRenderers.Length; i++)
 			{
 				SpriteRenderer spriteRenderer = this.SpriteRenderers[i];
-				if ((bool)spriteRenderer)
+				if (spriteRenderer)
 				{
 					Color color = spriteRenderer.color;
 					color.a = Mathf.Clamp(this.EnergyOpacity, 0f, 0.15f) / 0.15f;
@@ -136,13 +136,13 @@ public class CYEBoostingEffect : MonoBehaviour
 				Sparks.RemoveAt(0);
 			}
 		}
-		if ((bool)SparkWithAnimationPrefab)
+		if (SparkWithAnimationPrefab)
 		{
 			int num4 = newCount - Sparks.Count;
 			for (int j = 0; j < num4; j++)
 			{
 				GameObject gameObject = UnityEngine.Object.Instantiate(SparkWithAnimationPrefab.gameObject);
-				if ((bool)ParentForNewSparks)
+				if (ParentForNewSparks)
 				{
 					gameObject.transform.parent = ParentForNewSparks.transform;
 				}
@@ -159,7 +159,7 @@ public class CYEBoostingEffect : MonoBehaviour
 	public void SetNewParent(GameObject obj)
 	{
 		ParentForNewSparks = obj;
-		if ((bool)ParentForNewSparks)
+		if (ParentForNewSparks)
 		{
 			this.CenterPosition = ParentForNewSparks.transform.position;
 		}
@@ -170,7 +170,7 @@ public class CYEBoostingEffect : MonoBehaviour
 		for (int num = Sparks.Count - 1; num >= 0; num--)
 		{
 			CYECircularAnimation cYECircularAnimation = Sparks[num];
-			if ((bool)cYECircularAnimation)
+			if (cYECircularAnimation)
 			{
 				cYECircularAnimation.transform.parent = ParentForNewSparks ? ParentForNewSparks.transform : null;
 			}

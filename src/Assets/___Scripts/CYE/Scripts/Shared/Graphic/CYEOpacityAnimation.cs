@@ -32,7 +32,7 @@ public class CYEOpacityAnimation : MonoBehaviour
 
 	private void Awake()
 	{
-		if (MySpriteRenderers.Count <= 0 && (bool)GetComponent<SpriteRenderer>())
+		if (MySpriteRenderers.Count <= 0 && GetComponent<SpriteRenderer>())
 		{
 			MySpriteRenderers.Add(GetComponent<SpriteRenderer>());
 		}
@@ -44,7 +44,7 @@ public class CYEOpacityAnimation : MonoBehaviour
 	private void LateUpdate()
 	{
 		bool flag = true;
-		if ((bool)CYEWorldController.Get().DayNightController && CYEWorldController.Get().DayNightController.CurrentState == CYEDayNightController.DayNightState.NIGHT)
+		if (CYEWorldController.Get().DayNightController && CYEWorldController.Get().DayNightController.CurrentState == CYEDayNightController.DayNightState.NIGHT)
 		{
 			flag = false;
 		}
