@@ -820,39 +820,39 @@ public class CYESquadSmoothCountController : MonoBehaviour
 	{
 		if (this.CanCheckForTouch() && this.SmoothControllTouchFingerID != -1)
 		{
-			bool flag = false;
-			bool flag2 = true;
-			bool flag3 = false;
+			bool isSomeTouch = false;
+			bool isControllingFingerFound = true;
+			bool isControllingFingerReleased = false;
 			if (Input.touchCount <= 0)
 			{
 				if (this.SmoothControllTouchFingerID != -1)
 				{
-					flag3 = true;
+					isControllingFingerReleased = true;
 				}
 				Debug.Log("Input.touchCount <= 0? SmoothControllTouchFingerID = -1");
 				this.SmoothControllTouchFingerID = -1;
 			}
 			else
 			{
-				flag2 = false;
+				isControllingFingerFound = false;
 				for (int i = 0; i < Input.touchCount; i++)
 				{
 					if (Input.GetTouch(i).fingerId == this.SmoothControllTouchFingerID)
 					{
-						flag2 = true;
+						isControllingFingerFound = true;
 					}
 					if (Input.GetTouch(i).phase == TouchPhase.Ended || Input.GetTouch(i).phase == TouchPhase.Canceled)
 					{
 						if (Input.GetTouch(i).fingerId == this.SmoothControllTouchFingerID && this.SmoothControllTouchFingerID != -1)
 						{
-							flag3 = true;
+							isControllingFingerReleased = true;
 						}
 						continue;
 					}
-					flag = true;
+					isSomeTouch = true;
 				}
 			}
-			if ((!flag2 || flag3) && this.listOfButtons.Count > 0 && this.listOfButtons[0] && this.TimeFromLastSmooth >= this.DragTimeToStartSmooth)
+			if ((!isControllingFingerFound || isControllingFingerReleased) && this.listOfButtons.Count > 0 && this.listOfButtons[0] && this.TimeFromLastSmooth >= this.DragTimeToStartSmooth)
 			{
 				Debug.Log("ReleaseSquadMove SmoothControllTouchFingerID = -1");
 				this.SmoothControllTouchFingerID = -1;
@@ -860,7 +860,7 @@ public class CYESquadSmoothCountController : MonoBehaviour
 				this.listOfButtons[0].DestroyAllSquadCountButtons();
 				return;
 			}
-			if (!flag)
+			if (!isSomeTouch)
 			{
 				if (this.listOfButtons.Count <= 0 || this.TimeFromLastSmooth < this.DragTimeToStartSmooth)
 				{

@@ -54,40 +54,40 @@ public class CYEBoostingEffect : MonoBehaviour
 		}
 		this.SetSparksCount(SparksCount);
 		SparksCount = 0;
-		float num = 0f;
-		for (int num2 = Sparks.Count - 1; num2 >= 0; num2--)
+		float bornSparksCount = 0f;
+		for (int sparkIndex = Sparks.Count - 1; sparkIndex >= 0; sparkIndex--)
 		{
-			CYECircularAnimation cYECircularAnimation = Sparks[num2];
-			if (!cYECircularAnimation)
+			CYECircularAnimation spark = Sparks[sparkIndex];
+			if (!spark)
 			{
-				Sparks.RemoveAt(num2);
+				Sparks.RemoveAt(sparkIndex);
 			}
-			else if (Sparks[num2].TimeToBorn <= 0f)
+			else if (Sparks[sparkIndex].TimeToBorn <= 0f)
 			{
-				num += 1f;
+				bornSparksCount += 1f;
 			}
 		}
-		if (num > 0f)
+		if (bornSparksCount > 0f)
 		{
-			for (int num3 = Sparks.Count - 1; num3 >= 0; num3--)
+			for (int sparkIndex = Sparks.Count - 1; sparkIndex >= 0; sparkIndex--)
 			{
-				CYECircularAnimation cYECircularAnimation2 = Sparks[num3];
-				cYECircularAnimation2.CenterPosition = this.CenterPosition;
-				float num4 = SparkWithAnimationPrefab.BeginPhase + (float)num3 / num;
-				if (cYECircularAnimation2.BeginPhase < num4)
+				CYECircularAnimation spark = Sparks[sparkIndex];
+				spark.CenterPosition = this.CenterPosition;
+				float targetPhase = SparkWithAnimationPrefab.BeginPhase + (float)sparkIndex / bornSparksCount;
+				if (spark.BeginPhase < targetPhase)
 				{
-					cYECircularAnimation2.BeginPhase += Time.deltaTime * 0.45f;
-					if (cYECircularAnimation2.BeginPhase > num4)
+					spark.BeginPhase += Time.deltaTime * 0.45f;
+					if (spark.BeginPhase > targetPhase)
 					{
-						cYECircularAnimation2.BeginPhase = num4;
+						spark.BeginPhase = targetPhase;
 					}
 				}
-				else if (cYECircularAnimation2.BeginPhase > num4)
+				else if (spark.BeginPhase > targetPhase)
 				{
-					cYECircularAnimation2.BeginPhase -= Time.deltaTime * 0.45f;
-					if (cYECircularAnimation2.BeginPhase < num4)
+					spark.BeginPhase -= Time.deltaTime * 0.45f;
+					if (spark.BeginPhase < targetPhase)
 					{
-						cYECircularAnimation2.BeginPhase = num4;
+						spark.BeginPhase = targetPhase;
 					}
 				}
 			}
@@ -111,35 +111,35 @@ public class CYEBoostingEffect : MonoBehaviour
 	public void SetSparksCount(int newCount)
 	{
 		newCount = Mathf.Max(newCount, 0);
-		for (int num2 = Sparks.Count - 1; num2 >= 0; num2--)
+		for (int sparkIndex = Sparks.Count - 1; sparkIndex >= 0; sparkIndex--)
 		{
-			CYECircularAnimation cYECircularAnimation = Sparks[num2];
-			if (!cYECircularAnimation)
+			CYECircularAnimation spark = Sparks[sparkIndex];
+			if (!spark)
 			{
-				Sparks.RemoveAt(num2);
+				Sparks.RemoveAt(sparkIndex);
 				continue;
 			}
 		}
-		int num3 = Sparks.Count - newCount;
-		if (num3 > 0)
+		int sparksToRemove = Sparks.Count - newCount;
+		if (sparksToRemove > 0)
 		{
-			for (int i = 0; i < num3; i++)
+			for (int i = 0; i < sparksToRemove; i++)
 			{
 				if (Sparks.Count <= 0)
 				{
 					break;
 				}
-				CYECircularAnimation cYECircularAnimation2 = Sparks[0];
-				cYECircularAnimation2.transform.parent = null;
-				CYEEmoKid cYEEmoKid = cYECircularAnimation2.gameObject.AddComponent<CYEEmoKid>();
-				cYEEmoKid.TimeToDie = 1f;
+				CYECircularAnimation spark = Sparks[0];
+				spark.transform.parent = null;
+				CYEEmoKid emoKid = spark.gameObject.AddComponent<CYEEmoKid>();
+				emoKid.TimeToDie = 1f;
 				Sparks.RemoveAt(0);
 			}
 		}
 		if (SparkWithAnimationPrefab)
 		{
-			int num4 = newCount - Sparks.Count;
-			for (int j = 0; j < num4; j++)
+			int sparksToAdd = newCount - Sparks.Count;
+			for (int j = 0; j < sparksToAdd; j++)
 			{
 				GameObject gameObject = UnityEngine.Object.Instantiate(SparkWithAnimationPrefab.gameObject);
 				if (ParentForNewSparks)
@@ -167,12 +167,12 @@ public class CYEBoostingEffect : MonoBehaviour
 		{
 			this.CenterPosition = base.transform.position;
 		}
-		for (int num = Sparks.Count - 1; num >= 0; num--)
+		for (int sparkIndex = Sparks.Count - 1; sparkIndex >= 0; sparkIndex--)
 		{
-			CYECircularAnimation cYECircularAnimation = Sparks[num];
-			if (cYECircularAnimation)
+			CYECircularAnimation spark = Sparks[sparkIndex];
+			if (spark)
 			{
-				cYECircularAnimation.transform.parent = ParentForNewSparks ? ParentForNewSparks.transform : null;
+				spark.transform.parent = ParentForNewSparks ? ParentForNewSparks.transform : null;
 			}
 		}
 	}

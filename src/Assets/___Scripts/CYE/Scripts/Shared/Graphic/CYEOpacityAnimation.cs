@@ -43,33 +43,33 @@ public class CYEOpacityAnimation : MonoBehaviour
 
 	private void LateUpdate()
 	{
-		bool flag = true;
+		bool isDay = true;
 		if (CYEWorldController.Get().DayNightController && CYEWorldController.Get().DayNightController.CurrentState == CYEDayNightController.DayNightState.NIGHT)
 		{
-			flag = false;
+			isDay = false;
 		}
-		float num = 0f;
-		if (flag && DisableDuringDay)
+		float targetOpacity = 0f;
+		if (isDay && DisableDuringDay)
 		{
-			num = 0f;
+			targetOpacity = 0f;
 		}
 		else
 		{
-			float num2 = Mathf.Lerp(1f, Mathf.Sin((Time.time + timeOffset) * SinusSpeed * 2f * (float)Math.PI), SinusEffect);
-			float num3 = Mathf.Lerp(1f, UnityEngine.Random.value, RandomEffect);
-			float num4 = (num2 + num3) * 0.5f;
-			num = (MaxOpacity - MinOpacity) * num4 + MinOpacity;
+			float sinusValue = Mathf.Lerp(1f, Mathf.Sin((Time.time + timeOffset) * SinusSpeed * 2f * (float)Math.PI), SinusEffect);
+			float randomValue = Mathf.Lerp(1f, UnityEngine.Random.value, RandomEffect);
+			float opacityFactor = (sinusValue + randomValue) * 0.5f;
+			targetOpacity = (MaxOpacity - MinOpacity) * opacityFactor + MinOpacity;
 			if (FadeOutAfterTime > 0f)
 			{
 				FadeOutAfterTimer += Time.deltaTime * LerpSpeed;
 				if (FadeOutAfterTimer > FadeOutAfterTime)
 				{
 					FadeOutAfterTimer = FadeOutAfterTime;
-					num = Mathf.Lerp(CurrentOpacity, 0f, Time.deltaTime * LerpSpeed);
+					targetOpacity = Mathf.Lerp(CurrentOpacity, 0f, Time.deltaTime * LerpSpeed);
 				}
 			}
 		}
-		CurrentOpacity = Mathf.Lerp(CurrentOpacity, num, Time.deltaTime * LerpSpeed);
+		CurrentOpacity = Mathf.Lerp(CurrentOpacity, targetOpacity, Time.deltaTime * LerpSpeed);
 		using (List<SpriteRenderer>.Enumerator enumerator = MySpriteRenderers.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
@@ -79,7 +79,7 @@ public class CYEOpacityAnimation : MonoBehaviour
 				{
 					continue;
 				}
-				if (DisableDuringDay && ((!WasFirstUpdate && flag) || CurrentOpacity <= 0f))
+				if (DisableDuringDay && ((!WasFirstUpdate && isDay) || CurrentOpacity <= 0f))
 				{
 					if (current.enabled)
 					{
