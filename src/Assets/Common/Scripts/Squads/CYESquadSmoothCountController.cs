@@ -286,7 +286,7 @@ public class CYESquadSmoothCountController : MonoBehaviour
 			}
 			else if (this.LastDragPostitionBeforeSmooth.y >= vector2.y)
 			{
-				this.ArcCenterAngle = 3.1415927f;
+				this.ArcCenterAngle = Mathf.PI;
 				this.SideOfTheRibbon = CYESquadSmoothCountController.RibbonSide.Bottom;
 			}
 			else if (this.LastDragPostitionBeforeSmooth.y <= vector.y)
@@ -296,7 +296,7 @@ public class CYESquadSmoothCountController : MonoBehaviour
 			}
 			else
 			{
-				this.ArcCenterAngle = 3.1415927f;
+				this.ArcCenterAngle = Mathf.PI;
 				this.SideOfTheRibbon = CYESquadSmoothCountController.RibbonSide.Bottom;
 			}
 			if (this.TopRibbonImage)
@@ -525,7 +525,7 @@ public class CYESquadSmoothCountController : MonoBehaviour
 						for (int j = 0; j < array.Length; j++)
 						{
 							Text text = array[j];
-							text.transform.rotation = Quaternion.Euler(0f, 0f, 180f + this.SmoothCountDisplay.transform.rotation.ToEuler().z * 57.29578f);
+							text.transform.rotation = Quaternion.Euler(0f, 0f, 180f + this.SmoothCountDisplay.transform.rotation.ToEuler().z * Mathf.Rad2Deg);
 						}
 					}
 				}
@@ -538,7 +538,7 @@ public class CYESquadSmoothCountController : MonoBehaviour
 						for (int l = 0; l < array2.Length; l++)
 						{
 							Text text2 = array2[l];
-							text2.transform.rotation = Quaternion.Euler(0f, 0f, text2.transform.rotation.ToEuler().z * 57.29578f + 180f);
+							text2.transform.rotation = Quaternion.Euler(0f, 0f, text2.transform.rotation.ToEuler().z * Mathf.Rad2Deg + 180f);
 						}
 					}
 				}
@@ -682,8 +682,8 @@ public class CYESquadSmoothCountController : MonoBehaviour
 			{
 				this.Needle.transform.position = Camera.main.WorldToScreenPoint(b);
 			}
-			float num7 = this.ArcSpreadAngle * 0.017453292f;
-			float num8 = (float)(this.listOfCounts.Count - 1) * this.ArcSpreadAngle * 0.017453292f;
+			float num7 = this.ArcSpreadAngle * Mathf.Deg2Rad;
+			float num8 = (float)(this.listOfCounts.Count - 1) * this.ArcSpreadAngle * Mathf.Deg2Rad;
 			for (int num9 = -1; num9 < this.listOfCounts.Count; num9++)
 			{
 				if (num9 == 0)
@@ -789,25 +789,25 @@ public class CYESquadSmoothCountController : MonoBehaviour
 		if (transform)
 		{
 			this.PredefinedListOfButtons[0].transform.position = new Vector3(transform.position.x, transform.position.y, this.PredefinedListOfButtons[0].transform.position.z);
-			this.PredefinedListOfButtons[0].transform.rotation = Quaternion.Euler(0f, 0f, transform.rotation.ToEuler().z * 57.29578f);
+			this.PredefinedListOfButtons[0].transform.rotation = Quaternion.Euler(0f, 0f, transform.rotation.ToEuler().z * Mathf.Rad2Deg);
 		}
 		transform = buttonSet.transform.FindChild("PlaceNumberA");
 		if (transform)
 		{
 			this.PredefinedListOfButtons[3].transform.position = new Vector3(transform.position.x, transform.position.y, this.PredefinedListOfButtons[3].transform.position.z);
-			this.PredefinedListOfButtons[3].transform.rotation = Quaternion.Euler(0f, 0f, transform.rotation.ToEuler().z * 57.29578f + ((!inverse) ? 0 : 180));
+			this.PredefinedListOfButtons[3].transform.rotation = Quaternion.Euler(0f, 0f, transform.rotation.ToEuler().z * Mathf.Rad2Deg + ((!inverse) ? 0 : 180));
 		}
 		transform = buttonSet.transform.FindChild("PlaceNumberB");
 		if (transform)
 		{
 			this.PredefinedListOfButtons[2].transform.position = new Vector3(transform.position.x, transform.position.y, this.PredefinedListOfButtons[2].transform.position.z);
-			this.PredefinedListOfButtons[2].transform.rotation = Quaternion.Euler(0f, 0f, transform.rotation.ToEuler().z * 57.29578f + ((!inverse) ? 0 : 180));
+			this.PredefinedListOfButtons[2].transform.rotation = Quaternion.Euler(0f, 0f, transform.rotation.ToEuler().z * Mathf.Rad2Deg + ((!inverse) ? 0 : 180));
 		}
 		transform = buttonSet.transform.FindChild("PlaceNumberC");
 		if (transform)
 		{
 			this.PredefinedListOfButtons[1].transform.position = new Vector3(transform.position.x, transform.position.y, this.PredefinedListOfButtons[1].transform.position.z);
-			this.PredefinedListOfButtons[1].transform.rotation = Quaternion.Euler(0f, 0f, transform.rotation.ToEuler().z * 57.29578f + ((!inverse) ? 0 : 180));
+			this.PredefinedListOfButtons[1].transform.rotation = Quaternion.Euler(0f, 0f, transform.rotation.ToEuler().z * Mathf.Rad2Deg + ((!inverse) ? 0 : 180));
 		}
 	}
 
@@ -1107,7 +1107,7 @@ public class CYESquadSmoothCountController : MonoBehaviour
 				num5 = num6;
 			}
 			float num7 = this.listOfButtons[this.listOfButtons.Count - 1].GetComponent<RectTransform>().sizeDelta.x * this.ScaleFactor;
-			float num8 = this.ArcSpreadAngle * 0.8f * 0.017453292f;
+			float num8 = this.ArcSpreadAngle * 0.8f * Mathf.Deg2Rad;
 			worldPos.z = this.PivotPostition.z;
 			if (this.FlagCollider)
 			{

@@ -1242,7 +1242,7 @@ public class CYESquadDistantAttacks : MonoBehaviour {
                     if (targetSquad) {
                         ActiveDistantAttackSFXs[i].transform.rotation = Quaternion.Euler(0f, -90f, 0f);
                         ActiveDistantAttackSFXs[i].transform.position = OwnerSquad.AvargeSpritePeoplePosition;
-                        float rot = 57.29578f * Vector3.AngleBetween(new Vector3(1f, 0f, 0f), Vector3.Scale(ActiveDistantAttackSFXs[i].transform.position - targetSquad.AvargePeoplePosition, new Vector3(1f, 1f, 0f)));
+                        float rot = Mathf.Rad2Deg * Vector3.AngleBetween(new Vector3(1f, 0f, 0f), Vector3.Scale(ActiveDistantAttackSFXs[i].transform.position - targetSquad.AvargePeoplePosition, new Vector3(1f, 1f, 0f)));
                         if (ActiveDistantAttackSFXs[i].transform.position.y < squad.AvargePeoplePosition.y) {
                             rot *= -1f;
                         }
@@ -1275,7 +1275,7 @@ public class CYESquadDistantAttacks : MonoBehaviour {
                 if (!someOneUnderAttack || ActiveDistantAttackSFXs.Count < TotalTargetsCount) {
                     var dsfx = Instantiate(DistantAttackSFX, OwnerSquad.AvargeSpritePeoplePosition, Quaternion.Euler(0f, -90f, 0f)) as GameObject;
                     dsfx.transform.parent = squad.transform;
-                    float rot = 57.29578f * Vector3.AngleBetween(new Vector3(1f, 0f, 0f), Vector3.Scale(dsfx.transform.position - squad.AvargePeoplePosition, new Vector3(1f, 1f, 0f)));
+                    float rot = Mathf.Rad2Deg * Vector3.AngleBetween(new Vector3(1f, 0f, 0f), Vector3.Scale(dsfx.transform.position - squad.AvargePeoplePosition, new Vector3(1f, 1f, 0f)));
                     if (dsfx.transform.position.y < squad.AvargePeoplePosition.y) {
                         rot *= -1f;
                     }
