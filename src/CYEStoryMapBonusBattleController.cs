@@ -1,4 +1,3 @@
-using KA;
 using UnityEngine;
 
 public class CYEStoryMapBonusBattleController : MonoBehaviour

@@ -7,7 +7,6 @@ using UnityEngine;
 using UnityEngine.Analytics;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
-using RTS;
 using ArabicSupport;
 using Photon;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Mivirix;
 using System.Collections.Generic;
 using I2.Loc;
 using ArabicSupport;
