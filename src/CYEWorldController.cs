@@ -1681,12 +1681,6 @@ public class CYEWorldController : MonoBehaviour
                 if (sc)
                 {
                     Vector2 scPos = new Vector2(sc.transform.position.x, sc.transform.position.y);
-                    Vector2 cloestScPos = new Vector2(99999, 99999);
-                    if (closestSquad)
-                    {
-                        Vector3 myClosestSquadPos = closestSquad.GetComponentInChildren<Collider2D>().transform.position;
-                        cloestScPos = new Vector2(myClosestSquadPos.x, myClosestSquadPos.y);
-                    }
                     float dist = (scPos - new Vector2(position.x, position.y)).SqrMagnitude();
                     if (dist < minDistance)
                     {
